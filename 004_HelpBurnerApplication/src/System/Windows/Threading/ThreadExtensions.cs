@@ -1,0 +1,17 @@
+namespace System.Windows.Threading
+{
+    internal static class ThreadExtensions
+    {
+        public static void InvokeIfNeeded(this System.Windows.DependencyObject ctl, System.Action doit)
+        {
+            // On the UI thread the action runs at once; elsewhere it is queued.
+            if (ctl.Dispatcher.CheckAccess())
+            {
+                doit();
+                return;
+            }
+
+            ctl.Dispatcher.BeginInvoke(doit);
+        }
+    }
+}

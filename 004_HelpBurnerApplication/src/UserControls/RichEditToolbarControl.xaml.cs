@@ -1,0 +1,194 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Resources;
+using System.Windows.Media.Animation;
+using Liquid;
+
+namespace HelpBurnerApplication.UserControls
+{
+    public partial class RichEditToolbarControl : UserControl
+    {
+        // Private
+        //########################################################################
+        private SolidColorBrush _buttonFillStyleNotApplied;
+        private SolidColorBrush _buttonFillStyleApplied;
+        private Liquid.RichTextBox _targetRichEdit;
+
+        // Constructor
+        //########################################################################
+        public RichEditToolbarControl()
+        {
+            // The brush instances created here are compared by reference in the click handlers, so
+            // they must not be replaced with new ones.
+            _buttonFillStyleNotApplied = new SolidColorBrush(Colors.Transparent);
+            _buttonFillStyleApplied = new SolidColorBrush(Color.FromArgb(255, 240, 240, 240));
+            InitializeComponent();
+            Loaded += (s, e) =>
+                {
+                    // This runs the setter so the toolbar starts dimmed.
+                    TargetRichEdit = null;
+                };
+        }
+
+        // TargetRichEdit Property
+        //########################################################################
+        public Liquid.RichTextBox TargetRichEdit
+        {
+            get { return _targetRichEdit; }
+            set
+            {
+                if (_targetRichEdit != value)
+                {
+                    _targetRichEdit = value;
+                    if (_targetRichEdit != null)
+                        _targetRichEdit.SelectionChanged += new RichTextBoxEventHandler(TargetRichEdit_SelectionChanged);
+                }
+                // This runs even when the value is unchanged, so assigning null at load still dims
+                // the toolbar to 30% opacity. Buttons stay clickable while dimmed, and each click
+                // handler returns early instead.
+                this.Opacity = (_targetRichEdit == null) ? 0.3 : 1.0;
+            }
+        }
+
+        // TargetRichEdit_SelectionChanged
+        //########################################################################
+        public void TargetRichEdit_SelectionChanged(object sender, RichTextBoxEventArgs e)
+        {
+            if (_targetRichEdit == null)
+                return;
+            // Every highlight is cleared first so that a style missing from the new selection does
+            // not stay lit.
+            BoldButton.Background = _buttonFillStyleNotApplied;
+            ItalicButton.Background = _buttonFillStyleNotApplied;
+            UnderlineButton.Background = _buttonFillStyleNotApplied;
+            LeftAlignButton.Background = _buttonFillStyleNotApplied;
+            CenterAlignButton.Background = _buttonFillStyleNotApplied;
+            RightAlignButton.Background = _buttonFillStyleNotApplied;
+            ListBulletButton.Background = _buttonFillStyleNotApplied;
+            ListNumberButton.Background = _buttonFillStyleNotApplied;
+            // With no SelectionStyle, bold, italic and underline all stay unhighlighted.
+            if (_targetRichEdit.SelectionStyle != null && _targetRichEdit.SelectionStyle.Weight == FontWeights.Bold)
+                BoldButton.Background = _buttonFillStyleApplied;
+            if (_targetRichEdit.SelectionStyle != null && _targetRichEdit.SelectionStyle.Style == FontStyles.Italic)
+                ItalicButton.Background = _buttonFillStyleApplied;
+            if (_targetRichEdit.SelectionStyle != null && _targetRichEdit.SelectionStyle.Decorations == TextDecorations.Underline)
+                UnderlineButton.Background = _buttonFillStyleApplied;
+            // At most one alignment button is lit, and any other alignment leaves all three clear.
+            if (_targetRichEdit.SelectionAlignment == HorizontalAlignment.Left)
+                LeftAlignButton.Background = _buttonFillStyleApplied;
+            else if (_targetRichEdit.SelectionAlignment == HorizontalAlignment.Center)
+                CenterAlignButton.Background = _buttonFillStyleApplied;
+            else if (_targetRichEdit.SelectionAlignment == HorizontalAlignment.Right)
+                RightAlignButton.Background = _buttonFillStyleApplied;
+            // Any other list type leaves both list buttons clear.
+            if (_targetRichEdit.SelectionListType != null)
+            {
+                if (_targetRichEdit.SelectionListType.Type == BulletType.Bullet)
+                    ListBulletButton.Background = _buttonFillStyleApplied;
+                else if (_targetRichEdit.SelectionListType.Type == BulletType.Number)
+                    ListNumberButton.Background = _buttonFillStyleApplied;
+            }
+        }
+
+        // ExecuteFormatting
+        //########################################################################
+        void ExecuteFormatting(Formatting format, object param)
+        {
+            // There is no null check here, so callers must confirm an editor is attached.
+            // ReturnFocus hands focus back to the editor after the toolbar button took it.
+            _targetRichEdit.ApplyFormatting(format, param);
+            _targetRichEdit.ReturnFocus();
+        }
+
+        // Event Handlers
+        //########################################################################
+        private void BoldButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (_targetRichEdit == null)
+                return;
+            // Bold state is read from the button fill, not from the editor. A reference match on
+            // _buttonFillStyleNotApplied means bold is off, so the click turns it on, and any
+            // other fill turns it off. This relies on TargetRichEdit_SelectionChanged assigning
+            // exactly these two brush instances.
+            Formatting format = (BoldButton.Background == _buttonFillStyleNotApplied) ? Formatting.Bold : Formatting.BoldOff;
+            ExecuteFormatting(format, null);
+        }
+
+        private void ItalicButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (_targetRichEdit == null)
+                return;
+            Formatting format = (ItalicButton.Background == _buttonFillStyleNotApplied) ? Formatting.Italic : Formatting.ItalicOff;
+            ExecuteFormatting(format, null);
+        }
+
+        private void UnderlineButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (_targetRichEdit == null)
+                return;
+            Formatting format = (UnderlineButton.Background == _buttonFillStyleNotApplied) ? Formatting.Underline : Formatting.UnderlineOff;
+            ExecuteFormatting(format, null);
+        }
+
+        private void LeftAlignButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (_targetRichEdit == null)
+                return;
+            // Alignment is applied, not toggled, so the current highlight is ignored.
+            ExecuteFormatting(Formatting.AlignLeft, null);
+        }
+
+        private void CenterAlignButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (_targetRichEdit == null)
+                return;
+            ExecuteFormatting(Formatting.AlignCenter, null);
+        }
+
+        private void RightAlignButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (_targetRichEdit == null)
+                return;
+            ExecuteFormatting(Formatting.AlignRight, null);
+        }
+
+        private void IndentButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (_targetRichEdit == null)
+                return;
+            // Indent has no applied state, so its button is never highlighted.
+            ExecuteFormatting(Formatting.IndentIncrease, null);
+        }
+
+        private void OutdentButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (_targetRichEdit == null)
+                return;
+            ExecuteFormatting(Formatting.IndentDecrease, null);
+        }
+
+        private void ListBulletButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (_targetRichEdit == null)
+                return;
+            Formatting format = (ListBulletButton.Background == _buttonFillStyleNotApplied) ? Formatting.ListBullet : Formatting.ListBulletOff;
+            ExecuteFormatting(format, null);
+        }
+
+        private void ListNumberButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (_targetRichEdit == null)
+                return;
+            Formatting format = (ListNumberButton.Background == _buttonFillStyleNotApplied) ? Formatting.ListNumber : Formatting.ListNumberOff;
+            ExecuteFormatting(format, null);
+        }
+
+        private void ColorButton_Click(object sender, RoutedEventArgs e)
+        {
+
+        }
+
+    }
+}
