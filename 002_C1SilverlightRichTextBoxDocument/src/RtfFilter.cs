@@ -32,6 +32,7 @@ namespace C1.Silverlight.RichTextBox.Documents
         int _lineSpacingParameter;
         C1Hyperlink _pendingLink;
         int _pendingLinkLevel;
+        bool _skipFallback;
 
         /// <summary>
         /// Converts a RTF string into a C1Document.
@@ -79,6 +80,7 @@ namespace C1.Silverlight.RichTextBox.Documents
             _colorTable.Clear();
             _fontTable.Clear();
             _stateStack.Clear();
+            _codePage = CodePage.GetCodePage("1252"); _pendingLink = null; _lineSpacingParameter = 0; _skipFallback = false;
             _parser = new RtfParser(rtf);
 
             // parse contents
@@ -123,7 +125,9 @@ namespace C1.Silverlight.RichTextBox.Documents
 
         void HandleText(RtfToken token)
         {
-            AddText(token.Value);
+            // the character after \uN is its fallback for readers without Unicode
+            AddText(_skipFallback ? token.Value.Substring(1) : token.Value);
+            _skipFallback = false;
         }
 
         void HandleControl(RtfToken token)
@@ -131,6 +135,7 @@ namespace C1.Silverlight.RichTextBox.Documents
             switch (token.Value)
             {
                 case "'":
+                    if (_skipFallback) { _skipFallback = false; break; }
                     char ch;
                     // A \'xx token carries one byte. Bytes below 128 are taken as they are. Higher
                     // bytes go through the active code page and fall back to the raw byte value if
@@ -155,7 +160,7 @@ namespace C1.Silverlight.RichTextBox.Documents
 
                 // document codepage
                 case "ansicpg":
-                    // This replaces the default 1252 table for every later \'xx token.
+                    // This replaces the default 1252 table for every later \'xx token of this document.
                     _codePage = CodePage.GetCodePage(token.Parameter.ToString());
                     break;
 
@@ -309,12 +314,13 @@ namespace C1.Silverlight.RichTextBox.Documents
                     GetLastParagraph().Style.Clear();
                     break;
                 case "plain":
-                    GetLastInline().Style.Clear();
+                    GetNewRun().Style.Clear();
                     break;
 
                 // unicode characters
                 case "u":
                     AddText(((char)token.Parameter).ToString());
+                    _skipFallback = true;
                     break;
 
                 // special character markings
@@ -372,6 +378,7 @@ namespace C1.Silverlight.RichTextBox.Documents
                 case "stylesheet":
                 case "info":
                     SkipGroup();
+                    PopState(); // SkipGroup ate the group's closing brace
                     break;
 
                 #endregion
@@ -414,6 +421,7 @@ namespace C1.Silverlight.RichTextBox.Documents
                         break;
                 }
             }
+            PopState(); // the table's closing brace was read here
         }
 
         void HandleFontTable(RtfToken token)
@@ -466,6 +474,7 @@ namespace C1.Silverlight.RichTextBox.Documents
                         break;
                 }
             }
+            PopState(); // the table's closing brace was read here
         }
 
         void HandleField(RtfToken token)
@@ -715,7 +724,7 @@ namespace C1.Silverlight.RichTextBox.Documents
                 var run = GetNewRun(false);
                 CopyStyle(run, stateRun);
 
-                var par = (C1Paragraph)stateRun.Parent;
+                var par = (C1Paragraph)run.Parent;
                 if (par != stateParagraph) CopyStyle(par, stateParagraph);
 
                 // The hyperlink ends when the parser level drops below the level recorded at
@@ -882,8 +891,8 @@ namespace C1.Silverlight.RichTextBox.Documents
                 {
                     RenderContent(item, sb);
                 }
-                // Every block, nested or not, ends with its own \par.
-                sb.AppendLine("\\par");
+                // Paragraphs end with their own \par; a list ends through its items' paragraphs.
+                if (e is C1Paragraph) sb.AppendLine("\\par");
                 return;
             }
 
@@ -933,7 +942,7 @@ namespace C1.Silverlight.RichTextBox.Documents
             {
                 RenderContent(item, sb);
             }
-            sb.Append("}}");
+            sb.Append("}}}");
         }
 
         void RenderUIContainer(C1InlineUIContainer container, StringBuilder sb)
@@ -968,8 +977,8 @@ namespace C1.Silverlight.RichTextBox.Documents
                         sb.Append(@"\bullet\tab ");
                         break;
                     case TextMarkerStyle.Decimal:
-                    case TextMarkerStyle.UpperAlpha:
-                    case TextMarkerStyle.LowerAlpha:
+                    case TextMarkerStyle.UpperLatin:
+                    case TextMarkerStyle.LowerLatin:
                     case TextMarkerStyle.UpperRoman:
                     case TextMarkerStyle.LowerRoman:
                         // The number comes from the item's position in the list and starts at 1.
@@ -982,7 +991,6 @@ namespace C1.Silverlight.RichTextBox.Documents
                 {
                     RenderContent(item2, sb);
                 }
-                sb.AppendLine("\\par");
             }
         }
 
@@ -1250,7 +1258,7 @@ namespace C1.Silverlight.RichTextBox.Documents
                         }
                         else // unicode character
                         {
-                            sb.AppendFormat(@"\u{0}{1} ", (int)c, '?');
+                            sb.AppendFormat(@"\u{0}{1}", (int)c, '?');
                         }
                         break;
                 }

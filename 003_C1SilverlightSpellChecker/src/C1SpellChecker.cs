@@ -113,9 +113,9 @@ namespace C1.Silverlight.SpellChecker
          {
             // spell check text, get list of ranges that the control can turn into highlighted words
             string prevWord = null;
-            // Upper bound is start + length measured from 0, so a word beginning at or before this
-            // offset is still parsed; words starting past it end the loop.
-            int check = start + length;
+            // Upper bound is the requested start + length (start itself was reset to 0 above), so a
+            // word beginning at or before this offset is still parsed; words starting past it end the loop.
+            int check = goodStart + length;
             // Uses <= so a word starting exactly at the boundary offset is still picked up.
             while (start <= check)
             {
@@ -294,6 +294,8 @@ namespace C1.Silverlight.SpellChecker
          C1Window win = (C1Window)dlg;
          // Completion is raised from the Closed handler, so the method returns before the check
          // finishes.
+         // a reused dialog must not report its completion once per call
+         win.Closed -= new EventHandler(dialog_Closed);
          win.Closed += new EventHandler(dialog_Closed);
          win.ShowModal();
       }
@@ -345,7 +347,7 @@ namespace C1.Silverlight.SpellChecker
 
       //------------------------------------------------------------------------
       // internals
-      void GetSuggestions(string word, List<string> list, int maxCount)
+      internal void GetSuggestions(string word, List<string> list, int maxCount)
       {
          // Order matters: each generator adds only while the list is under maxCount, so earlier
          // edit kinds take the limited slots first.
@@ -485,7 +487,8 @@ namespace C1.Silverlight.SpellChecker
          // The size and duplicate checks come before CheckWord, which is the costly step.
          if (list.Count < maxCount && !list.Contains(word))
          {
-            if (CheckWord(word))
+            // a candidate must be a known word, not one the ignore rules let pass ("aTeh" is mixed case)
+            if (CheckWord(word) && !IgnoreWord(word))
             {
                list.Add(word);
             }

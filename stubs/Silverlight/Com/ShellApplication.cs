@@ -1,0 +1,33 @@
+// Stand-in for the Windows shell's COM object "Shell.Application": BrowseForFolder is answered from the host's
+// "folder" answers (cancelled, null, with none queued); Open records the folder it was asked to show.
+using System.Collections.Generic;
+using System.Windows.Hosting;
+
+namespace Shell
+{
+    public class Application
+    {
+        internal static readonly List<string> Opened = new List<string>();
+
+        public Folder BrowseForFolder(int hwnd, string title, int options, object rootFolder)
+        {
+            var path = Dialogs.Take("folder");
+            return path == null ? null : new Folder { Self = new FolderItem { Path = path } };
+        }
+
+        public void Open(object folder)
+        {
+            lock (Opened) Opened.Add(System.Convert.ToString(folder));
+        }
+    }
+
+    public class Folder
+    {
+        public FolderItem Self { get; internal set; }
+    }
+
+    public class FolderItem
+    {
+        public string Path { get; internal set; }
+    }
+}
