@@ -2002,7 +2002,8 @@ namespace C1.Silverlight.Extended
             if (elementItem == null)
             {
                 // Non-element items are shown by loading ItemTemplate, so an ItemTemplate must be
-                // set when items are not elements.
+                // set when items are not elements. The page's DataContext hands the item to it.
+                page.DataContext = item;
                 page.PageContent.Content = this.ItemTemplate.LoadContent();
             }
             else

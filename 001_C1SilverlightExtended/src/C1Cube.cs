@@ -537,9 +537,9 @@ namespace C1.Silverlight.Extended
                 RotationZ = endz * t + startz * (1 - t);
             };
 
-            // A zero ShowFaceDelay jumps straight to the end values (t = 1) and starts no
+            // A zero delay jumps straight to the end values (t = 1) and starts no
             // storyboard.
-            if (ShowFaceDelay == 0)
+            if (delay == 0)
             {
                 OnFaceTimePropertyChanged(1);
                 return;

@@ -12,11 +12,7 @@ using System.Windows.Resources;
 using C1.C1Zip;
 using C1.Silverlight.RichTextBox;
 using C1.Silverlight.SpellChecker;
-using HelpBurnerApplication.Authoring;
-using HelpBurnerApplication.Configuration;
-using HelpBurnerApplication.Database;
 using HelpBurnerApplication.Publishing;
-using HelpBurnerApplication.Publishing.Html;
 using HelpBurnerApplication.UserControls;
 
 namespace HelpBurnerApplication {

@@ -24,7 +24,7 @@ namespace HelpBurnerApplication
     {
         // file paths
         static string sAutoSavePath = "AutoSave";
-        static string sAutoSaveFilename = Path.Combine(sAutoSavePath, "lastpost.xml");
+        internal static string sAutoSaveFilename = Path.Combine(sAutoSavePath, "lastpost.xml");
         static string sLibraryFilename = "library.xml";
         static string sLinkFileName = "links.xml";
 
@@ -306,14 +306,14 @@ namespace HelpBurnerApplication
         public static String GetHelpBurnerFolder()
         {
             string sDocuments = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-            // The trailing separator is kept. Combining "Topics\\" with it gives
-            // ...\Helpburner\Topics\.
-            String sFolder = System.IO.Path.Combine(sDocuments, "Helpburner\\");
+            // The trailing separator is kept. Combining "Topics" with it gives
+            // .../HelpBurner/Topics/.
+            String sFolder = System.IO.Path.Combine(sDocuments, "HelpBurner" + System.IO.Path.DirectorySeparatorChar);
             return sFolder;
         }
         public static String GetHelpBurnerTopicFolder()
         {
-            return System.IO.Path.Combine(GetHelpBurnerFolder(), "Topics\\");
+            return System.IO.Path.Combine(GetHelpBurnerFolder(), "Topics" + System.IO.Path.DirectorySeparatorChar);
         }
         public static bool SaveExists(EditTopicControl post)
         {
@@ -472,10 +472,10 @@ namespace HelpBurnerApplication
                             {
                             }
                         }
-                        // An element with no title, text or image path stays etNone and is
+                        // An element with no title, text or image path stays etUnknown and is
                         // dropped. SaveToXML writes an empty ImagePath for an image that is not
                         // IsVisible, so such images disappear on the next load.
-                        if (element.elementType != HelpBurnerApplication.Publishing.ElementType.etNone && visibility == Visibility.Visible)
+                        if (element.elementType != HelpBurnerApplication.Publishing.ElementType.etUnknown && visibility == Visibility.Visible)
                         {
                             element.Number = (element.elementType == HelpBurnerApplication.Publishing.ElementType.etTitle) ? headercount++ : 0 ;
                             t.Elements.Add(element);

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Windows;
 using HelpBurnerApplication.UserControls;
 using System.Windows.Controls;
-using HelpBurnerApplication.Model;
+using HelpBurnerApplication.Models;
 using HelpBurnerApplication.UserControls.Annotations;
 
 namespace HelpBurnerApplication

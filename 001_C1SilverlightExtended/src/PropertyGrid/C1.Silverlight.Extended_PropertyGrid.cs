@@ -88,8 +88,6 @@ namespace C1.Silverlight.Extended.PropertyGrid
 			ed.PropertyAttributes = _parent.PropertyAttributes;
 			ed.MethodAttributes = _parent.MethodAttributes;
 
-			ed.ValueChanged += new EventHandler(innerEditor_ValueChanged);
-
 			// Source is this editor, so the inner control follows later changes to these
 			// properties.
 			ed.SetBinding(CollectionEditorControl.EditorStyleProperty, new Binding("EditorStyle") { Source = this });
@@ -135,6 +133,8 @@ namespace C1.Silverlight.Extended.PropertyGrid
 		public virtual void Attach(PropertyAttribute property)
 		{
 			_selectedProperty = property;
+			// Subscribed here, not once in the constructor, so a Detach and Attach pair (a reset) keeps notifying.
+			((CollectionEditorControl)Editor).ValueChanged += new EventHandler(innerEditor_ValueChanged);
 
 			BindingHelper.BindEditor((CollectionEditorControl)Editor, CollectionEditorControl.ItemsSourceProperty, property, null);
 
@@ -152,9 +152,9 @@ namespace C1.Silverlight.Extended.PropertyGrid
 		public virtual void Detach(PropertyAttribute property)
 		{
 			// free support for notification
-			var editor = Editor as CollectionEditor;
+			var editor = Editor as CollectionEditorControl;
 			if(editor != null)
-				editor.ValueChanged -= new PropertyChangedEventHandler(innerEditor_ValueChanged);
+				editor.ValueChanged -= new EventHandler(innerEditor_ValueChanged);
 		}
 
 		#endregion

@@ -53,6 +53,8 @@ namespace C1.Silverlight.Extended.PropertyGrid
         private void LoadValues()
         {
             DisplayMemberPath = "ThemeName";
+            // Attach runs again after a reset, so the list is refilled rather than appended to.
+            this.Items.Clear();
             foreach (Office2007ColorTheme theme in Extensions.GetEnumValues<Office2007ColorTheme>(typeof(Office2007ColorTheme)))
             {
                 ColorPalette scheme = ColorPalette.GetColorPalette(theme);

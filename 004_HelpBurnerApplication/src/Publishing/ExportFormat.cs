@@ -1,6 +1,6 @@
 using System.Security.Cryptography;
 using System.Windows;
-using HelpBurnerApplication.Helpers;
+using HelpBurnerApplication.Publishing.Helpers;
 
 namespace HelpBurnerApplication.Publishing
 {

@@ -163,7 +163,7 @@ namespace HelpBurnerApplication.Publishing
                 // In topic mode the folder is named after the single topic; otherwise it is named
                 // after the project.
                 var title = (settings._WhatToPublishIndex != ExportType.ExportTopic) ? projectmodel.Name : projectmodel.Topics[0].Title;
-                exportFolder = Path.Combine(exportFolder, title.MakeWebSafe() + "\\");
+                exportFolder = Path.Combine(exportFolder, title.MakeWebSafe());
                 // CreateDirectory does not fail when the folder exists, so exports with the same
                 // title write into the same folder.
                 var location = Directory.CreateDirectory(exportFolder);

@@ -466,9 +466,12 @@ namespace HelpBurnerApplication.Publishing
                         }
                     }
                 }
-                // attempt to start image if any in the queue
-                uploader.Start();
             }
+
+            // wait for the images only once all of them are queued: started inside the loop, the
+            // wait ended before the later images were counted. With none, BLOG below calls back.
+            if (uploader.TotalImages > 0)
+                uploader.Start();
 
             // BLOG - only notify for images - may be none - so call back now
             if (IsBlog && uploader.TotalImages == 0 && success != null)

@@ -74,7 +74,7 @@ namespace HelpBurnerApplication.Publishing
         private string _fileToBuffer(string Filename)
         {
             string roaming = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-            string path = System.IO.Path.Combine(roaming, "HelpBurner\\Templates\\Html\\");
+            string path = System.IO.Path.Combine(roaming, "HelpBurner", "Templates", "HTML");
             string file = System.IO.Path.Combine(path, Filename);
 
             if (!File.Exists(file))

@@ -13,6 +13,7 @@ namespace HelpBurnerApplication.UserControls
     {
         public AccountsControl() {
         InitializeComponent();
+        DataContext = new AccountsViewModel();
         Loaded += (s, e) => { 
         };
       }

@@ -14,7 +14,6 @@ using System.Windows.Documents;
 using Liquid.RichText;
 using System.Threading;
 using System.Windows.Threading;
-using Parser;
 using C1.Silverlight.RichTextBox.Documents;
 using C1.Silverlight.RichTextBox;
 using C1.Silverlight.RichTextBox.Unsupported;

@@ -886,8 +886,8 @@ namespace HelpBurnerApplication.UserControls
 
                     String documents = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
                     
-                    ps.TemplatePath = System.IO.Path.Combine(documents, "Helpburner\\Templates\\HTML\\E-mail\\");
-                    ps.OutputFolder = System.IO.Path.Combine(documents, "Helpburner\\Clipboard\\");
+                    ps.TemplatePath = System.IO.Path.Combine(documents, "HelpBurner", "Templates", "HTML", "E-mail");
+                    ps.OutputFolder = System.IO.Path.Combine(documents, "HelpBurner", "Clipboard");
                     ps.OutputFile = "clipboard.html";
 
                     ExportManager em = new ExportManager();

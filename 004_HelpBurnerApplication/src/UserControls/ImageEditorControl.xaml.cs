@@ -9,7 +9,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.IO;
-using HelpBurnerApplication.Classes;
 using System.Xml.Linq;
 using System.Windows.Graphics;
 using System.Runtime.InteropServices.Automation;

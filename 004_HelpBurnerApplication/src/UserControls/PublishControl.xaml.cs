@@ -14,6 +14,7 @@ namespace HelpBurnerApplication.UserControls
       public PublishControl()
       {
           InitializeComponent();
+          DataContext = new ViewModel.PublishViewModel();
 
           this.Loaded += (s, e) =>
           {

@@ -5,6 +5,8 @@ using System.Windows.Media;
 using System.Windows.Resources;
 using System.Windows.Media.Animation;
 using Liquid;
+using C1.Silverlight.RichTextBox;
+using C1.Silverlight.RichTextBox.Documents;
 
 namespace HelpBurnerApplication.UserControls
 {
@@ -14,7 +16,7 @@ namespace HelpBurnerApplication.UserControls
         //########################################################################
         private SolidColorBrush _buttonFillStyleNotApplied;
         private SolidColorBrush _buttonFillStyleApplied;
-        private Liquid.RichTextBox _targetRichEdit;
+        private C1RichTextBox _targetRichEdit;
 
         // Constructor
         //########################################################################
@@ -34,7 +36,7 @@ namespace HelpBurnerApplication.UserControls
 
         // TargetRichEdit Property
         //########################################################################
-        public Liquid.RichTextBox TargetRichEdit
+        public C1RichTextBox TargetRichEdit
         {
             get { return _targetRichEdit; }
             set
@@ -43,7 +45,7 @@ namespace HelpBurnerApplication.UserControls
                 {
                     _targetRichEdit = value;
                     if (_targetRichEdit != null)
-                        _targetRichEdit.SelectionChanged += new RichTextBoxEventHandler(TargetRichEdit_SelectionChanged);
+                        _targetRichEdit.SelectionChanged += new EventHandler(TargetRichEdit_SelectionChanged);
                 }
                 // This runs even when the value is unchanged, so assigning null at load still dims
                 // the toolbar to 30% opacity. Buttons stay clickable while dimmed, and each click
@@ -54,7 +56,7 @@ namespace HelpBurnerApplication.UserControls
 
         // TargetRichEdit_SelectionChanged
         //########################################################################
-        public void TargetRichEdit_SelectionChanged(object sender, RichTextBoxEventArgs e)
+        public void TargetRichEdit_SelectionChanged(object sender, EventArgs e)
         {
             if (_targetRichEdit == null)
                 return;
@@ -68,28 +70,20 @@ namespace HelpBurnerApplication.UserControls
             RightAlignButton.Background = _buttonFillStyleNotApplied;
             ListBulletButton.Background = _buttonFillStyleNotApplied;
             ListNumberButton.Background = _buttonFillStyleNotApplied;
-            // With no SelectionStyle, bold, italic and underline all stay unhighlighted.
-            if (_targetRichEdit.SelectionStyle != null && _targetRichEdit.SelectionStyle.Weight == FontWeights.Bold)
+            // A selection of mixed formats leaves bold, italic and underline unhighlighted.
+            if (_targetRichEdit.Selection.FontWeight == FontWeights.Bold)
                 BoldButton.Background = _buttonFillStyleApplied;
-            if (_targetRichEdit.SelectionStyle != null && _targetRichEdit.SelectionStyle.Style == FontStyles.Italic)
+            if (_targetRichEdit.Selection.FontStyle == FontStyles.Italic)
                 ItalicButton.Background = _buttonFillStyleApplied;
-            if (_targetRichEdit.SelectionStyle != null && _targetRichEdit.SelectionStyle.Decorations == TextDecorations.Underline)
+            if (_targetRichEdit.Selection.TextDecorations == C1TextDecorations.Underline)
                 UnderlineButton.Background = _buttonFillStyleApplied;
             // At most one alignment button is lit, and any other alignment leaves all three clear.
-            if (_targetRichEdit.SelectionAlignment == HorizontalAlignment.Left)
+            if (_targetRichEdit.Selection.TextAlignment == C1TextAlignment.Left)
                 LeftAlignButton.Background = _buttonFillStyleApplied;
-            else if (_targetRichEdit.SelectionAlignment == HorizontalAlignment.Center)
+            else if (_targetRichEdit.Selection.TextAlignment == C1TextAlignment.Center)
                 CenterAlignButton.Background = _buttonFillStyleApplied;
-            else if (_targetRichEdit.SelectionAlignment == HorizontalAlignment.Right)
+            else if (_targetRichEdit.Selection.TextAlignment == C1TextAlignment.Right)
                 RightAlignButton.Background = _buttonFillStyleApplied;
-            // Any other list type leaves both list buttons clear.
-            if (_targetRichEdit.SelectionListType != null)
-            {
-                if (_targetRichEdit.SelectionListType.Type == BulletType.Bullet)
-                    ListBulletButton.Background = _buttonFillStyleApplied;
-                else if (_targetRichEdit.SelectionListType.Type == BulletType.Number)
-                    ListNumberButton.Background = _buttonFillStyleApplied;
-            }
         }
 
         // ExecuteFormatting
@@ -97,9 +91,23 @@ namespace HelpBurnerApplication.UserControls
         void ExecuteFormatting(Formatting format, object param)
         {
             // There is no null check here, so callers must confirm an editor is attached.
-            // ReturnFocus hands focus back to the editor after the toolbar button took it.
-            _targetRichEdit.ApplyFormatting(format, param);
-            _targetRichEdit.ReturnFocus();
+            // Focus goes back to the editor after the toolbar button took it. Lists and indents
+            // are not applied to the C1RichTextBox.
+            var selection = _targetRichEdit.Selection;
+            switch (format)
+            {
+                case Formatting.Bold: selection.FontWeight = FontWeights.Bold; break;
+                case Formatting.BoldOff: selection.FontWeight = FontWeights.Normal; break;
+                case Formatting.Italic: selection.FontStyle = FontStyles.Italic; break;
+                case Formatting.ItalicOff: selection.FontStyle = FontStyles.Normal; break;
+                case Formatting.Underline: selection.TextDecorations = C1TextDecorations.Underline; break;
+                case Formatting.UnderlineOff: selection.TextDecorations = null; break;
+                case Formatting.AlignLeft: selection.TextAlignment = C1TextAlignment.Left; break;
+                case Formatting.AlignCenter: selection.TextAlignment = C1TextAlignment.Center; break;
+                case Formatting.AlignRight: selection.TextAlignment = C1TextAlignment.Right; break;
+            }
+            _targetRichEdit.Focus();
+            TargetRichEdit_SelectionChanged(_targetRichEdit, EventArgs.Empty);
         }
 
         // Event Handlers

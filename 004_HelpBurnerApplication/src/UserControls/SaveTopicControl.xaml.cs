@@ -11,6 +11,7 @@ namespace HelpBurnerApplication.UserControls
         public SaveTopicControl()
         {
             InitializeComponent();
+            DataContext = new ViewModel.SaveTopicViewModel();
         }
 
         /// <summary>

@@ -14,6 +14,7 @@ namespace HelpBurnerApplication.UserControls
         public SettingsUserControl()
         {
             InitializeComponent();
+            DataContext = new ViewModel.SettingsViewModel();
 
             this.Loaded += new RoutedEventHandler(SettingsUserControl_Loaded);
         }

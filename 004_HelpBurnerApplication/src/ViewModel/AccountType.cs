@@ -1,9 +1,9 @@
 using System.Windows.Controls;
-using HelpBurnerApplication.Helpers;
+using HelpBurnerApplication.Publishing.Helpers;
 using System.Windows;
 using HelpBurnerApplication.Publishing.Wordpress;
 using HelpBurnerApplication.Publishing;
-using HelpBurnerApplication.Model;
+using HelpBurnerApplication.Models;
 
 namespace HelpBurnerApplication.ViewModel
 {

@@ -141,7 +141,7 @@ namespace HelpBurnerApplication.ViewModel {
                 var standardTemplates = Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
                 // HTML templates are subfolders of Documents\HelpBurner\Templates\HTML, one folder
                 // per template.
-                var root = Path.Combine(standardTemplates, "HelpBurner\\Templates\\HTML");
+                var root = Path.Combine(standardTemplates, "HelpBurner", "Templates", "HTML");
                 var filteredFolders = Directory.EnumerateDirectories(root, "*").Where(folder => {
                     // EnumerateDirectories yields full paths, so Combine returns folder unchanged.
                     var path = Path.Combine(root, folder);
@@ -153,13 +153,13 @@ namespace HelpBurnerApplication.ViewModel {
                 
                 // The title is the folder name, so a folder ending in \HTML\Blue is listed as
                 // "Blue".
-                filteredFolders.ForEach(t => _Templates.Add(new Template { Path = t, Title = Path.GetFileName(t) }));
+                filteredFolders.ForEach(t => _Templates.Add(new Template { Path = t, Name = Path.GetFileName(t) }));
 
                 //select first
                 if (_Templates.Count > 0) TemplatesIndex = 0;
             } else if (FormatIndex == 0) {
                 // PDF has a single built-in template, so TemplatePath becomes null.
-                _Templates.Add(new Template { Path = null, Title = "Standard PDF" } );
+                _Templates.Add(new Template { Path = null, Name = "Standard PDF" } );
                 TemplatesIndex = 0;
             }
 

@@ -13,7 +13,6 @@ using System.Windows.Browser;
 using System.Windows.Documents;
 using C1.Silverlight.RichTextBox;
 
-using HelpBurnerLib;
 using Liquid;
 
 

@@ -86,16 +86,19 @@ namespace System.Windows.Controls
         public bool ApplyTemplate()
         {
             if (_templateApplied) return false;
-            _templateApplied = true;
             if (Style == null && DefaultStyleKey != null && !HasLocalValue(TemplateProperty))
             {
                 var style = Markup.XamlLoader.GetDefaultStyle(DefaultStyleKey);
                 if (style != null) style.ApplyTo(this);
             }
+            _templateApplied = true; // after the default style, whose Template setter must not apply a template of its own
             var template = Template;
             if (template == null)
             {
                 OnNoTemplate();
+                // A built-in control always has a template in Silverlight; the stand-in draws none but still tells a
+                // control styled as one (DefaultStyleKey = typeof(TextBox)).
+                if (DefaultStyleKey is Type && ((Type)DefaultStyleKey).Assembly == typeof(Control).Assembly) OnApplyTemplate();
                 return false;
             }
             var root = template.Build(this);

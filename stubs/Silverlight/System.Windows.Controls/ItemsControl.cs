@@ -51,11 +51,12 @@ namespace System.Windows.Controls
         internal ItemsPresenter Presenter;
         Panel _panel;
         INotifyCollectionChanged _observed;
+        bool _syncingItems, _templateDone;
         ItemContainerGenerator _generator;
 
         public ItemsControl()
         {
-            _items.CollectionChanged += (s, e) => { if (ItemsSource == null) ItemsChanged(e); };
+            _items.CollectionChanged += (s, e) => { if (ItemsSource == null && !_syncingItems) ItemsChanged(e); };
         }
 
         public ItemCollection Items { get { return _items; } }
@@ -87,10 +88,23 @@ namespace System.Windows.Controls
             if (c._observed != null) c._observed.CollectionChanged -= c.OnSourceCollectionChanged;
             c._observed = e.NewValue as INotifyCollectionChanged;
             if (c._observed != null) c._observed.CollectionChanged += c.OnSourceCollectionChanged;
+            c.SyncItems();
             c.ItemsChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
-        void OnSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) { ItemsChanged(e); }
+        void OnSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) { SyncItems(); ItemsChanged(e); }
+
+        // Items shows the ItemsSource's items, as in Silverlight.
+        void SyncItems()
+        {
+            _syncingItems = true;
+            try
+            {
+                _items.Clear();
+                if (ItemsSource != null) foreach (var item in ItemsSource) _items.Add(item);
+            }
+            finally { _syncingItems = false; }
+        }
 
         static void OnRegenerate(DependencyObject d, DependencyPropertyChangedEventArgs e) { ((ItemsControl)d).Regenerate(); }
         static void OnPanelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) { var c = (ItemsControl)d; c.ClearPanel(); c.Regenerate(); }
@@ -113,21 +127,17 @@ namespace System.Windows.Controls
             if (cc != null)
             {
                 if (ItemTemplate != null && cc.ContentTemplate == null) cc.ContentTemplate = ItemTemplate;
-                cc.Content = DisplayMemberPath != null ? Member(item) : item;
+                if (DisplayMemberPath != null) cc.SetBinding(ContentControl.ContentProperty, new Data.Binding(DisplayMemberPath) { Source = item });
+                else cc.Content = item;
                 cc.DataContext = item;
             }
             else if (cp != null)
             {
                 if (ItemTemplate != null) cp.ContentTemplate = ItemTemplate;
-                cp.Content = DisplayMemberPath != null ? Member(item) : item;
+                if (DisplayMemberPath != null) cp.SetBinding(ContentPresenter.ContentProperty, new Data.Binding(DisplayMemberPath) { Source = item });
+                else cp.Content = item;
                 cp.DataContext = item;
             }
-        }
-
-        object Member(object item)
-        {
-            var p = item == null ? null : item.GetType().GetProperty(DisplayMemberPath);
-            return p == null ? item : p.GetValue(item, null);
         }
 
         protected virtual void ClearContainerForItemOverride(DependencyObject element, object item) { }
@@ -164,10 +174,11 @@ namespace System.Windows.Controls
             }
         }
 
-        internal override void OnNoTemplate() { Regenerate(); }
+        internal override void OnNoTemplate() { _templateDone = true; Regenerate(); }
 
         internal override void OnTemplateApplied()
         {
+            _templateDone = true;
             if (_panel != null && _panel.VisualParent == this) RemoveVisualChild(_panel);
             var p = _panel;
             _panel = null;
@@ -178,6 +189,8 @@ namespace System.Windows.Controls
         // Rebuilds every container from the current items.
         internal void Regenerate()
         {
+            // As in Silverlight, containers are made in the items panel once the template is applied.
+            if (!_templateDone) return;
             var items = ItemsList;
             var host = ItemsHost;
             for (int i = 0; i < Containers.Count; i++)

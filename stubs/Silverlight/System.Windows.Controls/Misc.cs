@@ -76,6 +76,7 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty ChildProperty = DependencyProperty.Register("Child", typeof(UIElement), typeof(Viewbox), new PropertyMetadata(null, OnChildChanged));
         public UIElement Child { get { return (UIElement)GetValue(ChildProperty); } set { SetValue(ChildProperty, value); } }
         public Stretch Stretch { get; set; }
+        public StretchDirection StretchDirection { get; set; }
         static void OnChildChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var v = (Viewbox)d;

@@ -60,6 +60,7 @@ namespace System.Windows.Data
         public bool ValidatesOnDataErrors { get; set; }
         public bool ValidatesOnNotifyDataErrors { get; set; }
         public bool NotifyOnValidationError { get; set; }
+        public bool BindsDirectlyToSource { get; set; }
     }
 
     public class BindingExpressionBase : Expression

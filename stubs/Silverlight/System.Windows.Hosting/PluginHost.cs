@@ -34,6 +34,8 @@ namespace System.Windows.Hosting
             UIElement.Captured = null;
             IO.IsolatedStorage.IsolatedStorageSettings.Reset();
             Application.Current = null;
+            // the user's documents folder exists on a desktop
+            Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create);
             var host = new PluginHost { Errors = new List<Exception>() };
             Dispatcher.ExceptionHandler = host.Handle;
             Dispatcher.Idle = host.Layout;

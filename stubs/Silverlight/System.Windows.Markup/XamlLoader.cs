@@ -39,6 +39,7 @@ namespace System.Windows.Markup
             internal List<object> Outer = new List<object>();
             internal readonly List<object> Stack = new List<object>();
             internal readonly List<DependencyObject> Bound = new List<DependencyObject>();
+            internal readonly List<KeyValuePair<Media.Animation.Timeline, XAttribute>> Targets = new List<KeyValuePair<Media.Animation.Timeline, XAttribute>>(); // Storyboard.TargetName, set once every name is known
         }
 
         // A property, attached property or event as XAML names it.
@@ -60,7 +61,7 @@ namespace System.Windows.Markup
             var doc = Document(resourceLocator, out asm, out path);
             var ctx = new Context { File = path, Assembly = asm, Component = component };
             var fe = component as FrameworkElement;
-            if (fe != null) ctx.Names = fe.OwnNameScope ?? (fe.OwnNameScope = new NameScope());
+            if (fe != null) fe.OwnNameScope = ctx.Names;
             var old = _templatedParent;
             _templatedParent = null;
             try
@@ -147,6 +148,12 @@ namespace System.Windows.Markup
         // Bindings made before every name was registered (ElementName) look again once the load is done.
         static void Finish(Context ctx)
         {
+            foreach (var t in ctx.Targets)
+            {
+                object target;
+                if (!ctx.Names.TryGetValue(t.Value.Value, out target)) throw Error(ctx, t.Value, "Storyboard.TargetName: no element named '" + t.Value.Value + "'");
+                Media.Animation.Storyboard.SetTarget(t.Key, (DependencyObject)target);
+            }
             foreach (var d in ctx.Bound) d.RefreshExpressions();
         }
 
@@ -201,6 +208,7 @@ namespace System.Windows.Markup
                         setter.Property = SetterProperty(ctx, e, a.Value);
                         continue;
                     }
+                    if (a.Name.LocalName == "Storyboard.TargetName" && obj is Media.Animation.Timeline) { ctx.Targets.Add(new KeyValuePair<Media.Animation.Timeline, XAttribute>((Media.Animation.Timeline)obj, a)); continue; }
                     var m = FindMember(ctx, a, obj, e, a.Name);
                     if (m.Event != null) { Join(ctx, a, obj, m.Event, a.Value); continue; }
                     var value = Value(ctx, e, a, a.Value, m);
@@ -215,10 +223,19 @@ namespace System.Windows.Markup
                     if (c != null && c.Name.LocalName.Contains(".")) { PropertyElement(ctx, obj, e, c); continue; }
                     if (c != null) { AddContent(ctx, c, obj, c, Build(ctx, c)); continue; }
                     var t = node as XText;
-                    if (t != null && !string.IsNullOrWhiteSpace(t.Value)) AddContent(ctx, t, obj, null, string.Join(" ", t.Value.Split(new[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)));
+                    if (t != null && !string.IsNullOrWhiteSpace(t.Value)) AddContent(ctx, t, obj, null, Text(t));
                 }
             }
             finally { ctx.Stack.RemoveAt(ctx.Stack.Count - 1); }
+        }
+
+        // Text content: whitespace runs become one space, dropped at the start and end of the element's content.
+        static string Text(XText t)
+        {
+            var s = System.Text.RegularExpressions.Regex.Replace(t.Value, @"\s+", " ");
+            if (t.PreviousNode == null) s = s.TrimStart();
+            if (t.NextNode == null) s = s.TrimEnd();
+            return s;
         }
 
         // Content: into a dictionary (by key), a list, or the type's content property.
@@ -261,26 +278,26 @@ namespace System.Windows.Markup
         {
             if (XamlNamespaces.IsIgnoredPropertyElement(p.Name.LocalName)) return;
             var m = FindMember(ctx, p, obj, e, p.Name);
-            var items = new List<KeyValuePair<XElement, object>>();
-            foreach (var node in p.Nodes())
+            var nodes = p.Nodes().Where(n => n is XElement || n is XText && !string.IsNullOrWhiteSpace(((XText)n).Value)).ToList();
+            object current = null;
+            foreach (var node in nodes)
             {
                 var c = node as XElement;
-                if (c != null) items.Add(new KeyValuePair<XElement, object>(c, Build(ctx, c)));
-                else if (node is XText && !string.IsNullOrWhiteSpace(((XText)node).Value)) items.Add(new KeyValuePair<XElement, object>(null, ((XText)node).Value.Trim()));
+                var value = c != null ? Build(ctx, c) : ((XText)node).Value.Trim();
+                if (nodes.Count == 1 && m.CanSet && (value == null || value is string || m.Type.IsInstanceOfType(value)))
+                {
+                    Assign(ctx, p, obj, m, value);
+                    return;
+                }
+                if (current == null) current = Get(obj, m);
+                if (current == null && m.CanSet && (typeof(IList).IsAssignableFrom(m.Type) || typeof(IDictionary).IsAssignableFrom(m.Type)) && m.Type.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    current = Activator.CreateInstance(m.Type);
+                    Assign(ctx, p, obj, m, current);
+                }
+                if (!(current is IList || current is IDictionary)) throw Error(ctx, p, "'" + m.Name + "' takes one value");
+                AddItem(ctx, node, current, c, value); // at once: later resources may refer to earlier ones
             }
-            if (items.Count == 1 && m.CanSet && (items[0].Value == null || items[0].Value is string || m.Type.IsInstanceOfType(items[0].Value)))
-            {
-                Assign(ctx, p, obj, m, items[0].Value);
-                return;
-            }
-            var current = Get(obj, m);
-            if (current == null && m.CanSet && (typeof(IList).IsAssignableFrom(m.Type) || typeof(IDictionary).IsAssignableFrom(m.Type)) && m.Type.GetConstructor(Type.EmptyTypes) != null)
-            {
-                current = Activator.CreateInstance(m.Type);
-                Assign(ctx, p, obj, m, current);
-            }
-            if (!(current is IList || current is IDictionary)) throw Error(ctx, p, "'" + m.Name + "' takes one value");
-            foreach (var i in items) AddItem(ctx, (XObject)i.Key ?? p, current, i.Key, i.Value);
         }
 
         // A template keeps its content's XML; each Build parses it again into fresh elements with their own name scope.
@@ -375,7 +392,7 @@ namespace System.Windows.Markup
         {
             if (value == Skip) return;
             var binding = value as Binding;
-            if (binding != null && !m.Type.IsAssignableFrom(typeof(Binding))) value = new BindingExpression(binding);
+            if (binding != null && !typeof(Binding).IsAssignableFrom(m.Type)) value = new BindingExpression(binding);
             var d = obj as DependencyObject;
             if (value is Expression)
             {

@@ -1,4 +1,4 @@
-// Stand-in for Silverlight 5's DoubleAnimation: only its end value matters (To, else From or the current value plus By).
+// Stand-in for Silverlight 5's DoubleAnimation: only its start (From) and end value matter (To, else the start plus By).
 namespace System.Windows.Media.Animation
 {
     public sealed class DoubleAnimation : Timeline
@@ -6,6 +6,8 @@ namespace System.Windows.Media.Animation
         public double? From { get; set; }
         public double? To { get; set; }
         public double? By { get; set; }
+
+        internal override object StartValue(object current) { return From ?? current; }
 
         internal override object EndValue(object current)
         {

@@ -1,4 +1,4 @@
-// Stand-in for Silverlight 5's Storyboard: Begin puts each animation's end value on its target at once and raises
+// Stand-in for Silverlight 5's Storyboard: Begin puts each animation's start and then end value on its target at once and raises
 // Completed through the dispatcher; Stop drops a Completed not yet raised.
 namespace System.Windows.Media.Animation
 {
@@ -26,7 +26,9 @@ namespace System.Windows.Media.Animation
                 var path = GetTargetProperty(child) ?? GetTargetProperty(this);
                 if (target == null || path == null) continue;
                 var dp = path.DependencyProperty ?? Markup.XamlLoader.ResolveProperty(target.GetType(), path.Path.Trim('(', ')'));
-                if (dp != null) target.SetValue(dp, child.EndValue(target.GetValue(dp)));
+                if (dp == null) continue;
+                target.SetValue(dp, child.StartValue(target.GetValue(dp)));
+                target.SetValue(dp, child.EndValue(target.GetValue(dp)));
             }
             Dispatcher.BeginInvoke(() =>
             {

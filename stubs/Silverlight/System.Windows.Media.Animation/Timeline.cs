@@ -6,9 +6,11 @@ namespace System.Windows.Media.Animation
     public abstract class Timeline : DependencyObject
     {
         public Duration Duration { get; set; }
+        public TimeSpan? BeginTime { get; set; }
         public event EventHandler Completed;
 
-        // The value the timeline leaves on its target, given the target's current value.
+        // The values the timeline starts from and leaves on its target, given the target's current value.
+        internal virtual object StartValue(object current) { return current; }
         internal virtual object EndValue(object current) { return current; }
 
         internal void RaiseCompleted() { if (Completed != null) Completed(this, EventArgs.Empty); }

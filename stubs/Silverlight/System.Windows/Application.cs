@@ -146,12 +146,13 @@ namespace System.Windows
         internal static void LayoutRoot(UIElement root)
         {
             var size = Current != null && Current.MainWindow != null ? new Size(Current.MainWindow.Width, Current.MainWindow.Height) : new Size(1024, 768);
+            bool changed = !root.IsLayoutValid; // LayoutUpdated follows only a pass that had something to lay out
             root.Measure(size);
             root.Arrange(new Rect(0, 0, size.Width, size.Height));
             foreach (var p in Controls.Primitives.Popup.Open.ToArray())
                 if (p.Child != null && !p.IsLive) { p.Child.Measure(size); p.Child.Arrange(new Rect(p.HorizontalOffset, p.VerticalOffset, p.Child.DesiredSize.Width, p.Child.DesiredSize.Height)); }
             var fe = root as FrameworkElement;
-            if (fe != null) fe.RaiseLayoutUpdated();
+            if (fe != null && changed) fe.RaiseLayoutUpdated();
         }
     }
 

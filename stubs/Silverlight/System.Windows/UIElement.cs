@@ -107,6 +107,8 @@ namespace System.Windows
         public Size DesiredSize { get; internal set; }
         public Size RenderSize { get; internal set; }
 
+        internal bool IsLayoutValid { get { return _measureValid && _arrangeValid; } }
+
         public void InvalidateMeasure()
         {
             _measureValid = false;

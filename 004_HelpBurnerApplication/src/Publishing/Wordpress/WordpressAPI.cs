@@ -275,13 +275,14 @@ namespace HelpBurnerApplication.Publishing.Wordpress
                 if (f == null)
                 {
                     ImageInfo = (MediaObjectInfo)response.TryCast(typeof(MediaObjectInfo));
+                    // This upload's url is taken now: the shared ImageInfo may hold another
+                    // upload's result by the time the dispatcher runs the callback.
+                    string url = ImageInfo.url;
                     if (success != null)
                     {
-                        // The callback reads ImageInfo when the dispatcher runs it, so it reports
-                        // whatever the field holds at that moment.
                         Deployment.Current.Dispatcher.BeginInvoke(() =>
                         {
-                            success(ImageInfo.url, imageNumber);
+                            success(url, imageNumber);
                         });
                     }
                 }

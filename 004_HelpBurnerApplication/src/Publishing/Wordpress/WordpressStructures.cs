@@ -20,15 +20,6 @@ namespace HelpBurnerApplication.Publishing.Wordpress
         public string mt_keywords;
     }
 
-    public struct CategoryInfo
-    {
-        public string description;
-        public string htmlUrl;
-        public string rssUrl;
-        public string title;
-        public string categoryid;
-    }
-
     public struct Category
     {
         public string name;

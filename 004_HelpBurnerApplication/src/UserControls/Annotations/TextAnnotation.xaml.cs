@@ -3,7 +3,6 @@ using System.Xml.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using HelpBurnerApplication.Classes.Annotations;
 
 namespace HelpBurnerApplication.UserControls.Annotations
 {
