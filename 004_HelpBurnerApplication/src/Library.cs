@@ -768,7 +768,7 @@ namespace HelpBurnerApplication
                 OpenDate = (topic.Attribute("OpenDate") != null ? DateTime.Parse(topic.Attribute("OpenDate").Value).ToString("d MMM yyyy") : "not opened"),
                 Title = topic.Attribute("Name").Value,
                 Tags = tags,
-                Categories = "Robin",
+                Categories = (GetTopicCategory(topic) != null ? (string)GetTopicCategory(topic).Attribute("Name") : ""),
                 ID = topic.Attribute("ID").Value,
                 XElem = topic
             };

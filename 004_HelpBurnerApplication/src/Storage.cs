@@ -300,8 +300,29 @@ namespace HelpBurnerApplication
             {
                 return null;
             }
-
-            return null;
+            foreach (String sFile in Directory.GetFiles(sSource))
+            {
+                CopyFileFrom(sFile, Path.Combine(sNewTopicFolder, Path.GetFileName(sFile)));
+            }
+            // the copy's topic.xml names its own folder and images
+            try
+            {
+                String sTopicFile = Path.Combine(sNewTopicFolder, "topic.xml");
+                XDocument xTopic = XDocument.Load(sTopicFile);
+                foreach (XElement p in xTopic.Descendants("Post"))
+                {
+                    p.SetElementValue("ID", sNewTopicName);
+                }
+                foreach (XElement e in xTopic.Descendants("ImagePath").Concat(xTopic.Descendants("ExportImagePath")))
+                {
+                    e.Value = e.Value.Replace(sSource, sNewTopicFolder);
+                }
+                xTopic.Save(sTopicFile);
+            }
+            catch
+            {
+            }
+            return sNewTopicName;
         }
         public static String GetHelpBurnerFolder()
         {

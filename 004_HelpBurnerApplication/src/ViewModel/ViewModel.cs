@@ -99,7 +99,7 @@ namespace HelpBurnerApplication.ViewModel
         private void PerformSearch()
         {
             _Results.Clear();
-            List<XElement> allTopics = Library.GetAllTopics();
+            List<XElement> allTopics = Library.GetAllTopics() ?? new List<XElement>();
             var matchingTopics = from topic in allTopics select new { topic, tags = (from tag in topic.Descendants("Tag") where tag.Value != null select tag.Value).ToArray() };
             // Matching is a case-insensitive substring test on the Name attribute or on all tags
             // joined by commas. With tags "web" and "api" the text "web,api" is tested, so a

@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Linq;
+using System.Windows;
+using System.Windows.Browser;
+using System.Windows.Controls;
+using System.Windows.Hosting;
+using System.Windows.Threading;
+using System.Xml.Linq;
+using Xunit;
+
+namespace HelpBurnerApplication.Tests
+{
+    // The library, search, licence, exit and help jobs of the program, driven through the host.
+    public class LibraryTests
+    {
+        static PluginHost Start()
+        {
+            return ProgramSession.Start("--out-of-browser", "--elevated");
+        }
+
+        static void Run(PluginHost host, params string[] lines)
+        {
+            foreach (var line in lines) host.Execute(line);
+        }
+
+        // A new project "Proj" with a category "Cat" holding a saved topic of the given title.
+        static PluginHost StartWithTopic(string title)
+        {
+            var host = Start();
+            Run(host, "text LibraryControl/NameBox Proj", "click LibraryControl/NewProjectButton",
+                "text LibraryControl/NameBox Cat", "click LibraryControl/NewCategoryButton",
+                "click EditTopic1Control/NewTopicButton", "text CreateTopicControl/TitleBox " + title, "click CreateTopicControl/CreateButton",
+                "click EditTopic1Control/SaveTopicButton", "select SaveControl/Project 0", "click SaveControl/SaveButton");
+            return host;
+        }
+
+        static bool Shown(PluginHost host, string path)
+        {
+            return host.Find(path).Visibility == Visibility.Visible;
+        }
+
+        [Fact]
+        public void TheLibraryMakesProjectsAndCategoriesRenamesAndCopiesAndDeletesTopics()
+        {
+            var host = StartWithTopic("Hello world");
+            Run(host, "click LibraryControl/TopicButtons/CopyButton",
+                "text LibraryControl/NameBox Renamed", "click LibraryControl/RenameCategoryButton",
+                "click LibraryControl/TopicButtons#0/DeleteButton");
+
+            var library = XDocument.Load(Path.Combine(ProgramSession.Documents, "library.xml"));
+            var topic = library.Descendants("Category").Single(c => (string)c.Attribute("Name") == "Renamed").Elements("Topic").Single();
+            Assert.Equal("2", (string)topic.Attribute("ID"));
+            Assert.Equal("2", XDocument.Load(Path.Combine(ProgramSession.Documents, "Topics", "2", "topic.xml")).Root.Element("ID").Value);
+
+            var libraryControl = (FrameworkElement)host.Find("LibraryControl");
+            host.Execute("click LibraryControl/ToggleButton");
+            Assert.Equal(50d, libraryControl.Width);
+            host.Execute("click LibraryControl/ToggleButton");
+            Assert.Equal(250d, libraryControl.Width);
+            Assert.Empty(host.Errors);
+        }
+
+        [Fact]
+        public void ARecentTopicNamesItsCategory()
+        {
+            var host = StartWithTopic("Hello world");
+            Run(host, "click LibraryControl/TopicName", "click LibraryControl/RecentButton");
+            var recent = (IEnumerable<TopicListData>)((ItemsControl)host.Find("RecentTopicList")).ItemsSource;
+            Assert.Equal("Cat", recent.Single().Categories);
+        }
+
+        [Fact]
+        public void SearchFindsATopicFromTwoLettersAndOpensIt()
+        {
+            var host = StartWithTopic("Hello world");
+            Run(host, "click EditTopic1Control/NewTopicButton", "text CreateTopicControl/TitleBox Other", "click CreateTopicControl/CreateButton",
+                "text Search/SearchBox w");
+            Assert.Contains("Popup #ResultsPopup [closed]", host.Execute("dump Search"));
+            host.Execute("text Search/SearchBox wor");
+            Assert.Contains("ListBoxItem \"Hello world\"", host.Execute("dump Search/ResultsList"));
+            Run(host, "answer message Cancel", "select Search/ResultsList 0");
+            Assert.Equal("Hello world", ((TextBox)host.Find("EditTopic1Control/TitleTextBox")).Text);
+        }
+
+        [Fact]
+        public void SearchingAnEmptyLibraryShowsNoError()
+        {
+            var host = Start();
+            host.Execute("text Search/SearchBox he");
+            Assert.DoesNotContain("ErrorWindow", host.Execute("dump"));
+        }
+
+        [Fact]
+        public void TheTrialRemindsEveryFiveMinutes()
+        {
+            var host = Start();
+            var timer = Dispatcher.Current.Timers.Single(t => t.Interval == TimeSpan.FromMinutes(5));
+            timer.Due = DateTime.UtcNow;
+            host.Execute("wait 0");
+            Assert.True(Shown(host, "TrialPopup"));
+            host.Execute("click DismissButton");
+            Assert.False(Shown(host, "TrialPopup"));
+            Assert.True(timer.IsEnabled);
+        }
+
+        [Fact]
+        public void AnExpiredTrialAsksForAKeyAndRefusesAWrongOne()
+        {
+            Start();
+            IsolatedStorageSettings.ApplicationSettings["trialdate"] = DateTime.Now.AddDays(-8);
+            IsolatedStorageSettings.ApplicationSettings.Save();
+            var host = ProgramSession.Restart("--out-of-browser", "--elevated");
+            Assert.True(Shown(host, "RegisterPopup"));
+            Assert.Contains("EVALUATION EXPIRED", host.Execute("dump RegisterPopupTitle"));
+
+            Run(host, "text RegisterName Someone", "text RegisterKey ABCD-EFGH-1234-5678-9ABC-DEF0", "click RegisterButton");
+            Assert.True(Shown(host, "RegisterPopup"));
+            Assert.Contains(MessageBox.Shown, m => m.StartsWith("Oops!"));
+            Assert.True(LicenseManager.IsTrial());
+        }
+
+        [Fact]
+        public void ClosingWithAnUnsavedTopicAsksFirst()
+        {
+            var host = Start();
+            Run(host, "click EditTopic1Control/NewTopicButton", "text CreateTopicControl/TitleBox Unsaved", "click CreateTopicControl/CreateButton",
+                "answer message Cancel", "quit");
+            Assert.False(host.HasQuit);
+            Assert.Contains("Exit HelpBurner without saving your current topic?", MessageBox.Shown);
+            host.Execute("quit");
+            Assert.True(host.HasQuit);
+        }
+
+        [Fact]
+        public void TheHelpMenuOpensItsPagesAndTheRegisterPopup()
+        {
+            var host = Start();
+            for (int i = 0; i < 5; i++)
+                Run(host, "click HelpButton", "select HelpPopupMenu " + i);
+            Assert.Equal(new[] { "http://www.product.example/help", "http://www.product.example/support.html", "http://getsatisfaction.com/exampleproduct",
+                "http://getsatisfaction.com/exampleproduct", "http://www.product.example/" },
+                HtmlPage.Window.Navigations.Select(n => n.Key.ToString()));
+
+            Run(host, "click HelpButton", "select HelpPopupMenu 5");
+            Assert.True(Shown(host, "RegisterPopup"));
+            Assert.Contains("REGISTER HELPBURNER", host.Execute("dump RegisterPopupTitle"));
+        }
+    }
+}
