@@ -260,6 +260,15 @@ namespace HelpBurnerApplication
             };
 
 
+            // The link picked in the link popup: a new address for the link being edited, or a
+            // new link on the selection of the editor whose toolbar opened the popup.
+            AddLinkControl.AddLink += (s, ee) =>
+            {
+                if (AddLinkControl.uri == null) { return; }
+                if (AddLinkControl.Hyperlink != null) { AddLinkControl.Hyperlink.NavigateUri = AddLinkControl.uri; }
+                else { addLinkTarget.Selection.MakeHyperlink(AddLinkControl.uri); }
+            };
+
             // Settings buttonness
             SettingsControl.Close += (s, ee) =>
             {
@@ -274,6 +283,20 @@ namespace HelpBurnerApplication
                 
             };
                 
+        }
+
+        private C1.Silverlight.RichTextBox.C1RichTextBox addLinkTarget;
+
+        /// <summary>
+        /// Opens the link popup for an editor; link is the one under its last click, or null.
+        /// </summary>
+        public void ShowAddLink(C1.Silverlight.RichTextBox.C1RichTextBox target, C1.Silverlight.RichTextBox.Documents.C1Hyperlink link)
+        {
+            addLinkTarget = target;
+            AddLinkControl.XProject = EditTopic1Control.XProject;
+            AddLinkControl.Hyperlink = link;
+            ModalOverlay.Visibility = Visibility.Visible;
+            AddLinkPopup.IsOpen = true;
         }
 
         /// <summary>

@@ -132,10 +132,9 @@ namespace HelpBurnerApplication.UserControls
                     String ID = (topic.Attribute("ID") != null) ? topic.Attribute("ID").Value : null;
                     if (ID != null)
                     {
-                        // Matching is by substring, so the last topic whose ID occurs anywhere in
-                        // the URI wins. The "+ 1" accounts for the placeholder inserted at index 0
-                        // below.
-                        if (hyperlink != null && hyperlink.NavigateUri != null && hyperlink.NavigateUri.ToString().Contains("topic:") && hyperlink.NavigateUri.ToString().Contains(ID)) i = Topics.Count + 1;
+                        // The link's URI must be "topic:" and the whole ID. The "+ 1" accounts
+                        // for the placeholder inserted at index 0 below.
+                        if (hyperlink != null && hyperlink.NavigateUri != null && hyperlink.NavigateUri.ToString() == "topic:" + ID) i = Topics.Count + 1;
                         Topics.Add(new RelatedTopicData()
                         {
                             Title = (topic.Attribute("Name") != null) ? topic.Attribute("Name").Value : "Unknown topic Name",

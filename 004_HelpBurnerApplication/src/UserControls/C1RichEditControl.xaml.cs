@@ -84,6 +84,8 @@ namespace HelpBurnerApplication.UserControls
 
             richTextBox.GotFocus += new RoutedEventHandler(richTextBox_GotFocus);
             richTextBox.LostFocus += new RoutedEventHandler(richTextBox_LostFocus);
+            // The toolbar's link button opens the page's link popup for this editor.
+            Toolbar.LinkButton.Click += (s, e) => ((MainPage)Application.Current.RootVisual).ShowAddLink(richTextBox, GetHyperlinkAtCursor());
 
             richTextBox.Document.LineHeight = 2;
         }
@@ -390,6 +392,8 @@ namespace HelpBurnerApplication.UserControls
                 this.PropEditior.IsOpen = true;
             }
 
+            // The watermark is text in the box, so it goes before the user types.
+            if (Text == WatermarkText) Text = "";
             this.LayoutBorder.BorderBrush = new SolidColorBrush().FromString("#FFDFDFDF");
         }
 
@@ -404,6 +408,7 @@ namespace HelpBurnerApplication.UserControls
 
             this.PropEditior.IsOpen = false;
             this.LayoutBorder.BorderBrush = new SolidColorBrush(Colors.White);
+            ApplyWatermark();
         }
 
         /// <summary>

@@ -210,7 +210,8 @@ namespace HelpBurnerApplication.UserControls
                     Name = "Sub-title " + (ElementPanel.Children.Count + 1).ToString(),
                     HorizontalAlignment = HorizontalAlignment.Left,
                     Margin = new Thickness(0, 8, 0, 0),
-                    Width = 630.0
+                    Width = 630.0,
+                    Tag = "Sub-title"
                 };
             }
             
@@ -387,7 +388,7 @@ namespace HelpBurnerApplication.UserControls
 
         /// <summary>
         /// UndoStack raises this when an element is pushed. The message names the element by its
-        /// Tag, which AddElement sets to "Richtext" or "Image".
+        /// Tag, which AddElement sets to "Sub-title", "Richtext" or "Image".
         /// </summary>
         void UndoStack_AddEvent(FrameworkElement f)
         {

@@ -315,6 +315,8 @@ namespace HelpBurnerApplication.UserControls {
                     this.stepCount++;
                     this.SetupAnnotation(step);
                     this.ActivatePropertyEditor(step);
+                    // Handled keeps the page's root from closing the property editor just opened.
+                    e.Handled = true;
                     break;
                 case ImageAnnotation.AnnotationText:
                     ParagraphAnnotation text = new ParagraphAnnotation();
@@ -325,6 +327,7 @@ namespace HelpBurnerApplication.UserControls {
                     text.textcolor = new SolidColorBrush(Colors.Black);
                     this.SetupAnnotation(text);
                     this.ActivatePropertyEditor(text);
+                    e.Handled = true;
                     break;
             }
         }

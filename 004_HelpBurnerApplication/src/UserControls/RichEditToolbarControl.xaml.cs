@@ -29,8 +29,9 @@ namespace HelpBurnerApplication.UserControls
             InitializeComponent();
             Loaded += (s, e) =>
                 {
-                    // This runs the setter so the toolbar starts dimmed.
-                    TargetRichEdit = null;
+                    // This runs the setter so the toolbar starts dimmed. Loaded comes again each
+                    // time the editor's popup opens, so the editor set by then is kept.
+                    TargetRichEdit = _targetRichEdit;
                 };
         }
 

@@ -86,6 +86,7 @@ namespace C1.Silverlight.RichTextBox
             else if ((e.Key == Key.Back || e.Key == Key.Delete) && _selLength > 0) Type("");
             else if (e.Key == Key.Back && _selStart > 0) { Select(_selStart - 1, 1); Type(""); }
             else if (e.Key == Key.Delete && _selStart < Text.Length) { Select(_selStart, 1); Type(""); }
+            else if (e.Key == Key.A && Keyboard.Modifiers == ModifierKeys.Control) Select(0, Text.Length);
             else return;
             e.Handled = true;
         }
@@ -191,7 +192,7 @@ namespace C1.Silverlight.RichTextBox
             return i < 0 ? (C1TextElement)line.Paragraph : line.Runs[i];
         }
 
-        static C1TextElementCollection<C1Inline> InlinesOf(C1TextElement e) { return e is C1Paragraph ? ((C1Paragraph)e).Inlines : ((C1Span)e).Inlines; }
+        internal static C1TextElementCollection<C1Inline> InlinesOf(C1TextElement e) { return e is C1Paragraph ? ((C1Paragraph)e).Inlines : ((C1Span)e).Inlines; }
         static C1TextElementCollection<C1Block> BlocksOf(C1TextElement e) { return e is C1Document ? ((C1Document)e).Blocks : ((C1ListItem)e).Blocks; }
 
         // Takes an element out of its parent, and a span, list item or list left empty by that out of theirs.

@@ -1,5 +1,6 @@
 // Stands in for C1.Silverlight.RichTextBox's C1TextRange, as the rich text box's Selection: the format of the text it covers
-// (null where the runs differ), and setting a format applies it to that text, splitting runs at the range's ends.
+// (null where the runs differ), and setting a format applies it to that text, splitting runs at the range's ends; it can
+// also be made a hyperlink.
 using System;
 using System.Linq;
 using System.Windows;
@@ -46,6 +47,18 @@ namespace C1.Silverlight.RichTextBox
                 return values.Count == 1 ? values[0] : (C1TextAlignment?)null;
             }
             set { if (value != null) foreach (var p in _owner.ParagraphsIn(_start, _length)) p.TextAlignment = value.Value; }
+        }
+
+        // Puts the range's runs that share the first one's parent into a new hyperlink, in their place.
+        public void MakeHyperlink(Uri uri)
+        {
+            var runs = _owner.SplitRuns(_start, _start + _length);
+            if (runs.Count == 0) return;
+            var parent = runs[0].Parent;
+            var inlines = C1RichTextBox.InlinesOf(parent);
+            var link = new C1Hyperlink { NavigateUri = uri };
+            inlines.Insert(inlines.IndexOf(runs[0]), link);
+            foreach (var r in runs.Where(r => r.Parent == parent)) { inlines.Remove(r); link.Inlines.Add(r); }
         }
 
         T Common<T>(Func<C1TextElement, T> get) where T : class
