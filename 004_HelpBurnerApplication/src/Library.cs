@@ -176,14 +176,16 @@ namespace HelpBurnerApplication
             }
 
             // BlogID and BlogPostID are written as empty strings when null, so every topic created
-            // here has both attributes.
+            // here has both attributes. A topic new to the library is created and modified now and
+            // gets no open or publish date.
+            String now = DateTime.Now.ToString();
             return new XElement("Topic", 
                 new XAttribute("Name", model.Title), 
                 new XAttribute("ID", model.ID), 
-                new XAttribute("CreatedDate", model.CreatedDate), 
-                new XAttribute("OpenDate", model.OpenDate),
-                new XAttribute("ModifiedDate", model.ModifiedDate),
-                new XAttribute("PublishDate", model.PublishDate),
+                new XAttribute("CreatedDate", model.CreatedDate == DateTime.MinValue ? now : model.CreatedDate.ToString()), 
+                model.OpenDate == DateTime.MinValue ? null : new XAttribute("OpenDate", model.OpenDate.ToString()),
+                new XAttribute("ModifiedDate", model.ModifiedDate == DateTime.MinValue ? now : model.ModifiedDate.ToString()),
+                model.PublishDate == DateTime.MinValue ? null : new XAttribute("PublishDate", model.PublishDate.ToString()),
                 new XAttribute("BlogID", (model.BlogID != null ? model.BlogID : "")),
                 new XAttribute("BlogPostID", (model.BlogPostID != null ? model.BlogPostID : "")),
                 tags, 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Reflection;
 using System.Windows.Hosting;
 
 namespace HelpBurnerApplication.Tests
@@ -24,6 +25,9 @@ namespace HelpBurnerApplication.Tests
         // Starts the program again on the same documents folder and stored settings.
         public static PluginHost Restart(params string[] args)
         {
+            // a new process would load the library and the accounts from the files again
+            typeof(Library).GetField("library", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Storage.LoadLibrary());
+            typeof(Accounts).GetField("accounts", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Storage.LoadAccounts());
             return PluginHost.Start(() => new App(), args);
         }
     }

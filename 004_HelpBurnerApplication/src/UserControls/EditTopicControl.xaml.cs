@@ -486,6 +486,7 @@ namespace HelpBurnerApplication.UserControls
 
                 UpdateDraftLabel();
                 LoadRelatedTopics();
+                LoadRelatedTopicList();
             }
         }
 
@@ -733,19 +734,17 @@ namespace HelpBurnerApplication.UserControls
             // add all items with check mark for related topics
             foreach (var e in lAll)
             {
-                // Contains compares XElement instances by reference, so a topic is checked only
-                // when GetRelatedTopics returns that same element object.
+                // A topic is checked when a RelatedTopic entry carries its ID.
                 items.Add(new RelatedTopicData()
                 {
                     Title = e.Attribute("Name") != null ? e.Attribute("Name").Value : "",
-                    Checked = lSelected != null && lSelected.Contains(e),
+                    Checked = lSelected != null && lSelected.Any(r => (string)r.Attribute("ID") == (string)e.Attribute("ID")),
                     XElem = e
                 });
             }
 
-            // The placeholder goes in at index 1, after the first project topic, and List.Insert
-            // at index 1 needs lAll to hold at least one element.
-            items.Insert(1, new RelatedTopicData()
+            // The placeholder goes first, before the project topics.
+            items.Insert(0, new RelatedTopicData()
                 {
                     Title = "Select a topic...",
                     Checked = false,
@@ -753,15 +752,14 @@ namespace HelpBurnerApplication.UserControls
                 });
 
             RelatedTopicsCombo.ItemsSource = items;
-            RelatedTopicsCombo.SelectedIndex = 1;
+            RelatedTopicsCombo.SelectedIndex = 0;
         }
 
         private void RelatedTopicsCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // Indices 0 and 1 are both ignored. Index 1 is the placeholder, and
-            // LoadRelatedTopicList resets the selection to it, which raises this handler without
-            // adding anything.
-            if (RelatedTopicsCombo.SelectedIndex <= 1)
+            // Index 0 is the placeholder, and LoadRelatedTopicList resets the selection to it,
+            // which raises this handler without adding anything.
+            if (RelatedTopicsCombo.SelectedIndex <= 0)
             {
                 return;
             }

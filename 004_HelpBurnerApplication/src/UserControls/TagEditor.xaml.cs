@@ -53,9 +53,10 @@ namespace HelpBurnerApplication.UserControls
         private void autoCompleteBox_KeyUp(object sender, KeyEventArgs e)
         {
             // Tab, Enter or platform key code 188 commits the typed text, then the box is emptied.
+            // On KeyUp a typed comma is already in the text, so it is trimmed off.
             if (e.Key == Key.Tab || e.Key == Key.Enter || e.PlatformKeyCode == 188)
             {
-                this.AddTag(autoCompleteBox.Text);
+                this.AddTag(autoCompleteBox.Text.TrimEnd(','));
                 autoCompleteBox.Text = "";
             }
         }

@@ -99,9 +99,10 @@ namespace HelpBurnerApplication.ViewModel
                     if (value >= 0)
                     {
                         XElement project = Projects[value].XElem;
-                        List<CategoryListData> cats = new List<CategoryListData>(Library.GetProjectsCategoriesData(project));
-                        if (cats != null)
+                        ObservableCollection<CategoryListData> data = Library.GetProjectsCategoriesData(project);
+                        if (data != null)
                         {
+                            List<CategoryListData> cats = new List<CategoryListData>(data);
                             cats.ForEach(x => _Categories.Add(x));
 
                             // This reselects the category given to Populate if it belongs to this
@@ -109,8 +110,8 @@ namespace HelpBurnerApplication.ViewModel
                             CategoryIndex = cats.FindIndex(x => x.XElem == _XCategory);
 
                             // Falls back to the first category when no category was given or it is
-                            // not in this project.
-                            if (_XCategory == null || CategoryIndex < 0)
+                            // not in this project; a project without categories keeps -1.
+                            if ((_XCategory == null || CategoryIndex < 0) && cats.Count > 0)
                                 CategoryIndex = 0;
                         }
                     }

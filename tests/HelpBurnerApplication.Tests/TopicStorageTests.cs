@@ -1,0 +1,224 @@
+using System;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Hosting;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Xml.Linq;
+using C1.Silverlight;
+using C1.Silverlight.RichTextBox;
+using HelpBurnerApplication.Controls;
+using HelpBurnerApplication.UserControls;
+using Xunit;
+
+namespace HelpBurnerApplication.Tests
+{
+    // The topic jobs of the editor: spell check, tags/related topics/draft, save and open.
+    public class TopicStorageTests
+    {
+        // the installed program with project "Guides" holding category "Setup"
+        static PluginHost StartWithCategory()
+        {
+            var host = ProgramSession.Start("--out-of-browser", "--elevated");
+            host.Execute("text NameBox Guides");
+            host.Execute("click NewProjectButton");
+            host.Execute("text NameBox Setup");
+            host.Execute("click NewCategoryButton");
+            return host;
+        }
+
+        static void NewTopic(PluginHost host, string title)
+        {
+            host.Execute("click NewTopicButton");
+            host.Execute("text TitleBox " + title);
+            host.Execute("key TitleBox Enter");
+        }
+
+        // saves an unsaved topic into the first project (and its first category)
+        static void Save(PluginHost host)
+        {
+            host.Execute("click SaveTopicButton");
+            host.Execute("select SaveControl/Project 0");
+            host.Execute("click SaveControl/SaveButton");
+        }
+
+        // a sub-title, rich text and an imported image with a numbered step
+        static void AddContent(PluginHost host)
+        {
+            host.Execute("click ElementToolbar/TitleButton");
+            host.Execute("text ElementPanel/SubTitleTextBox Steps");
+            host.Execute("click ElementToolbar/RichtextButton");
+            host.Execute("text ElementPanel/richTextBox Run setup");
+            var png = Path.Combine(ProgramSession.Home, "shot.png");
+            File.WriteAllBytes(png, Convert.FromBase64String(
+                "iVBORw0KGgoAAAANSUhEUgAAACgAAAAeCAIAAADRv8uKAAAAJ0lEQVR4nO3NMQEAAAwCIKMb3RjbAQVIj0QsFovFYrFYLBaLxX/jAbISCGrs/it7AAAAAElFTkSuQmCC"));
+            host.Execute("answer open " + png);
+            host.Execute("click ElementToolbar/ImageButton");
+            host.Execute("click ElementPanel/PencilButton");
+            host.Execute("select ElementPanel/annotationPopupMenu 1");
+            host.Execute("click ElementPanel/AnnotationCanvas");
+        }
+
+        static XDocument LibraryXml() { return XDocument.Load(Path.Combine(ProgramSession.Documents, "library.xml")); }
+
+        static XElement LibraryTopic(string name) { return LibraryXml().Descendants("Topic").Single(t => (string)t.Attribute("Name") == name); }
+
+        static void NoErrors(PluginHost host)
+        {
+            Assert.Empty(host.Errors);
+            Assert.DoesNotContain("ErrorWindow", host.Execute("dump"));
+        }
+
+        static C1MenuItem MenuItem(string header)
+        {
+            var menu = VisualTreeHelper.GetOpenPopups(null).Select(p => p.Child).OfType<C1ContextMenu>().Last();
+            return menu.Items.OfType<C1MenuItem>().First(i => (string)i.Header == header);
+        }
+
+        // types a word over the editor's text and right-clicks it
+        static void TypeAndRightClick(PluginHost host, string word)
+        {
+            var box = (C1RichTextBox)host.Find("richEdit/richTextBox");
+            box.Select(0, box.Text.Length);
+            host.Execute("text richEdit/richTextBox " + word);
+            box.RaiseMouseRightButtonUp(new MouseButtonEventArgs(new Point()));
+            host.Pump();
+        }
+
+        [Fact]
+        public void SpellCheck_SuggestsCorrectsAndKeepsAddedWords()
+        {
+            var host = ProgramSession.Start("--out-of-browser", "--elevated");
+            NewTopic(host, "Spelling");
+            TypeAndRightClick(host, "helo");
+            host.Click(MenuItem("Spelling..."));
+            host.Execute("text txtChange hello");
+            host.Execute("click btnChange");
+            Assert.Equal("hello", ((C1RichTextBox)host.Find("richEdit/richTextBox")).Text);
+
+            TypeAndRightClick(host, "zorblax");
+            host.Click(MenuItem("Add to Dictionary"));
+            host.Execute("quit");
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+            using (var r = new StreamReader(store.OpenFile("Custom.dct", FileMode.Open)))
+                Assert.Equal("zorblax", r.ReadToEnd().Trim());
+
+            host = ProgramSession.Restart("--out-of-browser", "--elevated");
+            Assert.True(((App)host.App).spell.CheckWord("zorblax"));
+            NoErrors(host);
+        }
+
+        [Fact]
+        public void TagsRelatedTopicsAndDraft_GoIntoTheTopic()
+        {
+            var host = StartWithCategory();
+            NewTopic(host, "First");
+            Save(host);
+            NewTopic(host, "Second");
+            Save(host);
+
+            host.Execute("click TagsButton");
+            var tags = (TagEditor)host.Find("Tags");
+            host.Execute("text Tags/autoCompleteBox alpha,");
+            host.Execute("text Tags/autoCompleteBox beta");
+            host.Execute("key Tags/autoCompleteBox Enter");
+            host.Execute("text Tags/autoCompleteBox gamma");
+            host.Execute("key Tags/autoCompleteBox Tab");
+            host.Execute("click tagRemove#1");
+            Assert.Equal(new[] { "alpha", "gamma" }, tags.Tags());
+
+            // the first topic of the project can be chosen
+            host.Execute("click RelatedTopicsButton");
+            host.Execute("select RelatedTopicsCombo 1");
+
+            host.Execute("click DraftButton");
+            var second = LibraryTopic("Second");
+            Assert.Equal("1", (string)second.Descendants("RelatedTopic").Single().Attribute("ID"));
+            Assert.NotNull(second.Attribute("Draft"));
+            NoErrors(host);
+        }
+
+        [Fact]
+        public void Save_WritesTheTopicAndPutsItIntoTheLibrary()
+        {
+            var host = StartWithCategory();
+            NewTopic(host, "Install");
+            AddContent(host);
+            Save(host);
+
+            var folder = Path.Combine(ProgramSession.Documents, "Topics", "1");
+            var post = XDocument.Load(Path.Combine(folder, "topic.xml")).Root;
+            Assert.Equal("Install", (string)post.Element("Title"));
+            Assert.Equal(new[] { "Title", "HtmlText", "ImagePath" }, post.Element("Elements").Elements().Select(e => e.Elements().First().Name.LocalName));
+            Assert.Single(post.Descendants("Annotation"));
+            Assert.True(File.Exists(Path.Combine(folder, "image1.png")));
+
+            // a new entry is created today and not published
+            var topic = LibraryTopic("Install");
+            Assert.Equal("Setup", (string)topic.Parent.Attribute("Name"));
+            Assert.Equal(DateTime.Today, DateTime.Parse((string)topic.Attribute("CreatedDate")).Date);
+            Assert.Null(topic.Attribute("PublishDate"));
+            Assert.Contains("TextBlock #TopicName \"Install\"", host.Execute("dump LibraryControl"));
+            NoErrors(host);
+        }
+
+        [Fact]
+        public void Open_FromLibraryRecentAndSearch_BringsEverythingBack()
+        {
+            var host = StartWithCategory();
+            NewTopic(host, "First");
+            Save(host);
+            NewTopic(host, "Install");
+            AddContent(host);
+            host.Execute("click TagsButton");
+            host.Execute("text Tags/autoCompleteBox setup,");
+            Save(host);
+            host.Execute("click RelatedTopicsButton");
+            host.Execute("select RelatedTopicsCombo 1");
+            host.Execute("quit");
+
+            host = ProgramSession.Restart("--out-of-browser", "--elevated");
+            host.Execute("click TopicName#1");
+            var edit = ((App)host.App).editTopic;
+            Assert.Equal("Install", ((WatermarkTextBox)host.Find("TitleTextBox")).Text);
+            Assert.IsType<SubTitleControl>(edit.Elements[0]);
+            Assert.Equal("Steps", ((WatermarkTextBox)host.Find("ElementPanel/SubTitleTextBox")).Text);
+            Assert.Contains("Run setup", ((C1RichEditControl)edit.Elements[1]).Text);
+            var image = (ImageEditorControl)edit.Elements[2];
+            Assert.False(image.IsEmpty());
+            Assert.Single(image.GetAnnotationXML().Elements("Annotation"));
+            host.Execute("click TagsButton");
+            Assert.Equal(new[] { "setup" }, ((TagEditor)host.Find("Tags")).Tags());
+            host.Execute("click RelatedTopicsButton");
+            Assert.Equal("First", ((RelatedTopicData)((ListBox)host.Find("RelatedTopicsList")).Items.Single()).Title);
+            Assert.True(((ComboBox)host.Find("RelatedTopicsCombo")).Items.OfType<RelatedTopicData>().Single(d => d.Title == "First").Checked);
+
+            NewTopic(host, "Other");
+            host.Execute("answer message Cancel");
+            host.Execute("click RecentButton");
+            host.Execute("click RecentTopic");
+            Assert.Equal("2", edit.ID);
+
+            host.Execute("click TopicName#0");
+            host.Execute("text SearchBox Inst");
+            host.Execute("select ResultsList 0");
+            Assert.Equal("Install", ((WatermarkTextBox)host.Find("TitleTextBox")).Text);
+            NoErrors(host);
+        }
+
+        [Fact]
+        public void Save_IntoAProjectWithoutCategories()
+        {
+            var host = ProgramSession.Start("--out-of-browser", "--elevated");
+            host.Execute("text NameBox Notes");
+            host.Execute("click NewProjectButton");
+            NewTopic(host, "Loose");
+            Save(host);
+            Assert.Equal("Notes", (string)LibraryTopic("Loose").Parent.Attribute("Name"));
+            NoErrors(host);
+        }
+    }
+}
