@@ -165,7 +165,9 @@ namespace System.Windows.Documents
 {
     public abstract class TextElement : DependencyObject
     {
-        public string Text { get; set; }
+        string _text;
+        internal InlineCollection Owner; // the text block's inlines this run shows in
+        public string Text { get { return _text; } set { _text = value; if (Owner != null) Owner.Sync(); } }
         public FontWeight FontWeight { get; set; }
         public FontStyle FontStyle { get; set; }
         public double FontSize { get; set; }
@@ -185,10 +187,10 @@ namespace System.Windows.Documents
     {
         readonly System.Windows.Controls.TextBlock _owner;
         internal InlineCollection(System.Windows.Controls.TextBlock owner) { _owner = owner; }
-        protected override void InsertItem(int index, Inline item) { base.InsertItem(index, item); Sync(); }
-        protected override void RemoveItem(int index) { base.RemoveItem(index); Sync(); }
-        protected override void ClearItems() { base.ClearItems(); Sync(); }
-        void Sync()
+        protected override void InsertItem(int index, Inline item) { base.InsertItem(index, item); item.Owner = this; Sync(); }
+        protected override void RemoveItem(int index) { this[index].Owner = null; base.RemoveItem(index); Sync(); }
+        protected override void ClearItems() { foreach (var i in this) i.Owner = null; base.ClearItems(); Sync(); }
+        internal void Sync()
         {
             var sb = new System.Text.StringBuilder();
             foreach (var i in this) sb.Append(i is LineBreak ? "\n" : i.Text);
