@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Reflection;
 using System.Windows.Hosting;
 
 namespace HelpBurnerApplication.Tests
@@ -22,8 +23,11 @@ namespace HelpBurnerApplication.Tests
         }
 
         // Starts the program again on the same documents folder and stored settings.
+        // A new process would read the library and accounts files again; here their static copies are read anew.
         public static PluginHost Restart(params string[] args)
         {
+            typeof(Library).GetField("library", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Storage.LoadLibrary());
+            typeof(Accounts).GetField("accounts", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Storage.LoadAccounts());
             return PluginHost.Start(() => new App(), args);
         }
     }

@@ -55,6 +55,9 @@ namespace HelpBurnerApplication.ViewModel
 
             try { _LogoSource = IsolatedStorageSettings.ApplicationSettings[LOGOSOURCE] != null ? IsolatedStorageSettings.ApplicationSettings[LOGOSOURCE] as string : string.Empty; }
             catch { _LogoSource = ""; ; }
+
+            // the fields were set directly, so an open view is told that every setting changed
+            RaisePropertyChanged(string.Empty);
         }
 
         public void Save()
@@ -143,15 +146,15 @@ namespace HelpBurnerApplication.ViewModel
         }
 
         /// <summary>
-        /// The getter has its own fallback: null, 0 or below, and 1000 or above read back as 320.
-        /// So a stored 1000 reads as 320, while 60 reads as 60.
+        /// The getter has its own fallback: null, 0 or below, and above 1000 read back as 320.
+        /// So a stored 1000 reads as 1000, while 60 reads as 60.
         /// </summary>
         [Range(50, 1000, ErrorMessage = "Must be a number between 50 and 1000")]
         public int DefaultImageSize
         {
             get 
             {
-                if (_ImageSize == null || _ImageSize.Value <= 0 || _ImageSize.Value >= 1000)
+                if (_ImageSize == null || _ImageSize.Value <= 0 || _ImageSize.Value > 1000)
                     return 320;
 
                 return _ImageSize.Value; 

@@ -1,0 +1,180 @@
+using System;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Hosting;
+using System.Xml.Linq;
+using Blog;
+using Xunit;
+
+namespace HelpBurnerApplication.Tests
+{
+    public class BlogAndSettingsTests
+    {
+        // a 1x1 PNG, as the open dialog's answer
+        static string Png()
+        {
+            string path = Path.Combine(ProgramSession.Home, "picture.png");
+            File.WriteAllBytes(path, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
+            return path;
+        }
+
+        static PluginHost StartWithSavedTopic(bool withImage = false)
+        {
+            var host = ProgramSession.Start("--out-of-browser", "--elevated");
+            host.Execute("click NewTopicButton");
+            host.Execute("text TitleBox Getting started");
+            host.Execute("click CreateButton");
+            if (withImage)
+            {
+                host.Execute("answer open " + Png());
+                host.Execute("click ElementToolbar/ImageButton");
+            }
+            host.Execute("click SaveTopicButton");
+            host.Execute("click SaveControl/SaveButton");
+            return host;
+        }
+
+        // the publish dialog set to blog, with an account on the blog added in its Accounts panel
+        static PluginHost PublishDialogWithAccount(BlogServer blog, string password)
+        {
+            var host = StartWithSavedTopic(withImage: true);
+            host.Execute("click EditTopic1Control/PublishButton");
+            host.Execute("select FormatComboBox 2");
+            host.Execute("click AccountsButton");
+            host.Execute("click AddAccount");
+            host.Execute("text AccountUrl http://127.0.0.1:" + blog.Port);
+            host.Execute("text AccountUsername ann");
+            host.Execute("text AccountPassword " + password);
+            host.Execute("click Accounts/DoneButton");
+            return host;
+        }
+
+        static void WaitUntil(PluginHost host, Func<bool> done)
+        {
+            for (int i = 0; i < 100 && !done(); i++) host.Execute("wait 100");
+        }
+
+        static bool PublishDone(PluginHost host)
+        {
+            return host.Find("PublishProgress/DoneButton").Visibility == Visibility.Visible;
+        }
+
+        static string LibraryPostId()
+        {
+            return (string)XDocument.Load(Path.Combine(ProgramSession.Documents, "library.xml")).Descendants("Topic").Single().Attribute("BlogPostID");
+        }
+
+        [Fact]
+        public void BlogPublishingPostsTheTopicWithItsImageAndEditsThePostWhenRepublished()
+        {
+            var blog = new BlogServer("ann", "secret");
+            blog.Start(0);
+            var host = PublishDialogWithAccount(blog, "secret");
+            host.Execute("click PublishingControl/PublishButton");
+            WaitUntil(host, () => LibraryPostId() != "");
+
+            var post = Assert.Single(blog.Posts);
+            Assert.Equal("Getting started", post.Title);
+            Assert.Contains("<img src=\"" + Assert.Single(blog.Media).Url + "\"", post.Description);
+            Assert.Equal(post.Id, LibraryPostId());
+
+            host.Execute("click PublishProgress/DoneButton");
+            host.Execute("click EditTopic1Control/PublishButton");
+            host.Execute("click PublishingControl/PublishButton");
+            WaitUntil(host, () => PublishDone(host));
+            Assert.Single(blog.Posts);
+            Assert.Contains(blog.Media[1].Url, post.Description);
+            Assert.Empty(host.Errors);
+            blog.Stop();
+        }
+
+        [Fact]
+        public void BlogPublishingWithAWrongPasswordShowsTheFault()
+        {
+            var blog = new BlogServer("ann", "secret");
+            blog.Start(0);
+            var host = PublishDialogWithAccount(blog, "wrong");
+            host.Execute("click PublishingControl/PublishButton");
+            WaitUntil(host, () => PublishDone(host));
+            Assert.Contains("could not log in", host.Execute("dump PublishMsg"));
+            Assert.Empty(blog.Posts);
+            blog.Stop();
+        }
+
+        [Fact]
+        public void AccountsAreAddedEditedCheckedAndDeleted()
+        {
+            var blog = new BlogServer("ann", "secret");
+            blog.Start(0);
+            var host = StartWithSavedTopic();
+            host.Execute("click EditTopic1Control/PublishButton");
+            host.Execute("click AccountsButton");
+            host.Execute("click AddAccount");
+            host.Execute("text AccountUrl http://127.0.0.1:" + blog.Port);
+            host.Execute("text AccountUsername ann");
+            host.Execute("text AccountPassword wrong");
+            var tickCross = (TextBlock)host.Find("TickCrossLabel");
+            host.Execute("click CheckLoginButton");
+            WaitUntil(host, () => tickCross.Visibility == Visibility.Visible);
+            Assert.Equal("r", tickCross.Text);
+
+            host.Execute("text AccountPassword secret");
+            host.Execute("click CheckLoginButton");
+            WaitUntil(host, () => tickCross.Visibility == Visibility.Visible);
+            Assert.Equal("a", tickCross.Text);
+            string file = Path.Combine(ProgramSession.Documents, "accounts.xml");
+            var account = XDocument.Load(file).Descendants("Account").Single();
+            Assert.Equal("ann", (string)account.Attribute("UserName"));
+            Assert.Equal("secret", Accounts.CreateAccountFromXML(account).Password);
+
+            host.Execute("click DeleteAccount");
+            Assert.Empty(XDocument.Load(file).Descendants("Account"));
+            Assert.Empty(((ListBox)host.Find("AccountList")).Items);
+            blog.Stop();
+        }
+
+        // A stored image size of 1000 is allowed and reads back as 1000.
+        [Fact]
+        public void SettingsAreKeptWithTheLogoAndOpenTheFolder()
+        {
+            var host = ProgramSession.Start("--out-of-browser", "--elevated");
+            host.Execute("click SettingsButton");
+            host.Execute("text YourName Ann Lee");
+            host.Execute("text Email ann@example.com");
+            host.Execute("text DefaultImageSize 1000");
+            host.Execute("answer open " + Png());
+            host.Execute("click SelectLogoButton");
+            host.Execute("click OpenFolderButton");
+            host.Execute("click SettingsControl/SaveButton");
+            Assert.Equal(Storage.GetHelpBurnerFolder(), global::Shell.Application.Opened.Last());
+            Assert.True(File.Exists(Path.Combine(ProgramSession.Home, "Documents", "yourlogo.png")));
+
+            host = ProgramSession.Restart("--out-of-browser", "--elevated");
+            host.Execute("click SettingsButton");
+            var settings = host.Execute("dump SettingsControl");
+            Assert.Contains("#YourName \"Ann Lee\"", settings);
+            Assert.Contains("#Email \"ann@example.com\"", settings);
+            Assert.Contains("#DefaultImageSize \"1000\"", settings);
+            Assert.NotNull(((Image)host.Find("LogoImage")).Source);
+        }
+
+        [Fact]
+        public void AnExpiredTrialBlocksPublish()
+        {
+            StartWithSavedTopic();
+            IsolatedStorageSettings.ApplicationSettings["trialdate"] = DateTime.Now.AddDays(-8);
+            IsolatedStorageSettings.ApplicationSettings.Save();
+            var host = ProgramSession.Restart("--out-of-browser", "--elevated");
+            host.Execute("click QuitButton");
+            host.Execute("text SearchBox Getting started");
+            host.Execute("select ResultsList 0");
+            host.Execute("click EditTopic1Control/PublishButton");
+            Assert.False(((Popup)host.Find("PublishPopup")).IsOpen);
+            Assert.Contains("EVALUATION EXPIRED", host.Execute("dump RegisterPopup"));
+        }
+    }
+}
