@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Reflection;
 using System.Windows.Hosting;
 
 namespace HelpBurnerApplication.Tests
@@ -21,9 +22,12 @@ namespace HelpBurnerApplication.Tests
             return Restart(args);
         }
 
-        // Starts the program again on the same documents folder and stored settings.
+        // Starts the program again on the same documents folder and stored settings, as a new process: the classes
+        // that load their file once (the library, the accounts) load it again.
         public static PluginHost Restart(params string[] args)
         {
+            typeof(Library).GetField("library", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Storage.LoadLibrary());
+            typeof(Accounts).GetField("accounts", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Storage.LoadAccounts());
             return PluginHost.Start(() => new App(), args);
         }
     }

@@ -216,11 +216,12 @@ namespace HelpBurnerApplication.Publishing
             Directory.EnumerateFiles(template.Path, "*").ToList().ForEach(f =>
                 {
                     // The template folder is copied again for every topic, so overwrite is on. Any
-                    // name containing "topic." or "project." (any case) is skipped.
+                    // name containing "topic." or "project." (any case) is skipped. The copy reads
+                    // the file's own path, not the lower-cased one.
                     string fi = f.ToLower();
                     if (!fi.Contains("topic.") && !fi.Contains("project."))
                     {
-                        File.Copy(fi, Path.Combine(settings.OutputFolder, Path.GetFileName(fi)), true);
+                        File.Copy(f, Path.Combine(settings.OutputFolder, Path.GetFileName(f)), true);
                     }
                 });
 
@@ -300,12 +301,13 @@ namespace HelpBurnerApplication.Publishing
             parser.AddTag("[%TOPIC_TITLE%]", topic.Title);
             parser.AddTag("[%SUBTITLE%]", topic.SubTitle);
             parser.AddTag("[%INTRODUCTION%]", topic.Html);
-            parser.AddTag("[%META_KEYWORDS%]", topic.Tags.ToString());
+            parser.AddTag("[%META_KEYWORDS%]", string.Join(", ", topic.Tags));
             parser.AddTag("[%TOPIC_CONTENT%]", GenerateHtml(topic, IsBlog:false));
 
             // page number - increment after every topic export
             parser.AddTag("[%PAGE_NUMBER%]", PageNumber);
-            parser.AddTag("[%PAGE_TOTAL%]", project.Topics.Count);
+            // a project keeps its topics in the categories
+            parser.AddTag("[%PAGE_TOTAL%]", project.Topics.Count + project.Categories.Sum(c => c.Topics.Count));
             PageNumber++;
 
             // data for lists

@@ -172,12 +172,12 @@ namespace HelpBurnerApplication.Publishing
             AddLineFeed(font, false);
 
             Cursor.Y += size.Height * .5;
-            // Contents use no line feed page check. Overflow inserts a page at index 1, directly
-            // after the first contents page, instead of appending one at the end.
+            // Contents use no line feed page check. Overflow inserts the next contents page
+            // directly after the current one.
             if (Cursor.Y >= pageRect.Bottom)
             {
-                _pdf.Pages.Insert(1);
-                _pdf.CurrentPage = 1;
+                _pdf.Pages.Insert(_pdf.CurrentPage + 1);
+                _pdf.CurrentPage = _pdf.CurrentPage + 1;
                 Cursor.Y = pageRect.Top;
             }
         }
@@ -271,12 +271,17 @@ namespace HelpBurnerApplication.Publishing
 
         public void AddRelatedTopics(Topic topic, bool publishDrafts)
         {
-            if (topic == null || topic.RelatedTopics == null || topic.RelatedTopics.Count <= 0)
+            if (topic == null || topic.RelatedTopics == null)
+                return;
+
+            // drafts are linked only when they are published too
+            List<RelatedTopic> related = topic.RelatedTopics.Where(rt => !rt.Draft || publishDrafts).ToList();
+            if (related.Count <= 0)
                 return;
 
             alignment = HorizontalAlignment.Left;
             RenderParagraph("Related Topics", new Font("Arial", 16, PdfFontStyle.Bold), new SolidColorBrush().FromString("#FF313131").Color, true);
-            foreach (RelatedTopic rt in topic.RelatedTopics)
+            foreach (RelatedTopic rt in related)
             {
                 Cursor.Y += 5;
                 Cursor.X += 18;
@@ -659,7 +664,7 @@ namespace HelpBurnerApplication.Publishing
 
                 // Reset Cursor.X if at the end of the line
                 Size lineSize = _pdf.MeasureString("A", font, 100);
-                if (Cursor.X >= pageRect.Width)
+                if (Cursor.X >= pageRect.Right)
                 {
                     Cursor.X = pageRect.Left;
                     Cursor.Y += lineSize.Height;

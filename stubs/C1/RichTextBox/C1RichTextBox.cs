@@ -86,6 +86,7 @@ namespace C1.Silverlight.RichTextBox
             else if ((e.Key == Key.Back || e.Key == Key.Delete) && _selLength > 0) Type("");
             else if (e.Key == Key.Back && _selStart > 0) { Select(_selStart - 1, 1); Type(""); }
             else if (e.Key == Key.Delete && _selStart < Text.Length) { Select(_selStart, 1); Type(""); }
+            else if (e.Key == Key.Left && Keyboard.Modifiers == ModifierKeys.Shift && _selStart > 0) Select(_selStart - 1, _selLength + 1);
             else return;
             e.Handled = true;
         }

@@ -1,0 +1,172 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Linq;
+using System.Windows.Browser;
+using System.Windows.Hosting;
+using Xunit;
+
+namespace HelpBurnerApplication.Tests
+{
+    public class PublishingTests
+    {
+        // an 8 × 6 red PNG
+        const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAgAAAAGCAIAAABxZ0isAAAAEUlEQVR42mM4o6SEFTEMpAQAElczAd1FslIAAAAASUVORK5CYII=";
+
+        static void Run(PluginHost host, params string[] lines)
+        {
+            foreach (var line in lines) host.Execute(line);
+            Assert.Empty(host.Errors);
+        }
+
+        // The program with project "Guide" and its category "Guide" for the topics to be saved in.
+        static PluginHost StartWithProject()
+        {
+            var host = ProgramSession.Start("--out-of-browser", "--elevated");
+            File.WriteAllBytes(Path.Combine(ProgramSession.Home, "shot.png"), Convert.FromBase64String(Png));
+            Run(host, "text NameBox Guide", "click NewProjectButton", "click NewCategoryButton");
+            return host;
+        }
+
+        // A new topic with a sub-title, a titled step, rich text and an image, saved into the project; then the commands given.
+        static void SaveTopic(PluginHost host, string title, params string[] more)
+        {
+            Run(host, "click NewTopicButton", "text TitleBox " + title, "click CreateButton", "text SubTitleTextBox " + title + " sub",
+                "click TitleButton", "text SubTitleTextBox#1 " + title + " step", "click RichtextButton", "text richTextBox#1 " + title + " body",
+                "answer open " + Path.Combine(ProgramSession.Home, "shot.png"), "click ImageButton",
+                "click SaveTopicButton", "select Project 0", "click SaveControl/SaveButton");
+            Run(host, more);
+        }
+
+        static string Poppler(string tool, string args)
+        {
+            var p = Process.Start(new ProcessStartInfo(tool, args) { RedirectStandardOutput = true });
+            var output = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            return output;
+        }
+
+        [Fact]
+        public void PublishDialogOffersFormatsTemplatesAndAccountsAndPublishes()
+        {
+            var host = StartWithProject();
+            SaveTopic(host, "Alpha");
+            Run(host, "click PublishButton", "click AccountsButton", "click AddAccount", "click DoneButton", "select FormatComboBox 2");
+            Assert.DoesNotContain("[collapsed]", host.Execute("dump AccountComboBox"));
+            Assert.Contains("The blog could not be reached.", host.Execute("dump BlogErrorBox"));
+
+            var web = Path.Combine(ProgramSession.Home, "web");
+            Run(host, "select FormatComboBox 1");
+            var templates = host.Execute("dump TemplateComboBox");
+            Assert.Contains("\"Basic\"", templates);
+            Assert.Contains("\"E-mail\"", templates);
+            Run(host, "select TemplateComboBox 1", "answer folder " + web, "click PublishingControl/PublishButton");
+
+            Assert.Contains("Popup #PublishPopup [closed]", host.Execute("dump"));
+            Assert.Equal(1, IsolatedStorageSettings.ApplicationSettings["FormatIndex"]);
+            Assert.Contains("<title>Alpha</title>", File.ReadAllText(Path.Combine(web, "alpha", "alpha.html")));
+        }
+
+        [Fact]
+        public void HtmlExportWritesAPagePerTopicOfTheProject()
+        {
+            var host = StartWithProject();
+            SaveTopic(host, "Alpha", "click TagsButton", "text autoCompleteBox install", "key autoCompleteBox Enter",
+                "text autoCompleteBox setup", "key autoCompleteBox Enter", "click SaveTopicButton");
+            SaveTopic(host, "Beta");
+            SaveTopic(host, "Gamma", "click RelatedTopicsButton", "select RelatedTopicsCombo 2");
+            var web = Path.Combine(ProgramSession.Home, "web");
+            Run(host, "click PublishButton", "select FormatComboBox 1", "select WhatToPublishComboBox 1",
+                "answer folder " + web, "click PublishingControl/PublishButton");
+
+            var folder = Path.Combine(web, "guide");
+            var alpha = File.ReadAllText(Path.Combine(folder, "alpha.html"));
+            Assert.Contains("<h1>Alpha</h1>", alpha);
+            Assert.Contains("<h2>Alpha sub</h2>", alpha);
+            Assert.Contains("<h3 id=\"1\">Alpha step</h3>", alpha);
+            Assert.Contains("Alpha body", alpha);
+            Assert.Contains("<img src=\"alpha-1.png\"", alpha);
+            Assert.Contains("<li><a href=\"gamma.html\">Gamma</a></li>", alpha);
+            Assert.Contains("<a href=\"beta.html\">Beta</a></p>", alpha);
+            Assert.Contains("content=\"install, setup\"", alpha);
+            Assert.Contains("Page 1 of 3", alpha);
+            Assert.Contains("<ol>\r\n  <li><a href=\"beta.html\">Beta</a></li>", File.ReadAllText(Path.Combine(folder, "gamma.html")));
+            Assert.True(File.Exists(Path.Combine(folder, "gamma-1.png")));
+            Assert.True(File.Exists(Path.Combine(folder, "style.css")));
+            Assert.Equal("file://" + Path.Combine(folder, "alpha.html"), HtmlPage.Window.Navigations.Last().Key.OriginalString);
+        }
+
+        [Fact]
+        public void CopyToClipboardWritesTheTopicWithTheEmailTemplate()
+        {
+            var host = StartWithProject();
+            SaveTopic(host, "Alpha", "click CopyToClipboardButton");
+
+            var page = File.ReadAllText(Path.Combine(ProgramSession.Documents, "Clipboard", "alpha", "alpha.html"));
+            Assert.Contains("<title>Alpha</title>", page);
+            Assert.Contains("<h2>Alpha sub</h2>", page);
+            Assert.True(File.Exists(Path.Combine(ProgramSession.Documents, "Clipboard", "alpha", "alpha-1.png")));
+        }
+
+        [Fact]
+        public void TrashedSubTitleIsNotExported()
+        {
+            var host = StartWithProject();
+            SaveTopic(host, "Alpha");
+            host.Execute("quit");
+            // the editor offers no trash for the topic's own sub-title, so the saved topic is given a collapsed one
+            var file = Path.Combine(ProgramSession.Documents, "Topics", "1", "topic.xml");
+            File.WriteAllText(file, File.ReadAllText(file).Replace("<Sub-Title Visible=\"Visible\">", "<Sub-Title Visible=\"Collapsed\">"));
+            host = ProgramSession.Restart("--out-of-browser", "--elevated");
+            Run(host, "click TopicName", "click CopyToClipboardButton");
+
+            Assert.DoesNotContain("Alpha sub", File.ReadAllText(Path.Combine(ProgramSession.Documents, "Clipboard", "alpha", "alpha.html")));
+        }
+
+        [Fact]
+        public void PdfExportWritesCoverContentsBookmarksAndTopics()
+        {
+            var host = StartWithProject();
+            IsolatedStorageSettings.ApplicationSettings["LogoSource"] = Path.Combine(ProgramSession.Home, "shot.png");
+            SaveTopic(host, "Alpha");
+            SaveTopic(host, "Beta", "click DraftButton");
+            SaveTopic(host, "Gamma", "click RelatedTopicsButton", "select RelatedTopicsCombo 2");
+            SaveTopic(host, "Delta", "click RelatedTopicsButton", "select RelatedTopicsCombo 3");
+            var pdf = Path.Combine(ProgramSession.Home, "guide.pdf");
+            Run(host, "click PublishButton", "select FormatComboBox 0", "select WhatToPublishComboBox 1",
+                "answer save " + pdf, "click PublishingControl/PublishButton");
+
+            Assert.Equal("GUIDE", Poppler("pdftotext", "-f 1 -l 1 " + pdf + " -").Trim());
+            Assert.Matches(@"(?s)Table of Contents\s+Guide.*Alpha.*Alpha step.*Gamma.*Delta", Poppler("pdftotext", "-f 2 -l 2 " + pdf + " -"));
+            var text = Poppler("pdftotext", pdf + " -");
+            Assert.Matches(@"(?s)Alpha\s+Alpha sub.*Alpha step\s+Alpha body.*Related Topics\s+Gamma", text);
+            Assert.DoesNotContain("Beta", text);
+            Assert.Matches(@"<item page=""3"">Guide</item>\s*<outline>\s*<item page=""3"">Alpha</item>\s*<outline>\s*<item page=""3"">Alpha step</item>",
+                Poppler("pdftohtml", "-xml -stdout -i -q " + pdf));
+            var images = Poppler("pdfimages", "-list " + pdf);
+            Assert.Matches(@"\n +1 +0 image +8 +6 ", images);
+            Assert.Matches(@"\n +3 +\d+ image ", images);
+        }
+
+        [Fact]
+        public void PdfKeepsContentsPagesInOrderAndRunsOnTheirLine()
+        {
+            var host = StartWithProject();
+            Run(host, "click NewTopicButton", "text TitleBox Alpha", "click CreateButton");
+            for (int i = 1; i <= 80; i++)
+                Run(host, "click TitleButton", string.Format("text SubTitleTextBox#{0} Step {0:00}", i));
+            // a plain run ending near the right margin, then a bold one
+            Run(host, "click RichtextButton", "text richTextBox#1 Open the settings page and choose the folder where all of the exported help pages are kept for you OK",
+                "key richTextBox#1 Shift+Left", "key richTextBox#1 Shift+Left", "key richTextBox#1 Ctrl+B",
+                "click SaveTopicButton", "select Project 0", "click SaveControl/SaveButton");
+            var pdf = Path.Combine(ProgramSession.Home, "guide.pdf");
+            Run(host, "click PublishButton", "select FormatComboBox 0", "select WhatToPublishComboBox 1",
+                "answer save " + pdf, "click PublishingControl/PublishButton");
+
+            var text = Poppler("pdftotext", pdf + " -");
+            Assert.True(text.IndexOf("Step 40") < text.IndexOf("Step 79"));
+            Assert.Contains("kept for youOK", text);
+        }
+    }
+}
