@@ -87,6 +87,7 @@ namespace C1.Silverlight.RichTextBox
             else if (e.Key == Key.Back && _selStart > 0) { Select(_selStart - 1, 1); Type(""); }
             else if (e.Key == Key.Delete && _selStart < Text.Length) { Select(_selStart, 1); Type(""); }
             else if (e.Key == Key.A && Keyboard.Modifiers == ModifierKeys.Control) Select(0, Text.Length);
+            else if (e.Key == Key.Left && Keyboard.Modifiers == ModifierKeys.Shift && _selStart > 0) Select(_selStart - 1, _selLength + 1);
             else return;
             e.Handled = true;
         }
