@@ -110,11 +110,11 @@ namespace System.Windows.Hosting
             string result = null;
             switch (cmd)
             {
-                case "click": Guard(() => Click(Find(arg1))); break;
-                case "text": Guard(() => Text(Find(arg1), rest)); break;
-                case "key": Guard(() => Key(Find(arg1), rest)); break;
-                case "select": Guard(() => Select(Find(arg1), int.Parse(rest, CultureInfo.InvariantCulture))); break;
-                case "check": Guard(() => Check(Find(arg1), bool.Parse(rest))); break;
+                case "click": { var e = Find(arg1); Guard(() => Click(e)); break; }
+                case "text": { var e = Find(arg1); Guard(() => Text(e, rest)); break; }
+                case "key": { var e = Find(arg1); Guard(() => Key(e, rest)); break; }
+                case "select": { var e = Find(arg1); Guard(() => Select(e, int.Parse(rest, CultureInfo.InvariantCulture))); break; }
+                case "check": { var e = Find(arg1); Guard(() => Check(e, bool.Parse(rest))); break; }
                 case "answer": Dialogs.Answer(arg1, rest); break;
                 case "dump": Pump(); result = Dump(arg1 == null ? null : Find(arg1)); break;
                 case "wait": Dispatcher.Current.Pump(int.Parse(arg1, CultureInfo.InvariantCulture)); break;
