@@ -22,13 +22,13 @@ namespace HelpBurnerApplication.Tests
             return path;
         }
 
-        static PluginHost StartWithSavedTopic(bool withImage = false)
+        static PluginHost StartWithSavedTopic(int images = 0)
         {
             var host = ProgramSession.Start("--out-of-browser", "--elevated");
             host.Execute("click NewTopicButton");
             host.Execute("text TitleBox Getting started");
             host.Execute("click CreateButton");
-            if (withImage)
+            for (int i = 0; i < images; i++)
             {
                 host.Execute("answer open " + Png());
                 host.Execute("click ElementToolbar/ImageButton");
@@ -41,7 +41,8 @@ namespace HelpBurnerApplication.Tests
         // the publish dialog set to blog, with an account on the blog added in its Accounts panel
         static PluginHost PublishDialogWithAccount(BlogServer blog, string password)
         {
-            var host = StartWithSavedTopic(withImage: true);
+            // ten images: the placeholder of image 1 must not match the start of image 10's
+            var host = StartWithSavedTopic(images: 10);
             host.Execute("click EditTopic1Control/PublishButton");
             host.Execute("select FormatComboBox 2");
             host.Execute("click AccountsButton");
@@ -79,7 +80,8 @@ namespace HelpBurnerApplication.Tests
 
             var post = Assert.Single(blog.Posts);
             Assert.Equal("Getting started", post.Title);
-            Assert.Contains("<img src=\"" + Assert.Single(blog.Media).Url + "\"", post.Description);
+            Assert.Equal(10, blog.Media.Count);
+            foreach (var media in blog.Media) Assert.Contains("<img src=\"" + media.Url + "\"", post.Description);
             Assert.Equal(post.Id, LibraryPostId());
 
             host.Execute("click PublishProgress/DoneButton");
@@ -87,7 +89,7 @@ namespace HelpBurnerApplication.Tests
             host.Execute("click PublishingControl/PublishButton");
             WaitUntil(host, () => PublishDone(host));
             Assert.Single(blog.Posts);
-            Assert.Contains(blog.Media[1].Url, post.Description);
+            Assert.Contains(blog.Media[10].Url, post.Description);
             Assert.Empty(host.Errors);
             blog.Stop();
         }

@@ -454,8 +454,9 @@ namespace HelpBurnerApplication.Publishing
                         // return destination Uri for web - 
                         string sUri = GetImageUri(topic, e.Image.ExportPath, uploader.TotalImages, (uri, number) =>
                             {
-                                // replace the image place holder with the given image's path
-                                html.Replace("IMAGE-PLACE-HOLDER-" + number, uri);
+                                // replace the image place holder with the given image's path; the closing quote
+                                // keeps placeholder 1 from matching the start of placeholder 10
+                                html.Replace("IMAGE-PLACE-HOLDER-" + number + "\"", uri + "\"");
                                 uploader.Html = html.ToString();
                                 uploader.PublishedImages++;
                             });
