@@ -216,8 +216,7 @@ namespace HelpBurnerApplication.Publishing
             Directory.EnumerateFiles(template.Path, "*").ToList().ForEach(f =>
                 {
                     // The template folder is copied again for every topic, so overwrite is on. Any
-                    // name containing "topic." or "project." (any case) is skipped. The copy reads
-                    // the file's own path, not the lower-cased one.
+                    // name containing "topic." or "project." (any case) is skipped.
                     string fi = f.ToLower();
                     if (!fi.Contains("topic.") && !fi.Contains("project."))
                     {
@@ -471,8 +470,7 @@ namespace HelpBurnerApplication.Publishing
                 }
             }
 
-            // wait for the images only once all of them are queued: started inside the loop, the
-            // wait ended before the later images were counted. With none, BLOG below calls back.
+            // wait for the images once all of them are queued; with none, BLOG below calls back.
             if (uploader.TotalImages > 0)
                 uploader.Start();
 

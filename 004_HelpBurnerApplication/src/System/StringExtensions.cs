@@ -7,7 +7,7 @@ namespace System
         /// <summary>
         /// Lower-cases the text and keeps the letters a-z and digits; every other run of
         /// characters becomes one '-', with none at either end. "My Topic (v2)!" gives
-        /// "my-topic-v2".
+        /// "my-topic-v2". A text with none of them gives "topic".
         /// </summary>
         public static string MakeWebSafe(this string text)
         {
@@ -23,7 +23,8 @@ namespace System
                     safe.Append('-');
                 }
             }
-            return safe.ToString().TrimEnd('-');
+            string result = safe.ToString().TrimEnd('-');
+            return result.Length > 0 ? result : "topic";
         }
     }
 }

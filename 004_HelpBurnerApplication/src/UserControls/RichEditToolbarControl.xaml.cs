@@ -48,8 +48,8 @@ namespace HelpBurnerApplication.UserControls
                     if (_targetRichEdit != null)
                         _targetRichEdit.SelectionChanged += new EventHandler(TargetRichEdit_SelectionChanged);
                 }
-                // This runs even when the value is unchanged, so assigning null at load still dims
-                // the toolbar to 30% opacity. Buttons stay clickable while dimmed, and each click
+                // This runs even when the value is unchanged, so the reassignment at load sets the
+                // opacity: 30% without an editor. Buttons stay clickable while dimmed, and each click
                 // handler returns early instead.
                 this.Opacity = (_targetRichEdit == null) ? 0.3 : 1.0;
             }
