@@ -154,6 +154,7 @@ namespace C1.Silverlight.RichTextBox.Documents
 
         void HandleKeyword(RtfToken token)
         {
+            _skipFallback = false; // a keyword after \uN means there was no fallback character
             switch (token.Value)
             {
                 #region ** keywords

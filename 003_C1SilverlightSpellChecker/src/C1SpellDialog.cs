@@ -192,10 +192,10 @@ namespace C1.Silverlight.SpellChecker
          int start = error.Start + _shift;
          int length = error.Length;
 
-         // removing a word takes the spaces before it along
+         // removing a word takes the spaces before it along (not a line break, which would join paragraphs)
          if (text.Length == 0)
          {
-            while (start > 0 && char.IsWhiteSpace(_editor.Text[start - 1]))
+            while (start > 0 && (_editor.Text[start - 1] == ' ' || _editor.Text[start - 1] == '\t'))
             {
                start--;
                length++;

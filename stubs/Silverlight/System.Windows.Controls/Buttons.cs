@@ -4,17 +4,13 @@ using System.Windows.Input;
 
 namespace System.Windows.Controls.Primitives
 {
-    public enum ClickMode { Release, Press, Hover }
-
     public abstract class ButtonBase : ContentControl
     {
         public static readonly DependencyProperty CommandProperty = DependencyProperty.Register("Command", typeof(ICommand), typeof(ButtonBase), null);
         public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register("CommandParameter", typeof(object), typeof(ButtonBase), null);
-        public static readonly DependencyProperty ClickModeProperty = DependencyProperty.Register("ClickMode", typeof(ClickMode), typeof(ButtonBase), null);
 
         public ICommand Command { get { return (ICommand)GetValue(CommandProperty); } set { SetValue(CommandProperty, value); } }
         public object CommandParameter { get { return GetValue(CommandParameterProperty); } set { SetValue(CommandParameterProperty, value); } }
-        public ClickMode ClickMode { get { return (ClickMode)GetValue(ClickModeProperty); } set { SetValue(ClickModeProperty, value); } }
         public bool IsPressed { get; private set; }
 
         public event RoutedEventHandler Click;
@@ -30,7 +26,6 @@ namespace System.Windows.Controls.Primitives
         {
             IsPressed = true;
             e.Handled = true;
-            if (ClickMode == ClickMode.Press) OnClick();
         }
 
         protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
@@ -38,29 +33,23 @@ namespace System.Windows.Controls.Primitives
             bool pressed = IsPressed;
             IsPressed = false;
             e.Handled = true;
-            if (pressed && ClickMode == ClickMode.Release) OnClick();
+            if (pressed) OnClick();
         }
 
         protected override void OnKeyDown(KeyEventArgs e)
         {
             if (e.Key == Key.Enter || e.Key == Key.Space) { e.Handled = true; OnClick(); }
         }
-
-        // A full click as the host plays it.
-        internal void PerformClick() { if (IsEnabled) OnClick(); }
     }
 
     public class ToggleButton : ButtonBase
     {
         public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register("IsChecked", typeof(bool?), typeof(ToggleButton), new PropertyMetadata(false, OnIsCheckedChanged));
-        public static readonly DependencyProperty IsThreeStateProperty = DependencyProperty.Register("IsThreeState", typeof(bool), typeof(ToggleButton), null);
 
         public bool? IsChecked { get { return (bool?)GetValue(IsCheckedProperty); } set { SetValue(IsCheckedProperty, value); } }
-        public bool IsThreeState { get { return (bool)GetValue(IsThreeStateProperty); } set { SetValue(IsThreeStateProperty, value); } }
 
         public event RoutedEventHandler Checked;
         public event RoutedEventHandler Unchecked;
-        public event RoutedEventHandler Indeterminate;
 
         static void OnIsCheckedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -69,7 +58,6 @@ namespace System.Windows.Controls.Primitives
             var args = new RoutedEventArgs { OriginalSource = t };
             if (v == true) t.OnChecked(args);
             else if (v == false) t.OnUnchecked(args);
-            else if (t.Indeterminate != null) t.Indeterminate(t, args);
         }
 
         protected virtual void OnChecked(RoutedEventArgs e) { if (Checked != null) Checked(this, e); }
@@ -77,7 +65,7 @@ namespace System.Windows.Controls.Primitives
 
         protected internal virtual void OnToggle()
         {
-            IsChecked = IsChecked == true ? (IsThreeState ? (bool?)null : false) : IsChecked == null ? false : true;
+            IsChecked = IsChecked != true;
         }
 
         protected override void OnClick()
@@ -227,33 +215,4 @@ namespace System.Windows.Controls
     }
 
     public class CheckBox : ToggleButton { }
-
-    public class RadioButton : ToggleButton
-    {
-        public string GroupName { get; set; }
-
-        protected internal override void OnToggle() { IsChecked = true; }
-
-        protected override void OnChecked(RoutedEventArgs e)
-        {
-            var parent = VisualParent as Panel;
-            if (parent != null)
-                foreach (var c in parent.Children)
-                {
-                    var r = c as RadioButton;
-                    if (r != null && r != this && r.GroupName == GroupName) r.IsChecked = false;
-                }
-            base.OnChecked(e);
-        }
-    }
-
-    public sealed class Slider : RangeBase
-    {
-        public Orientation Orientation { get; set; }
-    }
-
-    public sealed class ProgressBar : RangeBase
-    {
-        public bool IsIndeterminate { get; set; }
-    }
 }

@@ -26,7 +26,6 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty IsEnabledProperty = DependencyProperty.Register("IsEnabled", typeof(bool), typeof(Control), new PropertyMetadata(true, OnIsEnabledChanged));
         public static readonly DependencyProperty IsTabStopProperty = DependencyProperty.Register("IsTabStop", typeof(bool), typeof(Control), new PropertyMetadata(true));
         public static readonly DependencyProperty TabIndexProperty = DependencyProperty.Register("TabIndex", typeof(int), typeof(Control), new PropertyMetadata(int.MaxValue));
-        public static readonly DependencyProperty TabNavigationProperty = DependencyProperty.Register("TabNavigation", typeof(KeyboardNavigationMode), typeof(Control), null);
         public static readonly DependencyProperty DefaultStyleKeyProperty = DependencyProperty.Register("DefaultStyleKey", typeof(object), typeof(Control), null);
 
         UIElement _templateRoot;
@@ -49,7 +48,6 @@ namespace System.Windows.Controls
         public bool IsEnabled { get { return (bool)GetValue(IsEnabledProperty); } set { SetValue(IsEnabledProperty, value); } }
         public bool IsTabStop { get { return (bool)GetValue(IsTabStopProperty); } set { SetValue(IsTabStopProperty, value); } }
         public int TabIndex { get { return (int)GetValue(TabIndexProperty); } set { SetValue(TabIndexProperty, value); } }
-        public KeyboardNavigationMode TabNavigation { get { return (KeyboardNavigationMode)GetValue(TabNavigationProperty); } set { SetValue(TabNavigationProperty, value); } }
         protected object DefaultStyleKey { get { return GetValue(DefaultStyleKeyProperty); } set { SetValue(DefaultStyleKeyProperty, value); } }
 
         public event DependencyPropertyChangedEventHandler IsEnabledChanged;
@@ -156,8 +154,6 @@ namespace System.Windows.Controls
         internal override void OnClassGotFocus(RoutedEventArgs e) { OnGotFocus(e); }
         internal override void OnClassLostFocus(RoutedEventArgs e) { OnLostFocus(e); }
     }
-
-    public enum KeyboardNavigationMode { Local, Cycle, Once }
 
     public sealed class FocusManager
     {

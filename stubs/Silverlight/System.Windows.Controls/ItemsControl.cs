@@ -48,6 +48,7 @@ namespace System.Windows.Controls
 
         readonly ItemCollection _items = new ItemCollection();
         internal readonly List<DependencyObject> Containers = new List<DependencyObject>();
+        readonly List<object> _preparedItems = new List<object>(); // the item each container was prepared for
         internal ItemsPresenter Presenter;
         Panel _panel;
         INotifyCollectionChanged _observed;
@@ -193,11 +194,7 @@ namespace System.Windows.Controls
             if (!_templateDone) return;
             var items = ItemsList;
             var host = ItemsHost;
-            for (int i = 0; i < Containers.Count; i++)
-            {
-                var old = Containers[i] as UIElement;
-                ClearContainerForItemOverride(Containers[i], i < items.Count ? items[i] : null);
-            }
+            for (int i = 0; i < Containers.Count; i++) ClearContainerForItemOverride(Containers[i], _preparedItems[i]);
             host.Children.Clear();
             foreach (var c in Containers)
             {
@@ -205,10 +202,12 @@ namespace System.Windows.Controls
                 if (fe != null && fe.Parent == this) fe.SetLogicalParent(null);
             }
             Containers.Clear();
+            _preparedItems.Clear();
             foreach (var item in items)
             {
                 DependencyObject container = IsItemItsOwnContainerOverride(item) ? (DependencyObject)item : GetContainerForItemOverride();
                 Containers.Add(container);
+                _preparedItems.Add(item);
                 var u = container as UIElement;
                 if (u != null)
                 {
@@ -234,8 +233,6 @@ namespace System.Windows.Controls
         public IList AddedItems { get; private set; }
         public IList RemovedItems { get; private set; }
     }
-
-    public enum SelectionMode { Single, Multiple, Extended }
 }
 
 namespace System.Windows.Controls.Primitives
@@ -244,23 +241,11 @@ namespace System.Windows.Controls.Primitives
     {
         public static readonly DependencyProperty SelectedIndexProperty = DependencyProperty.Register("SelectedIndex", typeof(int), typeof(Selector), new PropertyMetadata(-1, OnSelectedIndexChanged));
         public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(Selector), new PropertyMetadata(null, OnSelectedItemChanged));
-        public static readonly DependencyProperty SelectedValuePathProperty = DependencyProperty.Register("SelectedValuePath", typeof(string), typeof(Selector), null);
 
         bool _syncing;
 
         public int SelectedIndex { get { return (int)GetValue(SelectedIndexProperty); } set { SetValue(SelectedIndexProperty, value); } }
         public object SelectedItem { get { return GetValue(SelectedItemProperty); } set { SetValue(SelectedItemProperty, value); } }
-        public string SelectedValuePath { get { return (string)GetValue(SelectedValuePathProperty); } set { SetValue(SelectedValuePathProperty, value); } }
-        public object SelectedValue
-        {
-            get
-            {
-                var item = SelectedItem;
-                if (item == null || string.IsNullOrEmpty(SelectedValuePath)) return item;
-                var p = item.GetType().GetProperty(SelectedValuePath);
-                return p == null ? null : p.GetValue(item, null);
-            }
-        }
 
         public event SelectionChangedEventHandler SelectionChanged;
 
@@ -336,38 +321,14 @@ namespace System.Windows.Controls
 
     public class ListBox : Selector
     {
-        public SelectionMode SelectionMode { get; set; }
-        public IList SelectedItems { get { return SelectedItem == null ? new List<object>() : new List<object> { SelectedItem }; } }
         protected override DependencyObject GetContainerForItemOverride() { return new ListBoxItem(); }
         protected override bool IsItemItsOwnContainerOverride(object item) { return item is ListBoxItem; }
-        public void ScrollIntoView(object item) { }
     }
 
-    public class ComboBoxItem : ListBoxItem
-    {
-        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
-        {
-            base.OnMouseLeftButtonDown(e);
-            var owner = Parent as ComboBox;
-            if (owner != null) owner.IsDropDownOpen = false;
-        }
-    }
+    public class ComboBoxItem : ListBoxItem { }
 
     public class ComboBox : Selector
     {
-        public static readonly DependencyProperty IsDropDownOpenProperty = DependencyProperty.Register("IsDropDownOpen", typeof(bool), typeof(ComboBox), new PropertyMetadata(false, OnIsDropDownOpenChanged));
-        public bool IsDropDownOpen { get { return (bool)GetValue(IsDropDownOpenProperty); } set { SetValue(IsDropDownOpenProperty, value); } }
-        public double MaxDropDownHeight { get; set; }
-        public event EventHandler DropDownOpened;
-        public event EventHandler DropDownClosed;
-
-        static void OnIsDropDownOpenChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            var c = (ComboBox)d;
-            var h = (bool)e.NewValue ? c.DropDownOpened : c.DropDownClosed;
-            if (h != null) h(c, EventArgs.Empty);
-        }
-
         protected override DependencyObject GetContainerForItemOverride() { return new ComboBoxItem(); }
         protected override bool IsItemItsOwnContainerOverride(object item) { return item is ComboBoxItem; }
     }

@@ -56,14 +56,6 @@ namespace System.Windows.Controls
             if (fe != null && fe.Parent == _owner) fe.SetLogicalParent(null);
             _owner.RemoveVisualChild(item);
         }
-
-        public void Move(int oldIndex, int newIndex)
-        {
-            var item = this[oldIndex];
-            base.RemoveItem(oldIndex);
-            base.InsertItem(newIndex, item);
-            _owner.InvalidateMeasure();
-        }
     }
 
     public abstract class Panel : FrameworkElement

@@ -31,6 +31,7 @@ namespace System.Windows.Hosting
             HtmlPage.Reset();
             Dialogs.Clear();
             MessageBox.Shown.Clear();
+            Shell.Application.Opened.Clear();
             UIElement.Captured = null;
             IO.IsolatedStorage.IsolatedStorageSettings.Reset();
             Application.Current = null;

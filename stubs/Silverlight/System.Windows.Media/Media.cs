@@ -106,14 +106,6 @@ namespace System.Windows.Media
         public Point EndPoint { get; set; }
     }
 
-    public sealed class RadialGradientBrush : GradientBrush
-    {
-        public Point Center { get; set; }
-        public Point GradientOrigin { get; set; }
-        public double RadiusX { get; set; }
-        public double RadiusY { get; set; }
-    }
-
     public enum Stretch { None, Fill, Uniform, UniformToFill }
     public enum AlignmentX { Left, Center, Right }
     public enum AlignmentY { Top, Center, Bottom }
@@ -240,15 +232,6 @@ namespace System.Windows.Media
         }
     }
 
-    public sealed class SkewTransform : Transform
-    {
-        public double AngleX { get; set; }
-        public double AngleY { get; set; }
-        public double CenterX { get; set; }
-        public double CenterY { get; set; }
-        internal override Matrix Value { get { return new Matrix(1, Math.Tan(AngleY * Math.PI / 180), Math.Tan(AngleX * Math.PI / 180), 1, 0, 0); } }
-    }
-
     public sealed class TransformCollection : Collection<Transform> { }
 
     public sealed class TransformGroup : Transform
@@ -282,26 +265,6 @@ namespace System.Windows.Media
         public override Rect Bounds { get { return Rect; } }
     }
 
-    public sealed class EllipseGeometry : Geometry
-    {
-        public Point Center { get; set; }
-        public double RadiusX { get; set; }
-        public double RadiusY { get; set; }
-    }
-
-    public sealed class LineGeometry : Geometry
-    {
-        public Point StartPoint { get; set; }
-        public Point EndPoint { get; set; }
-    }
-
-    public sealed class GeometryCollection : Collection<Geometry> { }
-
-    public sealed class GeometryGroup : Geometry
-    {
-        GeometryCollection _children = new GeometryCollection();
-        public GeometryCollection Children { get { return _children; } set { _children = value; } }
-    }
 }
 
 namespace System.Windows.Media.Effects
@@ -317,8 +280,4 @@ namespace System.Windows.Media.Effects
         public double ShadowDepth { get; set; }
     }
 
-    public sealed class BlurEffect : Effect
-    {
-        public double Radius { get; set; }
-    }
 }

@@ -40,15 +40,6 @@ namespace System.Windows.Shapes
         public Geometry Data { get { return (Geometry)GetValue(DataProperty); } set { SetValue(DataProperty, value); } }
     }
 
-    public sealed class Polygon : Shape
-    {
-        public PointCollection Points { get; set; }
-    }
-
-    public sealed class Polyline : Shape
-    {
-        public PointCollection Points { get; set; }
-    }
 }
 
 namespace System.Windows.Media

@@ -12,7 +12,6 @@ namespace System.Windows.Threading
         readonly Queue<Action> _queue = new Queue<Action>();
         internal readonly List<DispatcherTimer> Timers = new List<DispatcherTimer>();
         Thread _thread = Thread.CurrentThread;
-        int _pending;
 
         internal static Dispatcher Current { get { return _current; } }
 
@@ -36,10 +35,6 @@ namespace System.Windows.Threading
         {
             return BeginInvoke(() => d.DynamicInvoke(args));
         }
-
-        // Work started on another thread that will come back through BeginInvoke: the host waits for it.
-        internal void BeginPending() { Interlocked.Increment(ref _pending); }
-        internal void EndPending() { Interlocked.Decrement(ref _pending); }
 
         bool RunQueued()
         {
@@ -76,18 +71,12 @@ namespace System.Windows.Threading
             }
         }
 
-        // Runs queued work, due timers and layout until nothing is left (waiting up to timeout for pending work).
-        internal void PumpUntilIdle(int timeoutMs = 30000)
+        // Runs queued work, due timers and layout until nothing is left.
+        internal void PumpUntilIdle()
         {
-            var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-            while (true)
+            while (RunQueued())
             {
-                bool ran = RunQueued();
-                if (ran && Idle != null) Idle();
-                if (ran) continue;
-                if (Volatile.Read(ref _pending) > 0 && DateTime.UtcNow < end) { Thread.Sleep(5); continue; }
-                lock (_queue) if (_queue.Count > 0) continue;
-                break;
+                if (Idle != null) Idle();
             }
         }
 
@@ -97,10 +86,10 @@ namespace System.Windows.Threading
             var end = DateTime.UtcNow.AddMilliseconds(ms);
             do
             {
-                PumpUntilIdle(Math.Max(0, (int)(end - DateTime.UtcNow).TotalMilliseconds));
+                PumpUntilIdle();
                 Thread.Sleep(5);
             } while (DateTime.UtcNow < end);
-            PumpUntilIdle(0);
+            PumpUntilIdle();
         }
     }
 

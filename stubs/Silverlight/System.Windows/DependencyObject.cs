@@ -101,7 +101,7 @@ namespace System.Windows
         readonly Dictionary<DependencyProperty, object> _local = new Dictionary<DependencyProperty, object>();
         readonly Dictionary<DependencyProperty, object> _styled = new Dictionary<DependencyProperty, object>();
         readonly Dictionary<DependencyProperty, Expression> _expressions = new Dictionary<DependencyProperty, Expression>();
-        bool _settingFromExpression;
+        DependencyProperty _settingFromExpression; // the property an expression is pushing now
 
         public Dispatcher Dispatcher { get { return Dispatcher.Current; } }
         public bool CheckAccess() { return Dispatcher.CheckAccess(); }
@@ -133,7 +133,7 @@ namespace System.Windows
         public void SetValue(DependencyProperty dp, object value)
         {
             if (value is Expression ex) { SetExpression(dp, ex); return; }
-            if (!_settingFromExpression && _expressions.TryGetValue(dp, out var current))
+            if (_settingFromExpression != dp && _expressions.TryGetValue(dp, out var current))
             {
                 if (!current.IsTwoWay()) { _expressions.Remove(dp); current.Detach(); }
             }
@@ -141,7 +141,7 @@ namespace System.Windows
             var old = GetValue(dp);
             _local[dp] = value;
             Changed(dp, old, value);
-            if (!_settingFromExpression && _expressions.TryGetValue(dp, out var twoWay)) twoWay.OnTargetChanged(value);
+            if (_settingFromExpression != dp && _expressions.TryGetValue(dp, out var twoWay)) twoWay.OnTargetChanged(value);
         }
 
         internal void SetExpression(DependencyProperty dp, Expression ex)
@@ -159,9 +159,10 @@ namespace System.Windows
         // Called by an expression to push its value.
         internal void SetValueFromExpression(DependencyProperty dp, object value)
         {
-            _settingFromExpression = true;
+            var outer = _settingFromExpression;
+            _settingFromExpression = dp;
             try { SetValue(dp, value); }
-            finally { _settingFromExpression = false; }
+            finally { _settingFromExpression = outer; }
         }
 
         internal void SetStyleValue(DependencyProperty dp, object value)

@@ -69,9 +69,6 @@ namespace System.Windows
         public FlowDirection FlowDirection { get { return (FlowDirection)GetValue(FlowDirectionProperty); } set { SetValue(FlowDirectionProperty, value); } }
         public double ActualWidth { get { return RenderSize.Width; } }
         public double ActualHeight { get { return RenderSize.Height; } }
-        public System.Windows.Markup.XmlLanguage Language { get; set; }
-        public TriggerCollection Triggers { get { return _triggers ?? (_triggers = new TriggerCollection()); } }
-        TriggerCollection _triggers;
 
         public DependencyObject Parent { get { return _parent; } }
         internal void SetLogicalParent(DependencyObject parent) { _parent = parent; }
@@ -224,8 +221,6 @@ namespace System.Windows
         }
     }
 
-    public sealed class TriggerCollection : System.Collections.ObjectModel.Collection<object> { }
-
     public class ValidationErrorEventArgs : RoutedEventArgs
     {
         public ValidationErrorEventAction Action { get; internal set; }
@@ -234,14 +229,4 @@ namespace System.Windows
     }
 
     public enum ValidationErrorEventAction { Added, Removed }
-}
-
-namespace System.Windows.Markup
-{
-    public sealed class XmlLanguage
-    {
-        XmlLanguage(string tag) { IetfLanguageTag = tag; }
-        public string IetfLanguageTag { get; private set; }
-        public static XmlLanguage GetLanguage(string ietfLanguageTag) { return new XmlLanguage(ietfLanguageTag); }
-    }
 }
