@@ -19,7 +19,8 @@ namespace HelpBurnerApplication.Tests
 See {\field{\*\fldinst{HYPERLINK ""http://example.com/x""}}{\fldrslt{\ul\cf2 the site}}} now.\par
 Pic {\pict\wmetafile8\picwgoal1440\pichgoal720 0102030405
 060708}.\par
-Caf\'e9 \u26085?\u26412? \u8364\'80\par
+Caf\'e9 \u26085?\u26412? \u8364\'80\u8212\par
+Next\par
 }";
 
         static string TextOf(C1TextElement e)
@@ -53,7 +54,7 @@ Caf\'e9 \u26085?\u26412? \u8364\'80\par
         {
             var doc = new RtfFilter().ConvertToDocument(Sample);
             var pars = doc.Blocks.Cast<C1Paragraph>().ToList();
-            Assert.Equal(new[] { "Title bold italic under red", "Indented", "●\tBullet", "1.\tNumbered", "See the site now.", "Pic .", "Café 日本 €" }, pars.Select(TextOf));
+            Assert.Equal(new[] { "Title bold italic under red", "Indented", "●\tBullet", "1.\tNumbered", "See the site now.", "Pic .", "Café 日本 €—", "Next" }, pars.Select(TextOf));
             Assert.Equal(C1TextAlignment.Center, pars[0].TextAlignment);
             Assert.Equal("Times New Roman", Run(doc, "Title").FontFamily.Source);
             Assert.Equal(16 * 96 / 72.0, Run(doc, "Title").FontSize, 3);
