@@ -173,7 +173,7 @@ namespace Blog
                 case "metaWeblog.newMediaObject":
                     Dictionary<string, object> media = Arg<Dictionary<string, object>>(args, 3);
                     string name = Member(media, "name");
-                    MediaFile file = new MediaFile { Name = name, Type = Member(media, "type"), Bits = media["bits"] as byte[] };
+                    MediaFile file = new MediaFile { Name = name, Type = Member(media, "type"), Bits = media.TryGetValue("bits", out object bits) ? bits as byte[] : null };
                     if (string.IsNullOrEmpty(name) || file.Bits == null)
                         throw new BlogFault(500, "Invalid filename or no bits");
                     file.Url = BaseUrl + "media/" + (Media.Count + 1) + "/" + Uri.EscapeDataString(name);
