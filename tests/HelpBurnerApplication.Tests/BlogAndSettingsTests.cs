@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -14,23 +13,13 @@ namespace HelpBurnerApplication.Tests
 {
     public class BlogAndSettingsTests
     {
-        // a 1x1 PNG, as the open dialog's answer
-        static string Png()
-        {
-            string path = Path.Combine(ProgramSession.Home, "picture.png");
-            File.WriteAllBytes(path, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
-            return path;
-        }
-
         static PluginHost StartWithSavedTopic(int images = 0)
         {
             var host = ProgramSession.Start("--out-of-browser", "--elevated");
-            host.Execute("click NewTopicButton");
-            host.Execute("text TitleBox Getting started");
-            host.Execute("click CreateButton");
+            ProgramSession.NewTopic(host, "Getting started");
             for (int i = 0; i < images; i++)
             {
-                host.Execute("answer open " + Png());
+                host.Execute("answer open " + ProgramSession.Png());
                 host.Execute("click ElementToolbar/ImageButton");
             }
             host.Execute("click SaveTopicButton");
@@ -66,7 +55,7 @@ namespace HelpBurnerApplication.Tests
 
         static string LibraryPostId()
         {
-            return (string)XDocument.Load(Path.Combine(ProgramSession.Documents, "library.xml")).Descendants("Topic").Single().Attribute("BlogPostID");
+            return (string)ProgramSession.LibraryXml().Descendants("Topic").Single().Attribute("BlogPostID");
         }
 
         [Fact]
@@ -148,7 +137,7 @@ namespace HelpBurnerApplication.Tests
             host.Execute("text YourName Ann Lee");
             host.Execute("text Email ann@example.com");
             host.Execute("text DefaultImageSize 1000");
-            host.Execute("answer open " + Png());
+            host.Execute("answer open " + ProgramSession.Png());
             host.Execute("click SelectLogoButton");
             host.Execute("click OpenFolderButton");
             host.Execute("click SettingsControl/SaveButton");
@@ -168,9 +157,7 @@ namespace HelpBurnerApplication.Tests
         public void AnExpiredTrialBlocksPublish()
         {
             StartWithSavedTopic();
-            IsolatedStorageSettings.ApplicationSettings["trialdate"] = DateTime.Now.AddDays(-8);
-            IsolatedStorageSettings.ApplicationSettings.Save();
-            var host = ProgramSession.Restart("--out-of-browser", "--elevated");
+            var host = ProgramSession.ExpireTrial("--out-of-browser", "--elevated");
             host.Execute("click QuitButton");
             host.Execute("text SearchBox Getting started");
             host.Execute("select ResultsList 0");

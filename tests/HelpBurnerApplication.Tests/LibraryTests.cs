@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Windows;
 using System.Windows.Browser;
@@ -31,9 +30,9 @@ namespace HelpBurnerApplication.Tests
         {
             var host = Start();
             Run(host, "text LibraryControl/NameBox Proj", "click LibraryControl/NewProjectButton",
-                "text LibraryControl/NameBox Cat", "click LibraryControl/NewCategoryButton",
-                "click EditTopic1Control/NewTopicButton", "text CreateTopicControl/TitleBox " + title, "click CreateTopicControl/CreateButton",
-                "click EditTopic1Control/SaveTopicButton", "select SaveControl/Project 0", "click SaveControl/SaveButton");
+                "text LibraryControl/NameBox Cat", "click LibraryControl/NewCategoryButton");
+            ProgramSession.NewTopic(host, title);
+            ProgramSession.SaveIntoFirstProject(host);
             return host;
         }
 
@@ -50,8 +49,7 @@ namespace HelpBurnerApplication.Tests
                 "text LibraryControl/NameBox Renamed", "click LibraryControl/RenameCategoryButton",
                 "click LibraryControl/TopicButtons#0/DeleteButton");
 
-            var library = XDocument.Load(Path.Combine(ProgramSession.Documents, "library.xml"));
-            var topic = library.Descendants("Category").Single(c => (string)c.Attribute("Name") == "Renamed").Elements("Topic").Single();
+            var topic = ProgramSession.LibraryXml().Descendants("Category").Single(c => (string)c.Attribute("Name") == "Renamed").Elements("Topic").Single();
             Assert.Equal("2", (string)topic.Attribute("ID"));
             Assert.Equal("2", XDocument.Load(Path.Combine(ProgramSession.Documents, "Topics", "2", "topic.xml")).Root.Element("ID").Value);
 
@@ -76,8 +74,8 @@ namespace HelpBurnerApplication.Tests
         public void SearchFindsATopicFromTwoLettersAndOpensIt()
         {
             var host = StartWithTopic("Hello world");
-            Run(host, "click EditTopic1Control/NewTopicButton", "text CreateTopicControl/TitleBox Other", "click CreateTopicControl/CreateButton",
-                "text Search/SearchBox w");
+            ProgramSession.NewTopic(host, "Other");
+            host.Execute("text Search/SearchBox w");
             Assert.Contains("Popup #ResultsPopup [closed]", host.Execute("dump Search"));
             host.Execute("text Search/SearchBox wor");
             Assert.Contains("ListBoxItem \"Hello world\"", host.Execute("dump Search/ResultsList"));
@@ -110,9 +108,7 @@ namespace HelpBurnerApplication.Tests
         public void AnExpiredTrialAsksForAKeyAndRefusesAWrongOne()
         {
             Start();
-            IsolatedStorageSettings.ApplicationSettings["trialdate"] = DateTime.Now.AddDays(-8);
-            IsolatedStorageSettings.ApplicationSettings.Save();
-            var host = ProgramSession.Restart("--out-of-browser", "--elevated");
+            var host = ProgramSession.ExpireTrial("--out-of-browser", "--elevated");
             Assert.True(Shown(host, "RegisterPopup"));
             Assert.Contains("EVALUATION EXPIRED", host.Execute("dump RegisterPopupTitle"));
 
@@ -126,8 +122,8 @@ namespace HelpBurnerApplication.Tests
         public void ClosingWithAnUnsavedTopicAsksFirst()
         {
             var host = Start();
-            Run(host, "click EditTopic1Control/NewTopicButton", "text CreateTopicControl/TitleBox Unsaved", "click CreateTopicControl/CreateButton",
-                "answer message Cancel", "quit");
+            ProgramSession.NewTopic(host, "Unsaved");
+            Run(host, "answer message Cancel", "quit");
             Assert.False(host.HasQuit);
             Assert.Contains("Exit HelpBurner without saving your current topic?", MessageBox.Shown);
             host.Execute("quit");

@@ -1,8 +1,13 @@
 using System;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Hosting;
+using System.Windows.Media;
+using System.Xml.Linq;
+using C1.Silverlight;
+using StbImageWriteSharp;
 
 namespace HelpBurnerApplication.Tests
 {
@@ -29,6 +34,52 @@ namespace HelpBurnerApplication.Tests
             typeof(Library).GetField("library", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Storage.LoadLibrary());
             typeof(Accounts).GetField("accounts", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Storage.LoadAccounts());
             return PluginHost.Start(() => new App(), args);
+        }
+
+        // Dates the trial's start 8 days back and starts the program again: the trial has run out.
+        public static PluginHost ExpireTrial(params string[] args)
+        {
+            IsolatedStorageSettings.ApplicationSettings["trialdate"] = DateTime.Now.AddDays(-8);
+            IsolatedStorageSettings.ApplicationSettings.Save();
+            return Restart(args);
+        }
+
+        // a black PNG of the given size in Home, for the open dialog to answer with
+        public static string Png(int width = 40, int height = 30)
+        {
+            var path = Path.Combine(Home, "shot.png");
+            var png = new MemoryStream();
+            new ImageWriter().WritePng(new byte[width * height * 3], width, height, ColorComponents.RedGreenBlue, png);
+            File.WriteAllBytes(path, png.ToArray());
+            return path;
+        }
+
+        public static XDocument LibraryXml() { return XDocument.Load(Path.Combine(Documents, "library.xml")); }
+
+        // a topic made with the editor's New topic button and the create dialog
+        public static void NewTopic(PluginHost host, string title)
+        {
+            host.Execute("click EditTopic1Control/NewTopicButton");
+            host.Execute("text CreateTopicControl/TitleBox " + title);
+            host.Execute("click CreateTopicControl/CreateButton");
+        }
+
+        // saves an unsaved topic into the first project (and its first category)
+        public static void SaveIntoFirstProject(PluginHost host)
+        {
+            host.Execute("click EditTopic1Control/SaveTopicButton");
+            host.Execute("select SaveControl/Project 0");
+            host.Execute("click SaveControl/SaveButton");
+        }
+    }
+
+    // The context menu a test has opened (a spelling menu), with or without the program.
+    static class ContextMenus
+    {
+        public static C1MenuItem MenuItem(string header)
+        {
+            var menu = VisualTreeHelper.GetOpenPopups(null).Select(p => p.Child).OfType<C1ContextMenu>().Last();
+            return menu.Items.OfType<C1MenuItem>().First(i => (string)i.Header == header);
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.IsolatedStorage;
@@ -11,9 +10,6 @@ namespace HelpBurnerApplication.Tests
 {
     public class PublishingTests
     {
-        // an 8 × 6 red PNG
-        const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAgAAAAGCAIAAABxZ0isAAAAEUlEQVR42mM4o6SEFTEMpAQAElczAd1FslIAAAAASUVORK5CYII=";
-
         static void Run(PluginHost host, params string[] lines)
         {
             foreach (var line in lines) host.Execute(line);
@@ -24,7 +20,6 @@ namespace HelpBurnerApplication.Tests
         static PluginHost StartWithProject()
         {
             var host = ProgramSession.Start("--out-of-browser", "--elevated");
-            File.WriteAllBytes(Path.Combine(ProgramSession.Home, "shot.png"), Convert.FromBase64String(Png));
             Run(host, "text NameBox Guide", "click NewProjectButton", "click NewCategoryButton");
             return host;
         }
@@ -32,10 +27,11 @@ namespace HelpBurnerApplication.Tests
         // A new topic with a sub-title, a titled step, rich text and an image, saved into the project; then the commands given.
         static void SaveTopic(PluginHost host, string title, params string[] more)
         {
-            Run(host, "click NewTopicButton", "text TitleBox " + title, "click CreateButton", "text SubTitleTextBox " + title + " sub",
-                "click TitleButton", "text SubTitleTextBox#1 " + title + " step", "click RichtextButton", "text richTextBox#1 " + title + " body",
-                "answer open " + Path.Combine(ProgramSession.Home, "shot.png"), "click ImageButton",
-                "click SaveTopicButton", "select Project 0", "click SaveControl/SaveButton");
+            ProgramSession.NewTopic(host, title);
+            // 8 × 6, as the PDF test's logo is this file and its size is read back
+            Run(host, "text SubTitleTextBox " + title + " sub", "click TitleButton", "text SubTitleTextBox#1 " + title + " step",
+                "click RichtextButton", "text richTextBox#1 " + title + " body", "answer open " + ProgramSession.Png(8, 6), "click ImageButton");
+            ProgramSession.SaveIntoFirstProject(host);
             Run(host, more);
         }
 
@@ -128,7 +124,7 @@ namespace HelpBurnerApplication.Tests
         public void PdfExportWritesCoverContentsBookmarksAndTopics()
         {
             var host = StartWithProject();
-            IsolatedStorageSettings.ApplicationSettings["LogoSource"] = Path.Combine(ProgramSession.Home, "shot.png");
+            IsolatedStorageSettings.ApplicationSettings["LogoSource"] = ProgramSession.Png(8, 6);
             SaveTopic(host, "Alpha");
             SaveTopic(host, "Beta", "click DraftButton");
             SaveTopic(host, "Gamma", "click RelatedTopicsButton", "select RelatedTopicsCombo 2");
@@ -153,13 +149,13 @@ namespace HelpBurnerApplication.Tests
         public void PdfKeepsContentsPagesInOrderAndRunsOnTheirLine()
         {
             var host = StartWithProject();
-            Run(host, "click NewTopicButton", "text TitleBox Alpha", "click CreateButton");
+            ProgramSession.NewTopic(host, "Alpha");
             for (int i = 1; i <= 80; i++)
                 Run(host, "click TitleButton", string.Format("text SubTitleTextBox#{0} Step {0:00}", i));
             // a plain run ending near the right margin, then a bold one
             Run(host, "click RichtextButton", "text richTextBox#1 Open the settings page and choose the folder where all of the exported help pages are kept for you OK",
-                "key richTextBox#1 Shift+Left", "key richTextBox#1 Shift+Left", "key richTextBox#1 Ctrl+B",
-                "click SaveTopicButton", "select Project 0", "click SaveControl/SaveButton");
+                "key richTextBox#1 Shift+Left", "key richTextBox#1 Shift+Left", "key richTextBox#1 Ctrl+B");
+            ProgramSession.SaveIntoFirstProject(host);
             var pdf = Path.Combine(ProgramSession.Home, "guide.pdf");
             Run(host, "click PublishButton", "select FormatComboBox 0", "select WhatToPublishComboBox 1",
                 "answer save " + pdf, "click PublishingControl/PublishButton");

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Hosting;
-using System.Windows.Media;
 using C1.Silverlight;
 using C1.Silverlight.SpellChecker;
 using Xunit;
@@ -29,12 +28,6 @@ namespace HelpBurnerApplication.Tests
         }
 
         static IEnumerable<string> Texts(CharRangeList errors) { return errors.Select(r => r.Text); }
-
-        static C1MenuItem MenuItem(string header)
-        {
-            var menu = VisualTreeHelper.GetOpenPopups(null).Select(p => p.Child).OfType<C1ContextMenu>().Last();
-            return menu.Items.OfType<C1MenuItem>().First(i => (string)i.Header == header);
-        }
 
         [Fact]
         public void CheckText_ReportsMisspeltAndRepeatedWords()
@@ -133,13 +126,13 @@ namespace HelpBurnerApplication.Tests
             ISpellChecker checker = spell;
             string chosen = null;
             checker.ShowSuggestionsMenu(new TextBox(), new Point(), "wrold", w => chosen = w);
-            host.Click(MenuItem("world"));
+            host.Click(ContextMenus.MenuItem("world"));
             Assert.Equal("world", chosen);
 
             checker.ShowSuggestionsMenu(new TextBox(), new Point(), "wrold", w => chosen = w);
-            host.Click(MenuItem("Ignore All"));
+            host.Click(ContextMenus.MenuItem("Ignore All"));
             checker.ShowSuggestionsMenu(new TextBox(), new Point(), "blorp", w => chosen = w);
-            host.Click(MenuItem("Add to Dictionary"));
+            host.Click(ContextMenus.MenuItem("Add to Dictionary"));
             Assert.Empty(spell.CheckText("wrold blorp"));
             Assert.Contains("blorp", checker.UserDictionary);
         }

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -6,7 +5,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Hosting;
 using System.Xml.Linq;
 using HelpBurnerApplication.UserControls;
-using StbImageWriteSharp;
 using Xunit;
 
 namespace HelpBurnerApplication.Tests
@@ -17,22 +15,11 @@ namespace HelpBurnerApplication.Tests
         static PluginHost NewTopic()
         {
             var host = ProgramSession.Start("--out-of-browser", "--elevated");
-            host.Execute("click EditTopic1Control/NewTopicButton");
-            host.Execute("text CreateTopicControl/TitleBox Getting started");
-            host.Execute("click CreateTopicControl/CreateButton");
+            ProgramSession.NewTopic(host, "Getting started");
             return host;
         }
 
         static EditTopicControl Editor(PluginHost host) { return ((App)host.App).editTopic; }
-
-        // a 40x30 PNG for the open dialog to answer with
-        static string Png()
-        {
-            var path = Path.Combine(ProgramSession.Home, "shot.png");
-            using (var f = File.Create(path))
-                new ImageWriter().WritePng(new byte[40 * 30 * 3], 40, 30, ColorComponents.RedGreenBlue, f);
-            return path;
-        }
 
         [Fact]
         public void NewTopicTakesItsTitleFromTheCreateDialog()
@@ -57,7 +44,7 @@ namespace HelpBurnerApplication.Tests
             var host = NewTopic();
             host.Execute("click ElementToolbar/TitleButton");
             host.Execute("click ElementToolbar/RichtextButton");
-            host.Execute("answer open " + Png());
+            host.Execute("answer open " + ProgramSession.Png());
             host.Execute("click ElementToolbar/ImageButton");
             host.Execute("click ElementToolbar/CameraButton");
             var elements = Editor(host).Elements;
@@ -72,6 +59,10 @@ namespace HelpBurnerApplication.Tests
             Assert.Equal(Visibility.Collapsed, elements[1].Visibility);
             host.Execute("click UndoButton");
             Assert.Equal(Visibility.Visible, elements[1].Visibility);
+            // the undo message names the trashed element
+            host.Execute("click ElementPanel/TrashButton#1");
+            Assert.Equal(Visibility.Collapsed, elements[0].Visibility);
+            Assert.Equal("Sub-title", ((TextBlock)host.Find("UndoTypeText")).Text);
             Assert.Empty(host.Errors);
         }
 
@@ -79,7 +70,7 @@ namespace HelpBurnerApplication.Tests
         public void StepsAndNotesOnAnImageAreSavedWithTheTopic()
         {
             var host = NewTopic();
-            host.Execute("answer open " + Png());
+            host.Execute("answer open " + ProgramSession.Png());
             host.Execute("click ElementToolbar/ImageButton");
             host.Execute("click ImageEditor1/PencilButton");
             host.Execute("select ImageEditor1/annotationPopupMenu 1");
@@ -95,12 +86,17 @@ namespace HelpBurnerApplication.Tests
             host.Execute("click ImageEditor1/BorderButton");
             host.Execute("select ImageEditor1/borderPopupMenu 4");
 
+            host.Execute("text NameBox Guides");
+            host.Execute("click NewProjectButton");
+            host.Execute("text NameBox Setup");
+            host.Execute("click NewCategoryButton");
+            ProgramSession.SaveIntoFirstProject(host);
+            Assert.Empty(host.Errors);
+            host.Execute("quit");
+
+            host = ProgramSession.Restart("--out-of-browser", "--elevated");
+            host.Execute("click TopicName");
             var edit = Editor(host);
-            var id = edit.ID;
-            Storage.SaveToIsolated(edit);
-            edit.Clear();
-            edit.ID = id;
-            Storage.LoadFromIsolated(edit);
             var image = (ImageEditorControl)edit.Elements.Single();
             Assert.Equal(new Point(300, 225), image.Resized);
             Assert.Equal(4, image.Border);
@@ -153,18 +149,6 @@ namespace HelpBurnerApplication.Tests
             host.Execute("click RichEdit1/richTextBox");
             host.Execute("click RichEdit1/Toolbar/LinkButton");
             Assert.Equal(1, ((ComboBox)host.Find("AddLinkControl/TopicCombo")).SelectedIndex);
-        }
-
-        [Fact]
-        public void TrashingASubTitleNamesIt()
-        {
-            var host = NewTopic();
-            host.Execute("click ElementToolbar/RichtextButton");
-            host.Execute("click ElementToolbar/TitleButton");
-            host.Execute("click RichEdit1/TrashButton");
-            host.Execute("click ElementPanel/TrashButton#1");
-            Assert.Equal(Visibility.Collapsed, Editor(host).Elements[1].Visibility);
-            Assert.Equal("Sub-title", ((TextBlock)host.Find("UndoTypeText")).Text);
         }
     }
 }

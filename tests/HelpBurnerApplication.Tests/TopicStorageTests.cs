@@ -6,9 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Hosting;
 using System.Windows.Input;
-using System.Windows.Media;
 using System.Xml.Linq;
-using C1.Silverlight;
 using C1.Silverlight.RichTextBox;
 using HelpBurnerApplication.Controls;
 using HelpBurnerApplication.UserControls;
@@ -30,21 +28,6 @@ namespace HelpBurnerApplication.Tests
             return host;
         }
 
-        static void NewTopic(PluginHost host, string title)
-        {
-            host.Execute("click NewTopicButton");
-            host.Execute("text TitleBox " + title);
-            host.Execute("key TitleBox Enter");
-        }
-
-        // saves an unsaved topic into the first project (and its first category)
-        static void Save(PluginHost host)
-        {
-            host.Execute("click SaveTopicButton");
-            host.Execute("select SaveControl/Project 0");
-            host.Execute("click SaveControl/SaveButton");
-        }
-
         // a sub-title, rich text and an imported image with a numbered step
         static void AddContent(PluginHost host)
         {
@@ -52,30 +35,19 @@ namespace HelpBurnerApplication.Tests
             host.Execute("text ElementPanel/SubTitleTextBox Steps");
             host.Execute("click ElementToolbar/RichtextButton");
             host.Execute("text ElementPanel/richTextBox Run setup");
-            var png = Path.Combine(ProgramSession.Home, "shot.png");
-            File.WriteAllBytes(png, Convert.FromBase64String(
-                "iVBORw0KGgoAAAANSUhEUgAAACgAAAAeCAIAAADRv8uKAAAAJ0lEQVR4nO3NMQEAAAwCIKMb3RjbAQVIj0QsFovFYrFYLBaLxX/jAbISCGrs/it7AAAAAElFTkSuQmCC"));
-            host.Execute("answer open " + png);
+            host.Execute("answer open " + ProgramSession.Png());
             host.Execute("click ElementToolbar/ImageButton");
             host.Execute("click ElementPanel/PencilButton");
             host.Execute("select ElementPanel/annotationPopupMenu 1");
             host.Execute("click ElementPanel/AnnotationCanvas");
         }
 
-        static XDocument LibraryXml() { return XDocument.Load(Path.Combine(ProgramSession.Documents, "library.xml")); }
-
-        static XElement LibraryTopic(string name) { return LibraryXml().Descendants("Topic").Single(t => (string)t.Attribute("Name") == name); }
+        static XElement LibraryTopic(string name) { return ProgramSession.LibraryXml().Descendants("Topic").Single(t => (string)t.Attribute("Name") == name); }
 
         static void NoErrors(PluginHost host)
         {
             Assert.Empty(host.Errors);
             Assert.DoesNotContain("ErrorWindow", host.Execute("dump"));
-        }
-
-        static C1MenuItem MenuItem(string header)
-        {
-            var menu = VisualTreeHelper.GetOpenPopups(null).Select(p => p.Child).OfType<C1ContextMenu>().Last();
-            return menu.Items.OfType<C1MenuItem>().First(i => (string)i.Header == header);
         }
 
         // types a word over the editor's text and right-clicks it
@@ -92,15 +64,15 @@ namespace HelpBurnerApplication.Tests
         public void SpellCheck_SuggestsCorrectsAndKeepsAddedWords()
         {
             var host = ProgramSession.Start("--out-of-browser", "--elevated");
-            NewTopic(host, "Spelling");
+            ProgramSession.NewTopic(host, "Spelling");
             TypeAndRightClick(host, "helo");
-            host.Click(MenuItem("Spelling..."));
+            host.Click(ContextMenus.MenuItem("Spelling..."));
             host.Execute("text txtChange hello");
             host.Execute("click btnChange");
             Assert.Equal("hello", ((C1RichTextBox)host.Find("richEdit/richTextBox")).Text);
 
             TypeAndRightClick(host, "zorblax");
-            host.Click(MenuItem("Add to Dictionary"));
+            host.Click(ContextMenus.MenuItem("Add to Dictionary"));
             host.Execute("quit");
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
             using (var r = new StreamReader(store.OpenFile("Custom.dct", FileMode.Open)))
@@ -115,10 +87,10 @@ namespace HelpBurnerApplication.Tests
         public void TagsRelatedTopicsAndDraft_GoIntoTheTopic()
         {
             var host = StartWithCategory();
-            NewTopic(host, "First");
-            Save(host);
-            NewTopic(host, "Second");
-            Save(host);
+            ProgramSession.NewTopic(host, "First");
+            ProgramSession.SaveIntoFirstProject(host);
+            ProgramSession.NewTopic(host, "Second");
+            ProgramSession.SaveIntoFirstProject(host);
 
             host.Execute("click TagsButton");
             var tags = (TagEditor)host.Find("Tags");
@@ -145,9 +117,9 @@ namespace HelpBurnerApplication.Tests
         public void Save_WritesTheTopicAndPutsItIntoTheLibrary()
         {
             var host = StartWithCategory();
-            NewTopic(host, "Install");
+            ProgramSession.NewTopic(host, "Install");
             AddContent(host);
-            Save(host);
+            ProgramSession.SaveIntoFirstProject(host);
 
             var folder = Path.Combine(ProgramSession.Documents, "Topics", "1");
             var post = XDocument.Load(Path.Combine(folder, "topic.xml")).Root;
@@ -169,13 +141,13 @@ namespace HelpBurnerApplication.Tests
         public void Open_FromLibraryRecentAndSearch_BringsEverythingBack()
         {
             var host = StartWithCategory();
-            NewTopic(host, "First");
-            Save(host);
-            NewTopic(host, "Install");
+            ProgramSession.NewTopic(host, "First");
+            ProgramSession.SaveIntoFirstProject(host);
+            ProgramSession.NewTopic(host, "Install");
             AddContent(host);
             host.Execute("click TagsButton");
             host.Execute("text Tags/autoCompleteBox setup,");
-            Save(host);
+            ProgramSession.SaveIntoFirstProject(host);
             host.Execute("click RelatedTopicsButton");
             host.Execute("select RelatedTopicsCombo 1");
             host.Execute("quit");
@@ -196,7 +168,7 @@ namespace HelpBurnerApplication.Tests
             Assert.Equal("First", ((RelatedTopicData)((ListBox)host.Find("RelatedTopicsList")).Items.Single()).Title);
             Assert.True(((ComboBox)host.Find("RelatedTopicsCombo")).Items.OfType<RelatedTopicData>().Single(d => d.Title == "First").Checked);
 
-            NewTopic(host, "Other");
+            ProgramSession.NewTopic(host, "Other");
             host.Execute("answer message Cancel");
             host.Execute("click RecentButton");
             host.Execute("click RecentTopic");
@@ -215,8 +187,8 @@ namespace HelpBurnerApplication.Tests
             var host = ProgramSession.Start("--out-of-browser", "--elevated");
             host.Execute("text NameBox Notes");
             host.Execute("click NewProjectButton");
-            NewTopic(host, "Loose");
-            Save(host);
+            ProgramSession.NewTopic(host, "Loose");
+            ProgramSession.SaveIntoFirstProject(host);
             Assert.Equal("Notes", (string)LibraryTopic("Loose").Parent.Attribute("Name"));
             NoErrors(host);
         }
