@@ -122,9 +122,12 @@ namespace HelpBurnerApplication.Tests
             host.Execute("click RichEdit2/Toolbar/LinkButton");
             host.Execute("select AddLinkControl/SubTitleCombo 1");
             host.Execute("click AddLinkControl/SubTitleBorder");
+            host.Execute("click RichEdit2/Toolbar/ListBulletButton");
+            host.Execute("click RichEdit2/Toolbar/IndentButton");
             var rich = (C1RichEditControl)host.Find("RichEdit2");
             Assert.Equal("Read the guide", rich.Text);
             var html = rich.HtmlText;
+            Assert.Matches("^<ul><li><p style=\"margin-left:20px\">.*Read the guide.*</li></ul>$", html);
             Assert.Contains("href=\"title:1\"", html);
             Assert.Contains("bold", html);
             Assert.Contains("italic", html);

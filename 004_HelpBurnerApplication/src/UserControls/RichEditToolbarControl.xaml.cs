@@ -85,6 +85,11 @@ namespace HelpBurnerApplication.UserControls
                 CenterAlignButton.Background = _buttonFillStyleApplied;
             else if (_targetRichEdit.Selection.TextAlignment == C1TextAlignment.Right)
                 RightAlignButton.Background = _buttonFillStyleApplied;
+            // Any other list marker leaves both list buttons clear.
+            if (_targetRichEdit.Selection.ListMarkerStyle == TextMarkerStyle.Disc)
+                ListBulletButton.Background = _buttonFillStyleApplied;
+            else if (_targetRichEdit.Selection.ListMarkerStyle == TextMarkerStyle.Decimal)
+                ListNumberButton.Background = _buttonFillStyleApplied;
         }
 
         // ExecuteFormatting
@@ -92,8 +97,7 @@ namespace HelpBurnerApplication.UserControls
         void ExecuteFormatting(Formatting format, object param)
         {
             // There is no null check here, so callers must confirm an editor is attached.
-            // Focus goes back to the editor after the toolbar button took it. Lists and indents
-            // are not applied to the C1RichTextBox.
+            // Focus goes back to the editor after the toolbar button took it. An indent step is 20 pixels.
             var selection = _targetRichEdit.Selection;
             switch (format)
             {
@@ -106,6 +110,11 @@ namespace HelpBurnerApplication.UserControls
                 case Formatting.AlignLeft: selection.TextAlignment = C1TextAlignment.Left; break;
                 case Formatting.AlignCenter: selection.TextAlignment = C1TextAlignment.Center; break;
                 case Formatting.AlignRight: selection.TextAlignment = C1TextAlignment.Right; break;
+                case Formatting.IndentIncrease: selection.ChangeIndent(20); break;
+                case Formatting.IndentDecrease: selection.ChangeIndent(-20); break;
+                case Formatting.ListBullet: selection.ListMarkerStyle = TextMarkerStyle.Disc; break;
+                case Formatting.ListNumber: selection.ListMarkerStyle = TextMarkerStyle.Decimal; break;
+                case Formatting.ListBulletOff: case Formatting.ListNumberOff: selection.ListMarkerStyle = null; break;
             }
             _targetRichEdit.Focus();
             TargetRichEdit_SelectionChanged(_targetRichEdit, EventArgs.Empty);

@@ -194,7 +194,7 @@ namespace C1.Silverlight.RichTextBox
         }
 
         internal static C1TextElementCollection<C1Inline> InlinesOf(C1TextElement e) { return e is C1Paragraph ? ((C1Paragraph)e).Inlines : ((C1Span)e).Inlines; }
-        static C1TextElementCollection<C1Block> BlocksOf(C1TextElement e) { return e is C1Document ? ((C1Document)e).Blocks : ((C1ListItem)e).Blocks; }
+        internal static C1TextElementCollection<C1Block> BlocksOf(C1TextElement e) { return e is C1Document ? ((C1Document)e).Blocks : ((C1ListItem)e).Blocks; }
 
         // Takes an element out of its parent, and a span, list item or list left empty by that out of theirs.
         static void Remove(C1TextElement e)

@@ -1,5 +1,6 @@
 // Stands in for the HTML import and export of C1.Silverlight.RichTextBox (C1RichTextBox.Html, GetHtml): HtmlAgilityPack parses;
-// p/div/h1-h6 become paragraphs, ul/ol/li lists, a links, and b/strong, i/em, u, font and CSS styles the format of the runs.
+// p/div/h1-h6 become paragraphs (text-align and margin-left theirs), ul/ol/li lists, a links, and b/strong, i/em, u, font and
+// CSS styles the format of the runs.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -96,8 +97,9 @@ namespace C1.Silverlight.RichTextBox
                 if (_paragraph == null)
                 {
                     _paragraph = new C1Paragraph();
-                    object align;
+                    object align, margin;
                     if (format.TryGetValue("TextAlignment", out align)) _paragraph.TextAlignment = (C1TextAlignment)align;
+                    if (format.TryGetValue("Margin", out margin)) _paragraph.Margin = (Thickness)margin;
                     blocks.Add(_paragraph);
                     _inlines = _paragraph.Inlines;
                 }
@@ -112,7 +114,7 @@ namespace C1.Silverlight.RichTextBox
                 if (last == null || last.Text.EndsWith(" ")) text = text.TrimStart(' ');
                 if (text.Length == 0) return;
                 var run = new C1Run { Text = text };
-                foreach (var kv in format) if (kv.Key != "TextAlignment") run.Style[kv.Key] = kv.Value;
+                foreach (var kv in format) if (kv.Key != "TextAlignment" && kv.Key != "Margin") run.Style[kv.Key] = kv.Value;
                 Inlines(blocks, format).Add(run);
             }
         }
@@ -150,6 +152,9 @@ namespace C1.Silverlight.RichTextBox
                     case "font-size":
                         // pixels as they are, points at 96 pixels to 72 points
                         if (double.TryParse(v.Replace("px", "").Replace("pt", ""), NumberStyles.Float, CultureInfo.InvariantCulture, out size)) f["FontSize"] = v.EndsWith("pt") ? size * 96 / 72 : size;
+                        break;
+                    case "margin-left":
+                        if (double.TryParse(v.Replace("px", ""), NumberStyles.Float, CultureInfo.InvariantCulture, out size)) f["Margin"] = new Thickness(size, 0, 0, 0);
                         break;
                     case "text-align": if (Enum.TryParse(value, true, out align)) f["TextAlignment"] = align; break;
                 }
@@ -236,6 +241,7 @@ namespace C1.Silverlight.RichTextBox
             if (s.TryGetValue("Foreground", out v) && v is SolidColorBrush) css.Add("color:" + Css(((SolidColorBrush)v).Color));
             if (s.TryGetValue("Background", out v) && v is SolidColorBrush) css.Add("background-color:" + Css(((SolidColorBrush)v).Color));
             if (s.TryGetValue("TextAlignment", out v)) css.Add("text-align:" + v.ToString().ToLowerInvariant());
+            if (s.TryGetValue("Margin", out v)) css.Add(string.Format(CultureInfo.InvariantCulture, "margin-left:{0}px", ((Thickness)v).Left));
             return css.Count == 0 ? "" : " style=\"" + Encode(string.Join(";", css)) + "\"";
         }
 
