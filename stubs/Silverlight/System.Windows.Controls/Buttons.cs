@@ -143,17 +143,12 @@ namespace System.Windows.Controls.Primitives
             var n = e.NewValue as FrameworkElement;
             if (n != null) n.SetLogicalParent(p);
             p.AddVisualChild(e.NewValue as UIElement);
-            if (!p.IsOpen && n != null && n.IsLive) n.SetLive(false);
         }
 
         // The child is part of the shown tree only while the popup is open.
         internal override System.Collections.Generic.IEnumerable<UIElement> VisualChildren { get { if (Child != null) yield return Child; } }
 
-        internal override void OnJoinedLiveTree()
-        {
-            base.OnJoinedLiveTree();
-            if (!IsOpen && Child != null) Dispatcher.BeginInvoke(() => { if (!IsOpen && Child != null && Child.IsLive) Child.SetLive(false); });
-        }
+        internal override bool KeepsLive(UIElement child) { return IsOpen; }
 
         static void OnIsOpenChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

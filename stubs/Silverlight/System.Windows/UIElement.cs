@@ -57,7 +57,7 @@ namespace System.Windows
             if (child == null) return;
             child.VisualParent = this;
             child.OnInheritedChanged();
-            if (IsLive) child.SetLive(true);
+            if (IsLive && KeepsLive(child)) child.SetLive(true);
             InvalidateMeasure();
         }
 
@@ -82,8 +82,11 @@ namespace System.Windows
             if (IsLive == live) return;
             IsLive = live;
             if (live) OnJoinedLiveTree(); else OnLeftLiveTree();
-            foreach (var c in new List<UIElement>(VisualChildren)) c.SetLive(live);
+            foreach (var c in new List<UIElement>(VisualChildren)) if (!live || KeepsLive(c)) c.SetLive(live);
         }
+
+        // Whether a child shares this element's place in the shown tree (a closed popup's child does not).
+        internal virtual bool KeepsLive(UIElement child) { return true; }
 
         internal virtual void OnJoinedLiveTree() { }
         internal virtual void OnLeftLiveTree() { }
