@@ -118,7 +118,7 @@ namespace System.Windows.Controls.Primitives
 
     public class Popup : FrameworkElement
     {
-        public static readonly DependencyProperty ChildProperty = DependencyProperty.Register("Child", typeof(UIElement), typeof(Popup), new PropertyMetadata(null, OnChildChanged));
+        public static readonly DependencyProperty ChildProperty = DependencyProperty.Register("Child", typeof(UIElement), typeof(Popup), new PropertyMetadata(null, OnSingleChildChanged));
         public static readonly DependencyProperty IsOpenProperty = DependencyProperty.Register("IsOpen", typeof(bool), typeof(Popup), new PropertyMetadata(false, OnIsOpenChanged));
         public static readonly DependencyProperty HorizontalOffsetProperty = DependencyProperty.Register("HorizontalOffset", typeof(double), typeof(Popup), null);
         public static readonly DependencyProperty VerticalOffsetProperty = DependencyProperty.Register("VerticalOffset", typeof(double), typeof(Popup), null);
@@ -133,17 +133,6 @@ namespace System.Windows.Controls.Primitives
 
         public event EventHandler Opened;
         public event EventHandler Closed;
-
-        static void OnChildChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            var p = (Popup)d;
-            var o = e.OldValue as FrameworkElement;
-            if (o != null) o.SetLogicalParent(null);
-            p.RemoveVisualChild(e.OldValue as UIElement);
-            var n = e.NewValue as FrameworkElement;
-            if (n != null) n.SetLogicalParent(p);
-            p.AddVisualChild(e.NewValue as UIElement);
-        }
 
         // The child is part of the shown tree only while the popup is open.
         internal override System.Collections.Generic.IEnumerable<UIElement> VisualChildren { get { if (Child != null) yield return Child; } }

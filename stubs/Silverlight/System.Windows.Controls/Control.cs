@@ -263,20 +263,9 @@ namespace System.Windows.Controls
 
     public class UserControl : Control
     {
-        public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(UIElement), typeof(UserControl), new PropertyMetadata(null, OnContentChanged));
+        public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(UIElement), typeof(UserControl), new PropertyMetadata(null, OnSingleChildChanged));
 
         public UIElement Content { get { return (UIElement)GetValue(ContentProperty); } set { SetValue(ContentProperty, value); } }
-
-        static void OnContentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            var c = (UserControl)d;
-            var oldElement = e.OldValue as FrameworkElement;
-            if (oldElement != null) oldElement.SetLogicalParent(null);
-            c.RemoveVisualChild(e.OldValue as UIElement);
-            var newElement = e.NewValue as FrameworkElement;
-            if (newElement != null) newElement.SetLogicalParent(c);
-            c.AddVisualChild(e.NewValue as UIElement);
-        }
 
         internal override IEnumerable<UIElement> VisualChildren { get { if (Content != null) yield return Content; } }
     }

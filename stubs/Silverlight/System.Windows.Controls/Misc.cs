@@ -73,18 +73,10 @@ namespace System.Windows.Controls
 
     public sealed class Viewbox : FrameworkElement
     {
-        public static readonly DependencyProperty ChildProperty = DependencyProperty.Register("Child", typeof(UIElement), typeof(Viewbox), new PropertyMetadata(null, OnChildChanged));
+        public static readonly DependencyProperty ChildProperty = DependencyProperty.Register("Child", typeof(UIElement), typeof(Viewbox), new PropertyMetadata(null, OnSingleChildChanged));
         public UIElement Child { get { return (UIElement)GetValue(ChildProperty); } set { SetValue(ChildProperty, value); } }
         public Stretch Stretch { get; set; }
         public StretchDirection StretchDirection { get; set; }
-        static void OnChildChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            var v = (Viewbox)d;
-            v.RemoveVisualChild(e.OldValue as UIElement);
-            var n = e.NewValue as FrameworkElement;
-            if (n != null) n.SetLogicalParent(v);
-            v.AddVisualChild(e.NewValue as UIElement);
-        }
         internal override IEnumerable<UIElement> VisualChildren { get { if (Child != null) yield return Child; } }
     }
 }

@@ -240,7 +240,7 @@ namespace System.Windows.Controls
 
     public class Border : FrameworkElement
     {
-        public static readonly DependencyProperty ChildProperty = DependencyProperty.Register("Child", typeof(UIElement), typeof(Border), new PropertyMetadata(null, OnChildChanged));
+        public static readonly DependencyProperty ChildProperty = DependencyProperty.Register("Child", typeof(UIElement), typeof(Border), new PropertyMetadata(null, OnSingleChildChanged));
         public static readonly DependencyProperty BackgroundProperty = DependencyProperty.Register("Background", typeof(Brush), typeof(Border), null);
         public static readonly DependencyProperty BorderBrushProperty = DependencyProperty.Register("BorderBrush", typeof(Brush), typeof(Border), null);
         public static readonly DependencyProperty BorderThicknessProperty = DependencyProperty.Register("BorderThickness", typeof(Thickness), typeof(Border), null);
@@ -253,17 +253,6 @@ namespace System.Windows.Controls
         public Thickness BorderThickness { get { return (Thickness)GetValue(BorderThicknessProperty); } set { SetValue(BorderThicknessProperty, value); } }
         public CornerRadius CornerRadius { get { return (CornerRadius)GetValue(CornerRadiusProperty); } set { SetValue(CornerRadiusProperty, value); } }
         public Thickness Padding { get { return (Thickness)GetValue(PaddingProperty); } set { SetValue(PaddingProperty, value); } }
-
-        static void OnChildChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            var b = (Border)d;
-            var o = e.OldValue as FrameworkElement;
-            if (o != null) o.SetLogicalParent(null);
-            b.RemoveVisualChild(e.OldValue as UIElement);
-            var n = e.NewValue as FrameworkElement;
-            if (n != null) n.SetLogicalParent(b);
-            b.AddVisualChild(e.NewValue as UIElement);
-        }
 
         internal override IEnumerable<UIElement> VisualChildren { get { if (Child != null) yield return Child; } }
 

@@ -73,6 +73,18 @@ namespace System.Windows
         public DependencyObject Parent { get { return _parent; } }
         internal void SetLogicalParent(DependencyObject parent) { _parent = parent; }
 
+        // Puts child in old's place as this element's one logical and visual child (Border.Child, Popup.Child ...).
+        internal static void OnSingleChildChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var owner = (FrameworkElement)d;
+            var old = e.OldValue as FrameworkElement;
+            if (old != null && old.Parent == owner) old.SetLogicalParent(null);
+            owner.RemoveVisualChild(e.OldValue as UIElement);
+            var child = e.NewValue as FrameworkElement;
+            if (child != null) child.SetLogicalParent(owner);
+            owner.AddVisualChild(e.NewValue as UIElement);
+        }
+
         internal override DependencyObject InheritanceParent { get { return VisualParent ?? _parent; } }
 
         public ResourceDictionary Resources
