@@ -98,8 +98,7 @@ namespace System.Windows.Hosting
         public void Pump()
         {
             Layout();
-            Dispatcher.Current.PumpUntilIdle();
-            Layout();
+            Dispatcher.Current.PumpUntilIdle(); // lays the tree out again after each pass that did work
         }
 
         // Runs one command line; returns what it prints.
