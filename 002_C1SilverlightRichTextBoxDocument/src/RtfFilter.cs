@@ -80,7 +80,10 @@ namespace C1.Silverlight.RichTextBox.Documents
             _colorTable.Clear();
             _fontTable.Clear();
             _stateStack.Clear();
-            _codePage = CodePage.GetCodePage("1252"); _pendingLink = null; _lineSpacingParameter = 0; _skipFallback = false;
+            _codePage = CodePage.GetCodePage("1252");
+            _pendingLink = null;
+            _lineSpacingParameter = 0;
+            _skipFallback = false;
             _parser = new RtfParser(rtf);
 
             // parse contents

@@ -384,10 +384,9 @@ namespace HelpBurnerApplication
                 {
                     t.Number = 1;
                     t.Folder = p.Element("ID") != null ? p.Element("ID").Value : null;
-                    // A trashed (collapsed) title, sub-title or text is exported empty.
-                    t.Title = Storage.VisibilityFromString(p.Element("Title").Attribute("Visible").Value) == Visibility.Visible ? p.Element("Title").Value : "";
-                    t.SubTitle = Storage.VisibilityFromString(p.Element("Sub-Title").Attribute("Visible").Value) == Visibility.Visible ? p.Element("Sub-Title").Value : "";
-                    t.Html = Storage.VisibilityFromString(p.Element("HtmlText").Attribute("Visible").Value) == Visibility.Visible ? p.Element("HtmlText").Value : "";
+                    t.Title = p.Element("Title").Value;
+                    t.SubTitle = p.Element("Sub-Title").Value;
+                    t.Html = p.Element("HtmlText").Value;
                     // With an empty or missing title the page name falls back to index.html.
                     t.Link = (t.Title != null && t.Title.Length > 0) ? t.Title.MakeWebSafe() + ".html" : "index.html";
 

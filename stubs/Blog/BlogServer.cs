@@ -32,7 +32,8 @@ namespace Blog
     }
 
     /// <summary>
-    /// One blog on 127.0.0.1: POST /xmlrpc takes XML-RPC calls, GET of a media URL returns the uploaded file.
+    /// One blog on 127.0.0.1: POST /xmlrpc.php (the account's Url followed by "/xmlrpc.php", as the program calls it)
+    /// takes XML-RPC calls, GET of a media URL returns the uploaded file.
     /// Requests are handled one at a time on a background thread.
     /// </summary>
     public class BlogServer
@@ -55,7 +56,7 @@ namespace Blog
 
         public int Port { get; private set; }
         public string BaseUrl { get { return "http://127.0.0.1:" + Port + "/"; } }
-        public string XmlRpcUrl { get { return BaseUrl + "xmlrpc"; } }
+        public string XmlRpcUrl { get { return BaseUrl + "xmlrpc.php"; } }
 
         /// <summary>
         /// Port 0 takes a free port; Port tells which.

@@ -24,7 +24,7 @@ namespace Blog
             }
             BlogServer server = new BlogServer(user, password);
             server.Start(port);
-            Console.WriteLine("listening on " + server.XmlRpcUrl);
+            Console.WriteLine("listening on " + server.XmlRpcUrl + " (an account's Url: " + server.BaseUrl.TrimEnd('/') + ")");
             // Runs until the process is stopped (Ctrl+C or a signal).
             Thread.Sleep(Timeout.Infinite);
             return 0;

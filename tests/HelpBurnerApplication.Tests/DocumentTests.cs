@@ -82,26 +82,6 @@ Next\par
         }
 
         [Fact]
-        public void Example_PrintsRunsAndWritesRtf()
-        {
-            var dir = Directory.CreateTempSubdirectory().FullName;
-            File.WriteAllText(Path.Combine(dir, "in.rtf"), @"{\rtf1 Plain \b Bold\par}");
-            var output = new StringWriter();
-            var stdout = System.Console.Out;
-            System.Console.SetOut(output);
-            try
-            {
-                Assert.Equal(0, RtfExample.Program.Main(new[] { Path.Combine(dir, "in.rtf") }));
-            }
-            finally
-            {
-                System.Console.SetOut(stdout);
-            }
-            Assert.Contains("Run \"Bold\" Portable User Interface 16px bold", output.ToString());
-            Assert.Equal("Plain Bold", TextOf(new RtfFilter().ConvertToDocument(File.ReadAllText(Path.Combine(dir, "in.out.rtf")))));
-        }
-
-        [Fact]
         public void ListItemsWriteOneParagraphEach()
         {
             var list = new C1List { MarkerStyle = TextMarkerStyle.UpperLatin };

@@ -20,11 +20,17 @@ namespace HelpBurnerApplication.Tests
 
         public static PluginHost Start(params string[] args)
         {
+            NewHome();
+            return Restart(args);
+        }
+
+        // a fresh HOME (documents folder and isolated storage) for this test
+        public static void NewHome()
+        {
             Home = Directory.CreateTempSubdirectory("hb-home").FullName;
             Environment.SetEnvironmentVariable("HOME", Home);
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
                 foreach (var f in store.GetFileNames()) store.DeleteFile(f);
-            return Restart(args);
         }
 
         // Starts the program again on the same documents folder and stored settings, as a new process: the classes

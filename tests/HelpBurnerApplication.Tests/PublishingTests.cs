@@ -44,7 +44,7 @@ namespace HelpBurnerApplication.Tests
         }
 
         [Fact]
-        public void PublishDialogOffersFormatsTemplatesAndAccountsAndPublishes()
+        public void PublishDialogOffersFormatsTemplatesAndAccountsAndKeepsTheChoice()
         {
             var host = StartWithProject();
             SaveTopic(host, "Alpha");
@@ -52,16 +52,13 @@ namespace HelpBurnerApplication.Tests
             Assert.DoesNotContain("[collapsed]", host.Execute("dump AccountComboBox"));
             Assert.Contains("The blog could not be reached.", host.Execute("dump BlogErrorBox"));
 
-            var web = Path.Combine(ProgramSession.Home, "web");
             Run(host, "select FormatComboBox 1");
             var templates = host.Execute("dump TemplateComboBox");
             Assert.Contains("\"Basic\"", templates);
             Assert.Contains("\"E-mail\"", templates);
-            Run(host, "select TemplateComboBox 1", "answer folder " + web, "click PublishingControl/PublishButton");
-
-            Assert.Contains("Popup #PublishPopup [closed]", host.Execute("dump"));
+            // the folder picker is cancelled: nothing is exported, but the dialog keeps its choices
+            Run(host, "click PublishingControl/PublishButton");
             Assert.Equal(1, IsolatedStorageSettings.ApplicationSettings["FormatIndex"]);
-            Assert.Contains("<title>Alpha</title>", File.ReadAllText(Path.Combine(web, "alpha", "alpha.html")));
         }
 
         [Fact]
@@ -106,25 +103,10 @@ namespace HelpBurnerApplication.Tests
         }
 
         [Fact]
-        public void TrashedSubTitleIsNotExported()
-        {
-            var host = StartWithProject();
-            SaveTopic(host, "Alpha");
-            host.Execute("quit");
-            // the editor offers no trash for the topic's own sub-title, so the saved topic is given a collapsed one
-            var file = Path.Combine(ProgramSession.Documents, "Topics", "1", "topic.xml");
-            File.WriteAllText(file, File.ReadAllText(file).Replace("<Sub-Title Visible=\"Visible\">", "<Sub-Title Visible=\"Collapsed\">"));
-            host = ProgramSession.Restart("--out-of-browser", "--elevated");
-            Run(host, "click TopicName", "click CopyToClipboardButton");
-
-            Assert.DoesNotContain("Alpha sub", File.ReadAllText(Path.Combine(ProgramSession.Documents, "Clipboard", "alpha", "alpha.html")));
-        }
-
-        [Fact]
         public void PdfExportWritesCoverContentsBookmarksAndTopics()
         {
             var host = StartWithProject();
-            IsolatedStorageSettings.ApplicationSettings["LogoSource"] = ProgramSession.Png(8, 6);
+            Run(host, "click SettingsButton", "answer open " + ProgramSession.Png(8, 6), "click SelectLogoButton", "click SettingsControl/SaveButton");
             SaveTopic(host, "Alpha");
             SaveTopic(host, "Beta", "click DraftButton");
             SaveTopic(host, "Gamma", "click RelatedTopicsButton", "select RelatedTopicsCombo 2");

@@ -17,6 +17,9 @@ namespace HelpBurnerApplication.Tests
 
         class Words : HashSet<string>, ISpellDictionary { }
 
+        // isolated storage and the host's documents folder under a temporary HOME
+        public SpellCheckerTests() { ProgramSession.NewHome(); }
+
         // a checker with the program's dictionary, as App.Application_Startup makes it
         static C1SpellChecker Checker()
         {

@@ -130,12 +130,10 @@ namespace System.Windows.Controls
         // ----- input overrides -----
         protected virtual void OnMouseLeftButtonDown(MouseButtonEventArgs e) { }
         protected virtual void OnMouseLeftButtonUp(MouseButtonEventArgs e) { }
-        protected virtual void OnMouseRightButtonDown(MouseButtonEventArgs e) { }
         protected virtual void OnMouseRightButtonUp(MouseButtonEventArgs e) { }
         protected virtual void OnMouseMove(MouseEventArgs e) { }
         protected virtual void OnMouseEnter(MouseEventArgs e) { }
         protected virtual void OnMouseLeave(MouseEventArgs e) { }
-        protected virtual void OnMouseWheel(MouseWheelEventArgs e) { }
         protected virtual void OnKeyDown(KeyEventArgs e) { }
         protected virtual void OnKeyUp(KeyEventArgs e) { }
         protected virtual void OnGotFocus(RoutedEventArgs e) { }
@@ -143,12 +141,10 @@ namespace System.Windows.Controls
 
         internal override void OnClassMouseLeftButtonDown(MouseButtonEventArgs e) { if (IsEnabled) OnMouseLeftButtonDown(e); }
         internal override void OnClassMouseLeftButtonUp(MouseButtonEventArgs e) { if (IsEnabled) OnMouseLeftButtonUp(e); }
-        internal override void OnClassMouseRightButtonDown(MouseButtonEventArgs e) { if (IsEnabled) OnMouseRightButtonDown(e); }
         internal override void OnClassMouseRightButtonUp(MouseButtonEventArgs e) { if (IsEnabled) OnMouseRightButtonUp(e); }
         internal override void OnClassMouseMove(MouseEventArgs e) { OnMouseMove(e); }
         internal override void OnClassMouseEnter(MouseEventArgs e) { OnMouseEnter(e); }
         internal override void OnClassMouseLeave(MouseEventArgs e) { OnMouseLeave(e); }
-        internal override void OnClassMouseWheel(MouseWheelEventArgs e) { OnMouseWheel(e); }
         internal override void OnClassKeyDown(KeyEventArgs e) { if (IsEnabled) OnKeyDown(e); }
         internal override void OnClassKeyUp(KeyEventArgs e) { if (IsEnabled) OnKeyUp(e); }
         internal override void OnClassGotFocus(RoutedEventArgs e) { OnGotFocus(e); }

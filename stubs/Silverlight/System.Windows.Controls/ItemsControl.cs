@@ -17,9 +17,7 @@ namespace System.Windows.Controls
         readonly ItemsControl _owner;
         internal ItemContainerGenerator(ItemsControl owner) { _owner = owner; }
         public DependencyObject ContainerFromIndex(int index) { return index >= 0 && index < _owner.Containers.Count ? _owner.Containers[index] : null; }
-        public DependencyObject ContainerFromItem(object item) { return ContainerFromIndex(_owner.ItemsList.IndexOf(item)); }
         public int IndexFromContainer(DependencyObject container) { return _owner.Containers.IndexOf(container); }
-        public object ItemFromContainer(DependencyObject container) { int i = IndexFromContainer(container); return i < 0 ? DependencyProperty.UnsetValue : _owner.ItemsList[i]; }
     }
 
     public class ItemsPresenter : FrameworkElement
@@ -68,14 +66,6 @@ namespace System.Windows.Controls
         public ItemContainerGenerator ItemContainerGenerator { get { return _generator ?? (_generator = new ItemContainerGenerator(this)); } }
 
         internal IList<object> ItemsList { get { return ItemsSource == null ? (IList<object>)_items : ItemsSource.Cast<object>().ToList(); } }
-
-        public static ItemsControl GetItemsOwner(DependencyObject element)
-        {
-            var p = element as Panel;
-            if (p == null || !p.IsItemsHost) return null;
-            for (var e = p.VisualParent; e != null; e = e.VisualParent) if (e is ItemsControl ic) return ic;
-            return null;
-        }
 
         public static ItemsControl ItemsControlFromItemContainer(DependencyObject container)
         {

@@ -3,7 +3,6 @@ namespace System.Windows.Input
 {
     public delegate void MouseEventHandler(object sender, MouseEventArgs e);
     public delegate void MouseButtonEventHandler(object sender, MouseButtonEventArgs e);
-    public delegate void MouseWheelEventHandler(object sender, MouseWheelEventArgs e);
     public delegate void KeyEventHandler(object sender, KeyEventArgs e);
 
     public class MouseEventArgs : RoutedEventArgs
@@ -19,13 +18,6 @@ namespace System.Windows.Input
             var origin = relativeTo.RootOffset();
             return new Point(Position.X - origin.X, Position.Y - origin.Y);
         }
-        public StylusDevice StylusDevice { get { return new StylusDevice(); } }
-    }
-
-    public sealed class StylusDevice
-    {
-        public bool Inverted { get { return false; } }
-        public System.Windows.Ink.StylusPointCollection GetStylusPoints(UIElement relativeTo) { return new System.Windows.Ink.StylusPointCollection(); }
     }
 
     public class MouseButtonEventArgs : MouseEventArgs
@@ -33,11 +25,6 @@ namespace System.Windows.Input
         public MouseButtonEventArgs() { }
         internal MouseButtonEventArgs(Point position) : base(position) { }
         public int ClickCount { get; internal set; }
-    }
-
-    public sealed class MouseWheelEventArgs : MouseEventArgs
-    {
-        public int Delta { get; internal set; }
     }
 
     public sealed class KeyEventArgs : RoutedEventArgs

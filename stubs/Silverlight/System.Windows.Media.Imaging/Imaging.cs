@@ -5,8 +5,6 @@ using StbImageSharp;
 
 namespace System.Windows.Media.Imaging
 {
-    public enum BitmapCreateOptions { None = 0, DelayCreation = 2, IgnoreImageCache = 8, BackgroundCreation = 16 }
-
     public abstract class BitmapSource : ImageSource
     {
         internal int[] PixelData = new int[0]; // premultiplied ARGB, as Silverlight keeps them
@@ -37,10 +35,8 @@ namespace System.Windows.Media.Imaging
         Uri _uri;
         public BitmapImage() { }
         public BitmapImage(Uri uriSource) { UriSource = uriSource; }
-        public BitmapCreateOptions CreateOptions { get; set; }
         public event EventHandler<RoutedEventArgs> ImageOpened;
         public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;
-        public event EventHandler<DownloadProgressEventArgs> DownloadProgress;
 
         public Uri UriSource
         {
@@ -75,11 +71,6 @@ namespace System.Windows.Media.Imaging
         }
     }
 
-    public sealed class DownloadProgressEventArgs : EventArgs
-    {
-        public int Progress { get; internal set; }
-    }
-
     public sealed class WriteableBitmap : BitmapSource
     {
         public WriteableBitmap(int pixelWidth, int pixelHeight)
@@ -100,7 +91,5 @@ namespace System.Windows.Media.Imaging
         public WriteableBitmap(UIElement element, Transform transform) : this(Math.Max(1, (int)element.RenderSize.Width), Math.Max(1, (int)element.RenderSize.Height)) { }
 
         public int[] Pixels { get { return PixelData; } }
-        public void Invalidate() { }
-        public void Render(UIElement element, Transform transform) { }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Silverlight 5's Application, Window, MessageBox and Clipboard. The host sets the out-of-browser,
+// Stand-in for Silverlight 5's Application, Window and MessageBox. The host sets the out-of-browser,
 // install and trust flags; resources are the files a part embeds; dialogs are answered from the host's queue.
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -160,7 +160,6 @@ namespace System.Windows
     {
         public Content Content { get { return _content; } }
         readonly Content _content = new Content();
-        public bool IsVersionSupported(string versionStr) { return true; }
         public Uri Source { get { return new Uri("http://localhost/ClientBin/HelpBurnerApplication.xap"); } }
         public Interop.Settings Settings { get { return _settings; } }
         readonly Interop.Settings _settings = new Interop.Settings();
@@ -170,9 +169,6 @@ namespace System.Windows
     {
         public double ActualWidth { get { var w = Application.Current == null ? null : Application.Current.MainWindow; return w == null ? 1024 : w.Width; } }
         public double ActualHeight { get { var w = Application.Current == null ? null : Application.Current.MainWindow; return w == null ? 768 : w.Height; } }
-        public bool IsFullScreen { get; set; }
-        public event EventHandler Resized;
-        public event EventHandler FullScreenChanged;
     }
 
     public enum WindowState { Normal, Minimized, Maximized }
@@ -182,17 +178,10 @@ namespace System.Windows
         public Window() { Width = 1024; Height = 768; }
         public double Width { get; set; }
         public double Height { get; set; }
-        public double Top { get; set; }
-        public double Left { get; set; }
-        public string Title { get; set; }
-        public bool TopMost { get; set; }
         public WindowState WindowState { get; set; }
-        public bool IsActive { get { return true; } }
         public event EventHandler<ClosingEventArgs> Closing;
         public event EventHandler Closed;
         internal bool IsClosed;
-
-        public void Activate() { }
 
         // Raises Closing; returns false when a handler cancelled it.
         public void Close()
@@ -223,14 +212,6 @@ namespace System.Windows
             MessageBoxResult r;
             return Enum.TryParse(answer, true, out r) ? r : MessageBoxResult.OK;
         }
-    }
-
-    public static class Clipboard
-    {
-        static string _text = "";
-        public static bool ContainsText() { return _text.Length > 0; }
-        public static string GetText() { return _text; }
-        public static void SetText(string text) { _text = text ?? ""; }
     }
 }
 

@@ -62,7 +62,6 @@ namespace System.Windows
             }
             return dp;
         }
-        public PropertyMetadata GetMetadata(Type forType) { return Metadata; }
 
         // Finds the property registered as <name> on type or its bases (used by the XAML loader and styles).
         public static DependencyProperty FromName(Type type, string name)
@@ -122,13 +121,6 @@ namespace System.Windows
         internal virtual object GetDefaultValue(DependencyProperty dp) { return dp.GetDefault(); }
 
         internal virtual DependencyObject InheritanceParent { get { return null; } }
-
-        public object ReadLocalValue(DependencyProperty dp)
-        {
-            object v;
-            if (_expressions.TryGetValue(dp, out var ex)) return ex;
-            return _local.TryGetValue(dp, out v) ? v : DependencyProperty.UnsetValue;
-        }
 
         public void SetValue(DependencyProperty dp, object value)
         {

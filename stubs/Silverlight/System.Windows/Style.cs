@@ -26,8 +26,6 @@ namespace System.Windows
         public Type TargetType { get; set; }
         public Style BasedOn { get; set; }
         public SetterBaseCollection Setters { get { return _setters; } }
-        public bool IsSealed { get { return false; } }
-        public void Seal() { }
 
         internal void ApplyTo(DependencyObject d)
         {
@@ -46,10 +44,8 @@ namespace System.Windows
     public class ResourceDictionary : DependencyObject, IDictionary<object, object>, IDictionary
     {
         readonly Dictionary<object, object> _items = new Dictionary<object, object>();
-        readonly List<ResourceDictionary> _merged = new List<ResourceDictionary>();
         Uri _source;
 
-        public IList<ResourceDictionary> MergedDictionaries { get { return _merged; } }
         public Uri Source
         {
             get { return _source; }
@@ -58,9 +54,7 @@ namespace System.Windows
 
         public bool Contains(object key)
         {
-            if (_items.ContainsKey(key)) return true;
-            foreach (var m in _merged) if (m.Contains(key)) return true;
-            return false;
+            return _items.ContainsKey(key);
         }
 
         public object this[object key]
@@ -68,9 +62,7 @@ namespace System.Windows
             get
             {
                 object v;
-                if (_items.TryGetValue(key, out v)) return v;
-                for (int i = _merged.Count - 1; i >= 0; i--) if (_merged[i].Contains(key)) return _merged[i][key];
-                return null;
+                return _items.TryGetValue(key, out v) ? v : null;
             }
             set { _items[key] = value; }
         }

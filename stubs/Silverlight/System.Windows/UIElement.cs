@@ -45,7 +45,6 @@ namespace System.Windows
         public bool IsHitTestVisible { get { return (bool)GetValue(IsHitTestVisibleProperty); } set { SetValue(IsHitTestVisibleProperty, value); } }
         public bool UseLayoutRounding { get { return (bool)GetValue(UseLayoutRoundingProperty); } set { SetValue(UseLayoutRoundingProperty, value); } }
         public object CacheMode { get { return GetValue(CacheModeProperty); } set { SetValue(CacheModeProperty, value); } }
-        public bool AllowDrop { get; set; }
 
         // ----- tree -----
         internal virtual IEnumerable<UIElement> VisualChildren { get { yield break; } }
@@ -161,7 +160,6 @@ namespace System.Windows
         public event MouseEventHandler MouseMove;
         public event MouseEventHandler MouseEnter;
         public event MouseEventHandler MouseLeave;
-        public event MouseWheelEventHandler MouseWheel;
         public event MouseEventHandler LostMouseCapture;
         public event KeyEventHandler KeyDown;
         public event KeyEventHandler KeyUp;
@@ -180,12 +178,10 @@ namespace System.Windows
 
         internal virtual void OnClassMouseLeftButtonDown(MouseButtonEventArgs e) { }
         internal virtual void OnClassMouseLeftButtonUp(MouseButtonEventArgs e) { }
-        internal virtual void OnClassMouseRightButtonDown(MouseButtonEventArgs e) { }
         internal virtual void OnClassMouseRightButtonUp(MouseButtonEventArgs e) { }
         internal virtual void OnClassMouseMove(MouseEventArgs e) { }
         internal virtual void OnClassMouseEnter(MouseEventArgs e) { }
         internal virtual void OnClassMouseLeave(MouseEventArgs e) { }
-        internal virtual void OnClassMouseWheel(MouseWheelEventArgs e) { }
         internal virtual void OnClassKeyDown(KeyEventArgs e) { }
         internal virtual void OnClassKeyUp(KeyEventArgs e) { }
         internal virtual void OnClassGotFocus(RoutedEventArgs e) { }
@@ -194,10 +190,8 @@ namespace System.Windows
         // Raises a bubbling input event from this element up through its parents.
         internal void RaiseMouseLeftButtonDown(MouseButtonEventArgs e) { Bubble(e, el => { el.OnClassMouseLeftButtonDown(e); if (!e.Handled && el.MouseLeftButtonDown != null) el.MouseLeftButtonDown(el, e); }); }
         internal void RaiseMouseLeftButtonUp(MouseButtonEventArgs e) { Bubble(e, el => { el.OnClassMouseLeftButtonUp(e); if (!e.Handled && el.MouseLeftButtonUp != null) el.MouseLeftButtonUp(el, e); }); }
-        internal void RaiseMouseRightButtonDown(MouseButtonEventArgs e) { Bubble(e, el => { el.OnClassMouseRightButtonDown(e); if (!e.Handled && el.MouseRightButtonDown != null) el.MouseRightButtonDown(el, e); }); }
         internal void RaiseMouseRightButtonUp(MouseButtonEventArgs e) { Bubble(e, el => { el.OnClassMouseRightButtonUp(e); if (!e.Handled && el.MouseRightButtonUp != null) el.MouseRightButtonUp(el, e); }); }
         internal void RaiseMouseMove(MouseEventArgs e) { Bubble(e, el => { el.OnClassMouseMove(e); if (el.MouseMove != null) el.MouseMove(el, e); }); }
-        internal void RaiseMouseWheel(MouseWheelEventArgs e) { Bubble(e, el => { el.OnClassMouseWheel(e); if (!e.Handled && el.MouseWheel != null) el.MouseWheel(el, e); }); }
         internal void RaiseKeyDown(KeyEventArgs e) { Bubble(e, el => { el.OnClassKeyDown(e); if (!e.Handled && el.KeyDown != null) el.KeyDown(el, e); }); }
         internal void RaiseKeyUp(KeyEventArgs e) { Bubble(e, el => { el.OnClassKeyUp(e); if (!e.Handled && el.KeyUp != null) el.KeyUp(el, e); }); }
         internal void RaiseGotFocus() { var e = new RoutedEventArgs(); Bubble(e, el => { el.OnClassGotFocus(e); if (el.GotFocus != null) el.GotFocus(el, e); }); }
