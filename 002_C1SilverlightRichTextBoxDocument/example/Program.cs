@@ -19,14 +19,14 @@ namespace RtfExample
                 return 1;
             }
             var filter = new RtfFilter();
-            var doc = filter.ConvertToDocument(File.ReadAllText(args[0]));
+            var doc = filter.ConvertToDocument(File.ReadAllText(args[0], System.Text.Encoding.Latin1));
             foreach (C1TextElement block in doc)
             {
                 Print(block, "");
             }
 
             var output = args.Length > 1 ? args[1] : Path.ChangeExtension(args[0], ".out.rtf");
-            File.WriteAllText(output, filter.ConvertFromDocument(doc));
+            File.WriteAllText(output, filter.ConvertFromDocument(doc), System.Text.Encoding.Latin1);
             Console.WriteLine("written: " + output);
             return 0;
         }

@@ -135,7 +135,7 @@ namespace C1.Silverlight.RichTextBox.Documents
             switch (token.Value)
             {
                 case "'":
-                    if (_skipFallback) { _skipFallback = false; break; }
+                    if (_skipFallback || !token.HasParameter) { _skipFallback = false; break; }
                     char ch;
                     // A \'xx token carries one byte. Bytes below 128 are taken as they are. Higher
                     // bytes go through the active code page and fall back to the raw byte value if
@@ -892,8 +892,13 @@ namespace C1.Silverlight.RichTextBox.Documents
                 {
                     RenderContent(item, sb);
                 }
-                // Paragraphs end with their own \par; a list ends through its items' paragraphs.
-                if (e is C1Paragraph) sb.AppendLine("\\par");
+                // Paragraphs end with their own \par and \pard, so the next one starts from default
+                // paragraph formatting; a list ends through its items' paragraphs.
+                if (e is C1Paragraph)
+                {
+                    sb.AppendLine("\\par\\pard");
+                    foreach (var key in new[] { "Background", "TextAlignment", "Margin", "LineHeight" }) _currentStyle.Style.Remove(key);
+                }
                 return;
             }
 

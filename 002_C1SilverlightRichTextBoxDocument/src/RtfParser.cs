@@ -106,7 +106,7 @@ namespace C1.Silverlight.RichTextBox.Documents
                     var hex = _rtf.Substring(_pos, System.Math.Min(2, _rtf.Length - _pos));
                     _pos += hex.Length;
                     int value;
-                    token.HasParameter = int.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out value);
+                    token.HasParameter = int.TryParse(hex, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out value) && hex.Length == 2;
                     token.Parameter = value;
                 }
                 return;

@@ -13,7 +13,7 @@ namespace HelpBurnerApplication.Tests
         const string Sample = @"{\rtf1\ansi\ansicpg1252\deff0{\fonttbl{\f0\fswiss Arial;}{\f1\froman Times New Roman;}}
 {\colortbl;\red255\green0\blue0;\red0\green0\blue255;}{\*\generator Writer;}{\info{\title Sample}}
 \pard\qc\f1\fs32 Title \b bold\b0  \i italic\i0  \ul under\ulnone  \cf1 red\cf0\par
-\pard\li720\ri360\sb240\sa120\sl360\slmult1\fs24 Indented\par
+\pard\li720\ri360\sb240\sa120\sl360\slmult1\cbpat2\fs24 Indented\par
 \pard\bullet\tab Bullet\par
 1.\tab Numbered\par
 See {\field{\*\fldinst{HYPERLINK ""http://example.com/x""}}{\fldrslt{\ul\cf2 the site}}} now.\par
@@ -44,7 +44,7 @@ Next\par
         {
             return string.Join("\n", All(doc).Select(e =>
                 e is C1Run r ? (r.Text.Length == 0 ? null : string.Join("|", r.Text, r.FontFamily, r.FontSize.ToString("0.0"), r.FontWeight, r.FontStyle, r.TextDecorations, r.Foreground)) :
-                e is C1Paragraph p ? string.Join("|", "P", p.TextAlignment, p.Margin, p.LineHeight) :
+                e is C1Paragraph p ? string.Join("|", "P", p.TextAlignment, p.Margin, p.LineHeight, p.Background) :
                 e is C1Hyperlink h ? "L|" + h.NavigateUri :
                 e is C1InlineUIContainer c ? "Pic|" + c.Child.Width + "x" + c.Child.Height : null).Where(s => s != null));
         }
@@ -144,6 +144,21 @@ Next\par
             var filter = new RtfFilter();
             filter.ConvertToDocument(@"{\rtf1\ansi\ansicpg1251 x\par}");
             Assert.Equal("é", TextOf(filter.ConvertToDocument(@"{\rtf1 \'e9\par}")));
+        }
+
+        [Fact]
+        public void HexEscapeWithoutItsTwoDigitsGivesNoCharacter()
+        {
+            Assert.Equal("Caf and Caf", TextOf(new RtfFilter().ConvertToDocument(@"{\rtf1 Caf\'zz and Caf\'e")));
+        }
+
+        [Fact]
+        public void ExampleReadsAndWritesOneByteACharacter()
+        {
+            var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "in.rtf");
+            File.WriteAllBytes(file, System.Text.Encoding.Latin1.GetBytes(@"{\rtf1 Café\par}"));
+            RtfExample.Program.Main(new[] { file });
+            Assert.Contains("Café", File.ReadAllText(Path.ChangeExtension(file, ".out.rtf"), System.Text.Encoding.Latin1));
         }
     }
 }

@@ -102,6 +102,7 @@ namespace HelpBurnerApplication.Tests
             var page = File.ReadAllText(Path.Combine(ProgramSession.Documents, "Clipboard", "alpha", "alpha.html"));
             Assert.Contains("<title>Alpha</title>", page);
             Assert.Contains("<h2>Alpha sub</h2>", page);
+            Assert.DoesNotContain("Topic introduction", page);
             Assert.True(File.Exists(Path.Combine(ProgramSession.Documents, "Clipboard", "alpha", "alpha-1.png")));
         }
 
@@ -162,7 +163,7 @@ namespace HelpBurnerApplication.Tests
 
             var text = Poppler("pdftotext", pdf + " -");
             Assert.True(text.IndexOf("Step 40") < text.IndexOf("Step 79"));
-            Assert.Contains("kept for youOK", text);
+            Assert.Contains("kept for you OK", text);
         }
     }
 }

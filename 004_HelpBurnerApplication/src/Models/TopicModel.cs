@@ -183,7 +183,7 @@ namespace HelpBurnerApplication.Models
       {
         if (_post != null)
         {
-          return _post.richEdit.HtmlText;
+          return _post.richEdit.Empty ? "" : _post.richEdit.HtmlText;
         }
         else
         {

@@ -112,6 +112,7 @@ namespace C1.Silverlight.Pdf
             Wrap(text ?? "", font.XFont, width > 0 ? width : -1, int.MaxValue, lines);
             double w = 0;
             foreach (var line in lines) w = Math.Max(w, Measure(line, font.XFont));
+            if (width <= 0 && lines.Count == 1) w = Measure(text.TrimEnd('\n', '\r'), font.XFont); // one unwrapped line keeps its trailing spaces
             return new Size(w, lines.Count * font.XFont.GetHeight());
         }
 
