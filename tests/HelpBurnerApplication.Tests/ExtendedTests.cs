@@ -122,13 +122,18 @@ namespace HelpBurnerApplication.Tests
             host.Pump();
             Assert.Equal(3, flow.SelectedIndex);
             Assert.Equal(3, front());
+            flow.SelectedIndex = 42; // past the last cover: the scroll bar keeps it to the last
+            host.Pump();
+            Assert.Equal(4, flow.SelectedIndex);
+            Assert.Equal(4, front());
         }
 
         [Fact]
         public void CoverFlowItem_UpdatesItsReflection()
         {
             C1CoverFlowItem item = null;
-            var host = Show(() => new StackPanel { Orientation = Orientation.Horizontal, Children = { (item = new C1CoverFlowItem { AutoUpdateReflection = false, Content = new Border { Width = 100, Height = 50 } }) } });
+            var content = new Border { Width = 100, Height = 50 };
+            var host = Show(() => new StackPanel { Orientation = Orientation.Horizontal, Children = { (item = new C1CoverFlowItem { AutoUpdateReflection = false, Content = content }) } });
             var reflector = (C1Reflector)host.Find("Reflector");
             Assert.False(reflector.AutoUpdate);
             var effect = new ReflectionEffect();
@@ -142,6 +147,12 @@ namespace HelpBurnerApplication.Tests
             item.UpdateReflection();
             Assert.NotSame(before, brush.ImageSource);
             Assert.Equal(50, ((WriteableBitmap)brush.ImageSource).PixelHeight);
+            // updating on its own, it follows a later resize of the content
+            item.AutoUpdateReflection = true;
+            host.Pump();
+            content.Width = 160;
+            host.Pump();
+            Assert.Equal(160, ((WriteableBitmap)brush.ImageSource).PixelWidth);
         }
 
         [Fact]
@@ -155,9 +166,11 @@ namespace HelpBurnerApplication.Tests
                 var button = (ToggleButton)host.Find("ExpandButton");
                 Assert.Equal("More", button.Content);
                 host.Click(button);
+                Assert.Equal(Visibility.Visible, host.Find("ExpandSite").Visibility);
                 expander.IsExpanded = false;
                 Assert.Equal(new[] { true, false }, changes);
                 Assert.False(button.IsChecked);
+                Assert.Equal(Visibility.Collapsed, host.Find("ExpandSite").Visibility);
             }
         }
 
@@ -225,7 +238,13 @@ namespace HelpBurnerApplication.Tests
             var host = Show(() => grid = new C1PropertyGrid { SelectedObject = sample });
             // the palette, null at first, was reset to its default: its editor was attached again and lists each theme once
             Assert.Equal("Apex", sample.Palette.ThemeName);
-            Assert.Equal(23, ((ColorPaletteEditor)Box(grid, "Palette").CurrentEditor).Items.Count);
+            var palette = Box(grid, "Palette");
+            var editor = (ColorPaletteEditor)palette.CurrentEditor;
+            Assert.Equal(23, editor.Items.Count);
+            host.Select(editor, (int)Office2007ColorTheme.Metro);
+            host.Click(palette.ResetButton);
+            Assert.Equal("Apex", sample.Palette.ThemeName);
+            Assert.Equal("Apex", ((ColorPalette)editor.SelectedItem).ThemeName);
             var title = Box(grid, "Title");
             host.Click(title.ResetButton);
             Assert.Equal("Untitled", sample.Title);

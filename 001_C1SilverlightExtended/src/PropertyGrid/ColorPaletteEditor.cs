@@ -53,8 +53,9 @@ namespace C1.Silverlight.Extended.PropertyGrid
         private void LoadValues()
         {
             DisplayMemberPath = "ThemeName";
-            // Attach runs again after a reset, so the list is refilled rather than appended to.
-            this.Items.Clear();
+            // Attach runs again after a reset, so the list is filled only once (clearing it would drop the selection,
+            // which the bound property would take).
+            if (this.Items.Count > 0) return;
             foreach (Office2007ColorTheme theme in Extensions.GetEnumValues<Office2007ColorTheme>(typeof(Office2007ColorTheme)))
             {
                 ColorPalette scheme = ColorPalette.GetColorPalette(theme);

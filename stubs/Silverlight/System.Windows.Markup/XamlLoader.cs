@@ -2,7 +2,7 @@
 // themes/generic.xaml. It reads elements, attributes (type conversion, attached properties, events joined to the
 // component's methods), property elements, content properties, x:Name/x:Key, resources and the markup extensions
 // Binding, StaticResource, TemplateBinding, RelativeSource, x:Null, x:Static and x:Type. A template keeps its XML and
-// builds fresh elements with their own name scope each time it is applied. Visual state groups are skipped.
+// builds fresh elements with their own name scope each time it is applied.
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
@@ -276,7 +276,6 @@ namespace System.Windows.Markup
         // <Type.Property> inside an element: one value, or items for the collection the property holds.
         static void PropertyElement(Context ctx, object obj, XElement e, XElement p)
         {
-            if (XamlNamespaces.IsIgnoredPropertyElement(p.Name.LocalName)) return;
             var m = FindMember(ctx, p, obj, e, p.Name);
             var nodes = p.Nodes().Where(n => n is XElement || n is XText && !string.IsNullOrWhiteSpace(((XText)n).Value)).ToList();
             object current = null;

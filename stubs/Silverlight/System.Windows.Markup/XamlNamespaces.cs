@@ -38,7 +38,7 @@ namespace System.Windows.Markup
             }
         }
 
-        // Subtrees that neither the build step nor the loader reads (visual states do not animate in the stand-in).
+        // Subtrees that the build step does not read for fields (visual states have names of their own).
         internal static bool IsIgnoredPropertyElement(string localName) { return localName == "VisualStateManager.VisualStateGroups"; }
     }
 }

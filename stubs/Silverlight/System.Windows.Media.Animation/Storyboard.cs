@@ -28,7 +28,7 @@ namespace System.Windows.Media.Animation
                 var dp = path.DependencyProperty ?? Markup.XamlLoader.ResolveProperty(target.GetType(), path.Path.Trim('(', ')'));
                 if (dp == null) continue;
                 target.SetValue(dp, child.StartValue(target.GetValue(dp)));
-                target.SetValue(dp, child.EndValue(target.GetValue(dp)));
+                target.SetValue(dp, Markup.TypeConverterHelper.ConvertTo(child.EndValue(target.GetValue(dp)), dp.PropertyType));
             }
             Dispatcher.BeginInvoke(() =>
             {

@@ -1,5 +1,6 @@
 // Stand-in for Silverlight 5's CompositionTarget: the stand-in has no render clock, so Rendering is raised from the
-// dispatcher's queue while handlers are attached, for at most 60 frames after each new subscription.
+// dispatcher's queue while handlers are attached, for at most 60 frames after each new subscription or layout pass that
+// changed something.
 using System.Windows.Threading;
 
 namespace System.Windows.Media
@@ -14,9 +15,12 @@ namespace System.Windows.Media
 
         public static event EventHandler Rendering
         {
-            add { Own(); _rendering += value; _frames = 0; Queue(); }
+            add { Own(); _rendering += value; Resume(); }
             remove { Own(); _rendering -= value; }
         }
+
+        // Called after a layout pass that changed something.
+        internal static void Resume() { Own(); _frames = 0; Queue(); }
 
         // Handlers attached during an earlier host run (another dispatcher) are dropped.
         static void Own()

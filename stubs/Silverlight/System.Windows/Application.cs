@@ -153,6 +153,7 @@ namespace System.Windows
                 if (p.Child != null && !p.IsLive) { p.Child.Measure(size); p.Child.Arrange(new Rect(p.HorizontalOffset, p.VerticalOffset, p.Child.DesiredSize.Width, p.Child.DesiredSize.Height)); }
             var fe = root as FrameworkElement;
             if (fe != null && changed) fe.RaiseLayoutUpdated();
+            if (changed) Media.CompositionTarget.Resume();
         }
     }
 
