@@ -31,6 +31,9 @@ namespace HelpBurnerApplication.Tests
             public void Ring() { Rings++; }
         }
 
+        // the host's documents folder under a temporary HOME
+        public ExtendedTests() { ProgramSession.NewHome(); }
+
         // starts the plug-in with root as the application's page
         static PluginHost Show(Func<UIElement> root)
         {
