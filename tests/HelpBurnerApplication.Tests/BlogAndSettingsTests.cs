@@ -139,9 +139,8 @@ namespace HelpBurnerApplication.Tests
             host.Execute("text DefaultImageSize 1000");
             host.Execute("answer open " + ProgramSession.Png());
             host.Execute("click SelectLogoButton");
-            host.Execute("click OpenFolderButton");
+            Assert.Equal("open folder: " + Storage.GetHelpBurnerFolder(), host.Execute("click OpenFolderButton"));
             host.Execute("click SettingsControl/SaveButton");
-            Assert.Equal(Storage.GetHelpBurnerFolder(), global::Shell.Application.Opened.Last());
             Assert.True(File.Exists(Path.Combine(ProgramSession.Home, "Documents", "yourlogo.png")));
 
             host = ProgramSession.Restart("--out-of-browser", "--elevated");

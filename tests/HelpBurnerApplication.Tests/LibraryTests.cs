@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using System.Windows.Browser;
 using System.Windows.Controls;
 using System.Windows.Hosting;
 using System.Windows.Threading;
@@ -112,9 +111,9 @@ namespace HelpBurnerApplication.Tests
             Assert.True(Shown(host, "RegisterPopup"));
             Assert.Contains("EVALUATION EXPIRED", host.Execute("dump RegisterPopupTitle"));
 
-            Run(host, "text RegisterName Someone", "text RegisterKey ABCD-EFGH-1234-5678-9ABC-DEF0", "click RegisterButton");
+            Run(host, "text RegisterName Someone", "text RegisterKey ABCD-EFGH-1234-5678-9ABC-DEF0");
+            Assert.StartsWith("message: Oops!", host.Execute("click RegisterButton"));
             Assert.True(Shown(host, "RegisterPopup"));
-            Assert.Contains(MessageBox.Shown, m => m.StartsWith("Oops!"));
             Assert.True(LicenseManager.IsTrial());
         }
 
@@ -123,9 +122,9 @@ namespace HelpBurnerApplication.Tests
         {
             var host = Start();
             ProgramSession.NewTopic(host, "Unsaved");
-            Run(host, "answer message Cancel", "quit");
+            host.Execute("answer message Cancel");
+            Assert.Equal("message: Exit HelpBurner without saving your current topic? -> Cancel", host.Execute("quit"));
             Assert.False(host.HasQuit);
-            Assert.Contains("Exit HelpBurner without saving your current topic?", MessageBox.Shown);
             host.Execute("quit");
             Assert.True(host.HasQuit);
         }
@@ -134,11 +133,9 @@ namespace HelpBurnerApplication.Tests
         public void TheHelpMenuOpensItsPagesAndTheRegisterPopup()
         {
             var host = Start();
-            for (int i = 0; i < 5; i++)
-                Run(host, "click HelpButton", "select HelpPopupMenu " + i);
+            var pages = Enumerable.Range(0, 5).Select(i => host.Execute("click HelpButton") + host.Execute("select HelpPopupMenu " + i)).ToList();
             Assert.Equal(new[] { "http://www.product.example/help", "http://www.product.example/support.html", "http://getsatisfaction.com/exampleproduct",
-                "http://getsatisfaction.com/exampleproduct", "http://www.product.example/" },
-                HtmlPage.Window.Navigations.Select(n => n.Key.ToString()));
+                "http://getsatisfaction.com/exampleproduct", "http://www.product.example" }.Select(url => "navigate: " + url + " _blank"), pages);
 
             Run(host, "click HelpButton", "select HelpPopupMenu 5");
             Assert.True(Shown(host, "RegisterPopup"));

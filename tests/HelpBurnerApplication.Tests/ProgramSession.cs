@@ -73,7 +73,7 @@ namespace HelpBurnerApplication.Tests
         }
     }
 
-    // The context menu a test has opened (a spelling menu), with or without the program.
+    // The context menu a test has opened (a spelling menu of the spell checker alone).
     static class ContextMenus
     {
         public static C1MenuItem MenuItem(string header)

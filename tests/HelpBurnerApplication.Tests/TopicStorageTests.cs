@@ -2,10 +2,7 @@ using System;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
-using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Hosting;
-using System.Windows.Input;
 using System.Xml.Linq;
 using C1.Silverlight.RichTextBox;
 using HelpBurnerApplication.Controls;
@@ -53,11 +50,9 @@ namespace HelpBurnerApplication.Tests
         // types a word over the editor's text and right-clicks it
         static void TypeAndRightClick(PluginHost host, string word)
         {
-            var box = (C1RichTextBox)host.Find("richEdit/richTextBox");
-            box.Select(0, box.Text.Length);
+            host.Execute("key richEdit/richTextBox Ctrl+A");
             host.Execute("text richEdit/richTextBox " + word);
-            box.RaiseMouseRightButtonUp(new MouseButtonEventArgs(new Point()));
-            host.Pump();
+            host.Execute("rightclick richEdit/richTextBox");
         }
 
         [Fact]
@@ -65,14 +60,17 @@ namespace HelpBurnerApplication.Tests
         {
             var host = ProgramSession.Start("--out-of-browser", "--elevated");
             ProgramSession.NewTopic(host, "Spelling");
+            TypeAndRightClick(host, "Plese");
+            host.Execute("click Please");
+            Assert.Equal("Please", ((C1RichTextBox)host.Find("richEdit/richTextBox")).Text);
             TypeAndRightClick(host, "helo");
-            host.Click(ContextMenus.MenuItem("Spelling..."));
+            host.Execute("click Spelling...");
             host.Execute("text txtChange hello");
             host.Execute("click btnChange");
             Assert.Equal("hello", ((C1RichTextBox)host.Find("richEdit/richTextBox")).Text);
 
             TypeAndRightClick(host, "zorblax");
-            host.Click(ContextMenus.MenuItem("Add to Dictionary"));
+            host.Execute("click Add to Dictionary");
             host.Execute("quit");
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
             using (var r = new StreamReader(store.OpenFile("Custom.dct", FileMode.Open)))
@@ -165,8 +163,11 @@ namespace HelpBurnerApplication.Tests
             host.Execute("click TagsButton");
             Assert.Equal(new[] { "setup" }, ((TagEditor)host.Find("Tags")).Tags());
             host.Execute("click RelatedTopicsButton");
-            Assert.Equal("First", ((RelatedTopicData)((ListBox)host.Find("RelatedTopicsList")).Items.Single()).Title);
-            Assert.True(((ComboBox)host.Find("RelatedTopicsCombo")).Items.OfType<RelatedTopicData>().Single(d => d.Title == "First").Checked);
+            var related = host.Execute("dump RelatedTopicsPopup");
+            Assert.Matches(@"CheckBox \[checked\]\s+TextBlock ""First""", related);
+            Assert.Matches(@"ListBoxItem\s+StackPanel\s+TextBlock ""First""\s+HyperlinkButton ""remove""", related);
+            host.Execute("click RelatedTopicsList/remove");
+            Assert.Empty(LibraryTopic("Install").Descendants("RelatedTopic"));
 
             ProgramSession.NewTopic(host, "Other");
             host.Execute("answer message Cancel");

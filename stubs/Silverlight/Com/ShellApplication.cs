@@ -1,14 +1,11 @@
 // Stand-in for the Windows shell's COM object "Shell.Application": BrowseForFolder is answered from the host's
-// "folder" answers (cancelled, null, with none queued); Open records the folder it was asked to show.
-using System.Collections.Generic;
+// "folder" answers (cancelled, null, with none queued); Open tells the host the folder it was asked to show.
 using System.Windows.Hosting;
 
 namespace Shell
 {
     public class Application
     {
-        internal static readonly List<string> Opened = new List<string>();
-
         public Folder BrowseForFolder(int hwnd, string title, int options, object rootFolder)
         {
             var path = Dialogs.Take("folder");
@@ -17,7 +14,7 @@ namespace Shell
 
         public void Open(object folder)
         {
-            lock (Opened) Opened.Add(System.Convert.ToString(folder));
+            Dialogs.Seen.Add("open folder: " + System.Convert.ToString(folder));
         }
     }
 

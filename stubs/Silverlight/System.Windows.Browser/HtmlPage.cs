@@ -201,7 +201,11 @@ namespace System.Windows.Browser
         // Each navigation as (address, target).
         internal readonly List<KeyValuePair<Uri, string>> Navigations = new List<KeyValuePair<Uri, string>>();
         public void Navigate(Uri navigateToUri) { Navigate(navigateToUri, "_self"); }
-        public void Navigate(Uri navigateToUri, string target) { Navigations.Add(new KeyValuePair<Uri, string>(navigateToUri, target)); }
+        public void Navigate(Uri navigateToUri, string target)
+        {
+            Navigations.Add(new KeyValuePair<Uri, string>(navigateToUri, target));
+            Hosting.Dialogs.Seen.Add("navigate: " + navigateToUri.OriginalString + " " + target);
+        }
         public HtmlWindow Navigate(Uri navigateToUri, string target, string targetFeatures) { Navigate(navigateToUri, target); return this; }
 
         // "a.b.c" reads window properties; "name={}" sets a new object; anything else gives an opaque script object.

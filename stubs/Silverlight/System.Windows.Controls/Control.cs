@@ -178,6 +178,7 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty ContentTemplateProperty = DependencyProperty.Register("ContentTemplate", typeof(DataTemplate), typeof(ContentControl), null);
 
         internal ContentPresenter Presenter; // the ContentPresenter of this control's template, if any
+        UIElement _shown; // without a template: the content, or its ContentTemplate's element when it is no element
 
         public object Content { get { return GetValue(ContentProperty); } set { SetValue(ContentProperty, value); } }
         public DataTemplate ContentTemplate { get { return (DataTemplate)GetValue(ContentTemplateProperty); } set { SetValue(ContentTemplateProperty, value); } }
@@ -191,8 +192,15 @@ namespace System.Windows.Controls
             if (newElement != null) newElement.SetLogicalParent(c);
             if (c.TemplateRoot == null)
             {
-                c.RemoveVisualChild(e.OldValue as UIElement);
-                c.AddVisualChild(e.NewValue as UIElement);
+                c.RemoveVisualChild(c._shown);
+                c._shown = e.NewValue as UIElement;
+                if (c._shown == null && e.NewValue != null && c.ContentTemplate != null)
+                {
+                    var fe = c.ContentTemplate.LoadContent() as FrameworkElement;
+                    if (fe != null) fe.DataContext = e.NewValue;
+                    c._shown = fe;
+                }
+                c.AddVisualChild(c._shown);
             }
             else if (c.Presenter != null) c.Presenter.Refresh();
             c.OnContentChanged(e.OldValue, e.NewValue);
@@ -205,14 +213,13 @@ namespace System.Windows.Controls
             get
             {
                 if (TemplateRoot != null) yield return TemplateRoot;
-                else if (Content is UIElement u) yield return u;
+                else if (_shown != null) yield return _shown;
             }
         }
 
         internal override void OnTemplateApplied()
         {
-            var u = Content as UIElement;
-            if (u != null && u.VisualParent == this) RemoveVisualChild(u);
+            RemoveVisualChild(_shown);
             if (Presenter != null) Presenter.Refresh();
         }
     }

@@ -30,8 +30,6 @@ namespace System.Windows.Hosting
             Popup.Open.Clear();
             HtmlPage.Reset();
             Dialogs.Clear();
-            MessageBox.Shown.Clear();
-            Shell.Application.Opened.Clear();
             UIElement.Captured = null;
             IO.IsolatedStorage.IsolatedStorageSettings.Reset();
             Application.Current = null;
@@ -107,10 +105,12 @@ namespace System.Windows.Hosting
             var parts = line.Trim().Split(new[] { ' ' }, 3);
             var cmd = parts[0];
             string arg1 = parts.Length > 1 ? parts[1] : null, rest = parts.Length > 2 ? parts[2] : "";
+            string path = parts.Length > 1 ? line.Trim().Substring(cmd.Length).Trim() : null; // the rest of the line: a PATH that may hold spaces
             string result = null;
             switch (cmd)
             {
-                case "click": { var e = Find(arg1); Guard(() => Click(e)); break; }
+                case "click": { var e = Find(path); Guard(() => Click(e)); break; }
+                case "rightclick": { var e = Find(path); Guard(() => RightClick(e)); break; }
                 case "text": { var e = Find(arg1); Guard(() => Text(e, rest)); break; }
                 case "key": { var e = Find(arg1); Guard(() => Key(e, rest)); break; }
                 case "select": { var e = Find(arg1); Guard(() => Select(e, int.Parse(rest, CultureInfo.InvariantCulture))); break; }
@@ -122,6 +122,9 @@ namespace System.Windows.Hosting
                 default: throw new ArgumentException("unknown command " + cmd);
             }
             Pump();
+            // what the user was shown meanwhile (messages, pages and folders opened), a line each, before the result
+            result = string.Join(Environment.NewLine, Dialogs.Seen.Concat(new[] { result }).Where(l => !string.IsNullOrEmpty(l)));
+            Dialogs.Seen.Clear();
             return result;
         }
 
@@ -146,7 +149,8 @@ namespace System.Windows.Hosting
             }
         }
 
-        // PATH: x:Names joined by '/'; NAME#N takes the N-th (from 0) element of that name.
+        // PATH: x:Names joined by '/'; NAME#N takes the N-th (from 0) element of that name. A step that names no element
+        // takes one whose text is that step as dump shows it (a menu item's header, a button's content).
         public UIElement Find(string path)
         {
             if (string.IsNullOrEmpty(path)) throw new ArgumentException("no path");
@@ -158,7 +162,9 @@ namespace System.Windows.Hosting
                 int index = 0;
                 int hash = seg.LastIndexOf('#');
                 if (hash > 0) { name = seg.Substring(0, hash); index = int.Parse(seg.Substring(hash + 1), CultureInfo.InvariantCulture); }
-                found = scope.SelectMany(Descendants).Distinct().OfType<FrameworkElement>().Where(fe => fe.Name == name).Skip(index).FirstOrDefault();
+                var elements = scope.SelectMany(Descendants).Distinct().OfType<FrameworkElement>().ToList();
+                found = elements.Where(fe => fe.Name == name).Skip(index).FirstOrDefault()
+                    ?? elements.Where(fe => TextOf(fe) == name).Skip(index).FirstOrDefault();
                 if (found == null) throw new ArgumentException("not found: " + seg + " in " + path);
                 scope = new[] { found };
             }
@@ -182,6 +188,11 @@ namespace System.Windows.Hosting
             Dispatcher.Current.PumpUntilIdle();
             e.RaiseMouseLeftButtonUp(new MouseButtonEventArgs(p) { ClickCount = 1 });
             e.RaiseMouseLeave(new MouseEventArgs(p));
+        }
+
+        public void RightClick(UIElement e)
+        {
+            e.RaiseMouseRightButtonUp(new MouseButtonEventArgs(Center(e)));
         }
 
         // Presses the left button at `from`, moves to `to` and releases there (points relative to the element).
@@ -345,7 +356,8 @@ namespace System.Windows.Hosting
             {
                 try { return (string)prop.GetValue(e, null); } catch (Exception) { return null; }
             }
-            return null;
+            var header = e.GetType().GetProperty("Header", BindingFlags.Public | BindingFlags.Instance);
+            return header != null ? header.GetValue(e, null) as string : null;
         }
     }
 }

@@ -210,18 +210,15 @@ namespace System.Windows
 
     public static class MessageBox
     {
-        // Every message shown, for the host and tests.
-        internal static readonly List<string> Shown = new List<string>();
-
         public static MessageBoxResult Show(string messageText) { return Show(messageText, "", MessageBoxButton.OK); }
 
         public static MessageBoxResult Show(string messageText, string caption, MessageBoxButton button)
         {
-            Shown.Add(messageText);
             var answer = Hosting.Dialogs.Take("message");
-            if (answer == null) return MessageBoxResult.OK;
             MessageBoxResult r;
-            return Enum.TryParse(answer, true, out r) ? r : MessageBoxResult.OK;
+            if (answer == null || !Enum.TryParse(answer, true, out r)) r = MessageBoxResult.OK;
+            Hosting.Dialogs.Seen.Add("message: " + messageText + " -> " + r);
+            return r;
         }
     }
 
@@ -259,6 +256,8 @@ namespace System.Windows.Hosting
     public static class Dialogs
     {
         static readonly Dictionary<string, Queue<string>> _answers = new Dictionary<string, Queue<string>>();
+        // What the user was shown (a message and its answer, a page or folder opened), a line each, for the host to print.
+        internal static readonly List<string> Seen = new List<string>();
 
         public static void Answer(string kind, string value)
         {
@@ -279,6 +278,6 @@ namespace System.Windows.Hosting
             }
         }
 
-        internal static void Clear() { lock (_answers) _answers.Clear(); }
+        internal static void Clear() { lock (_answers) _answers.Clear(); Seen.Clear(); }
     }
 }
