@@ -1,12 +1,9 @@
 using System;
 using System.IO;
 using System.IO.IsolatedStorage;
-using System.Linq;
 using System.Reflection;
 using System.Windows.Hosting;
-using System.Windows.Media;
 using System.Xml.Linq;
-using C1.Silverlight;
 using StbImageWriteSharp;
 
 namespace HelpBurnerApplication.Tests
@@ -76,16 +73,6 @@ namespace HelpBurnerApplication.Tests
             host.Execute("click EditTopic1Control/SaveTopicButton");
             host.Execute("select SaveControl/Project 0");
             host.Execute("click SaveControl/SaveButton");
-        }
-    }
-
-    // The context menu a test has opened (a spelling menu of the spell checker alone).
-    static class ContextMenus
-    {
-        public static C1MenuItem MenuItem(string header)
-        {
-            var menu = VisualTreeHelper.GetOpenPopups(null).Select(p => p.Child).OfType<C1ContextMenu>().Last();
-            return menu.Items.OfType<C1MenuItem>().First(i => (string)i.Header == header);
         }
     }
 }

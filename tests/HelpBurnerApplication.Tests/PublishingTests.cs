@@ -1,8 +1,6 @@
 using System.Diagnostics;
 using System.IO;
 using System.IO.IsolatedStorage;
-using System.Linq;
-using System.Windows.Browser;
 using System.Windows.Hosting;
 using Xunit;
 
@@ -70,8 +68,8 @@ namespace HelpBurnerApplication.Tests
             SaveTopic(host, "Beta");
             SaveTopic(host, "Gamma", "click RelatedTopicsButton", "select RelatedTopicsCombo 2");
             var web = Path.Combine(ProgramSession.Home, "web");
-            Run(host, "click PublishButton", "select FormatComboBox 1", "select WhatToPublishComboBox 1",
-                "answer folder " + web, "click PublishingControl/PublishButton");
+            Run(host, "click PublishButton", "select FormatComboBox 1", "select WhatToPublishComboBox 1", "answer folder " + web);
+            var shown = host.Execute("click PublishingControl/PublishButton");
 
             var folder = Path.Combine(web, "guide");
             var alpha = File.ReadAllText(Path.Combine(folder, "alpha.html"));
@@ -87,7 +85,7 @@ namespace HelpBurnerApplication.Tests
             Assert.Contains("<ol>\r\n  <li><a href=\"beta.html\">Beta</a></li>", File.ReadAllText(Path.Combine(folder, "gamma.html")));
             Assert.True(File.Exists(Path.Combine(folder, "gamma-1.png")));
             Assert.True(File.Exists(Path.Combine(folder, "style.css")));
-            Assert.Equal("file://" + Path.Combine(folder, "alpha.html"), HtmlPage.Window.Navigations.Last().Key.OriginalString);
+            Assert.Contains("navigate: file://" + Path.Combine(folder, "alpha.html") + " ", shown);
         }
 
         [Fact]

@@ -129,13 +129,13 @@ namespace HelpBurnerApplication.Tests
             ISpellChecker checker = spell;
             string chosen = null;
             checker.ShowSuggestionsMenu(new TextBox(), new Point(), "wrold", w => chosen = w);
-            host.Click(ContextMenus.MenuItem("world"));
+            host.Execute("click world");
             Assert.Equal("world", chosen);
 
             checker.ShowSuggestionsMenu(new TextBox(), new Point(), "wrold", w => chosen = w);
-            host.Click(ContextMenus.MenuItem("Ignore All"));
+            host.Execute("click Ignore All");
             checker.ShowSuggestionsMenu(new TextBox(), new Point(), "blorp", w => chosen = w);
-            host.Click(ContextMenus.MenuItem("Add to Dictionary"));
+            host.Execute("click Add to Dictionary");
             Assert.Empty(spell.CheckText("wrold blorp"));
             Assert.Contains("blorp", checker.UserDictionary);
         }

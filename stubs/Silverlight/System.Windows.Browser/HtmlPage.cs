@@ -1,4 +1,4 @@
-// Stand-in for Silverlight 5's browser bridge (System.Windows.Browser): a plain DOM, no script engine; navigations are recorded.
+// Stand-in for Silverlight 5's browser bridge (System.Windows.Browser): a plain DOM, no script engine; navigations are told to the host.
 // The DOM holds elements with attributes, styles, properties and children; innerHTML is parsed into and written from them.
 // Eval reads property paths and runs "name={}"; other script cannot run and gives an opaque script object.
 using System.Collections;
@@ -198,14 +198,8 @@ namespace System.Windows.Browser
             SetProperty("screen", screen);
         }
 
-        // Each navigation as (address, target).
-        internal readonly List<KeyValuePair<Uri, string>> Navigations = new List<KeyValuePair<Uri, string>>();
         public void Navigate(Uri navigateToUri) { Navigate(navigateToUri, "_self"); }
-        public void Navigate(Uri navigateToUri, string target)
-        {
-            Navigations.Add(new KeyValuePair<Uri, string>(navigateToUri, target));
-            Hosting.Dialogs.Seen.Add("navigate: " + navigateToUri.OriginalString + " " + target);
-        }
+        public void Navigate(Uri navigateToUri, string target) { Hosting.Dialogs.Seen.Add("navigate: " + navigateToUri.OriginalString + " " + target); }
         public HtmlWindow Navigate(Uri navigateToUri, string target, string targetFeatures) { Navigate(navigateToUri, target); return this; }
 
         // "a.b.c" reads window properties; "name={}" sets a new object; anything else gives an opaque script object.
