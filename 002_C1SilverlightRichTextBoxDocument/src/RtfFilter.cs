@@ -729,7 +729,8 @@ namespace C1.Silverlight.RichTextBox.Documents
                 CopyStyle(run, stateRun);
 
                 var par = (C1Paragraph)run.Parent;
-                if (par != stateParagraph) CopyStyle(par, stateParagraph);
+                // the document's own closing brace leaves its last paragraph's formatting as it is
+                if (par != stateParagraph && _stateStack.Count > 0) CopyStyle(par, stateParagraph);
 
                 // The hyperlink ends when the parser level drops below the level recorded at
                 // \fldrslt.
@@ -1056,9 +1057,9 @@ namespace C1.Silverlight.RichTextBox.Documents
             if (fw != _currentStyle.FontWeight)
             {
                 _currentStyle.FontWeight = fw;
-                // Only Bold, ExtraBold and ExtraBlack count as bold. Every other weight is written
-                // as \b0.
-                bool isBold = fw == FontWeights.Bold || fw == FontWeights.ExtraBold || fw == FontWeights.ExtraBlack;
+                // Only Bold, ExtraBold, Black and ExtraBlack count as bold. Every other weight is
+                // written as \b0.
+                bool isBold = fw == FontWeights.Bold || fw == FontWeights.ExtraBold || fw == FontWeights.Black || fw == FontWeights.ExtraBlack;
                 sb.Append(isBold ? @"\b" : @"\b0");
             }
         }

@@ -116,6 +116,7 @@ Next\par
         {
             var doc = new RtfFilter().ConvertToDocument(@"{\rtf1{\qc centered\par} left\par}");
             Assert.Equal(new[] { C1TextAlignment.Center, C1TextAlignment.Left }, doc.Blocks.Select(b => b.TextAlignment));
+            Assert.Equal(C1TextAlignment.Center, new RtfFilter().ConvertToDocument(@"{\rtf1\qc last}").Blocks.Single().TextAlignment);
         }
 
         [Fact]
