@@ -59,10 +59,13 @@ namespace HelpBurnerApplication
             // Get the topic library topic if there is one in the library already and remove it if it exists
             XElement XTopic = TopicAlreadyExists(model.ID);
             // Any existing entry with this ID is removed first so the topic appears only once in
-            // the library. The replacement is built only from the model, so attributes that exist
-            // only in the library, such as Draft, are not carried over.
+            // the library. The replacement is built from the model, and keeps the entry's Draft
+            // flag, which exists only in the library.
             if (XTopic != null)
+            {
+                Topic.Add(XTopic.Attribute("Draft"));
                 XTopic.Remove();
+            }
 
             // See if a project was supplied first
             if (project != null)
@@ -592,8 +595,7 @@ namespace HelpBurnerApplication
             if (library == null || topic == null || tag == null)
                 return;
 
-            // Only adding a new attribute triggers LibraryChanged. Overwriting an existing date
-            // changes the document in memory, and the change is written only at the next save.
+            // The date is overwritten or added, and the library is saved either way.
             if (topic.Attribute(tag) != null)
                 topic.Attribute(tag).Value = DateTime.Now.ToString();
             else
@@ -602,8 +604,8 @@ namespace HelpBurnerApplication
                 // data parse it back with DateTime.Parse under the current culture.
                 XAttribute attr = new XAttribute(tag, DateTime.Now.ToString());
                 topic.Add(attr);
-                LibraryChanged();
             }
+            LibraryChanged();
         }
         // This function updates the open date on the topic
         public static void UpdateTopicOpenDate(XElement topic)

@@ -134,7 +134,7 @@ namespace HelpBurnerApplication
         }
         /// <summary>
         /// A missing or unreadable links file gives null here. Accounts and library fall back to a
-        /// default document instead.
+        /// default document when their file is missing.
         /// </summary>
         public static XDocument LoadLinks()
         {
@@ -176,8 +176,8 @@ namespace HelpBurnerApplication
             }
         }
         /// <summary>
-        /// A missing or malformed accounts file yields an empty Accounts root, and the next
-        /// SaveAccounts overwrites the file with it.
+        /// A missing accounts file yields an empty Accounts root. One that exists but cannot be
+        /// read gives null, so it is never overwritten.
         /// </summary>
         public static XDocument LoadAccounts()
         {
@@ -193,6 +193,8 @@ namespace HelpBurnerApplication
             }
             catch
             {
+                if (File.Exists(Path.Combine(Storage.GetHelpBurnerFolder(), Accounts.sAccountsFilename)))
+                    return null;
                 String sData = @"<?xml version=""1.0""?>
                     <Accounts>
                     </Accounts>";
@@ -226,8 +228,8 @@ namespace HelpBurnerApplication
             File.Delete(Path.Combine(GetHelpBurnerFolder(), sLibraryFilename));
         }
         /// <summary>
-        /// Any load failure yields a library with one "Unassigned" project and no topics, and the
-        /// next SaveLibrary overwrites the file with it.
+        /// A missing file yields a library with one "Unassigned" project and no topics. One that
+        /// exists but cannot be read gives null, so it is never overwritten.
         /// </summary>
         public static XDocument LoadLibrary()
         {
@@ -243,6 +245,8 @@ namespace HelpBurnerApplication
             }
             catch
             {
+                if (File.Exists(Path.Combine(GetHelpBurnerFolder(), sLibraryFilename)))
+                    return null;
                 String sData = @"<?xml version=""1.0""?>
                     <Projects>
                         <Project Name=""Unassigned"">
@@ -344,7 +348,7 @@ namespace HelpBurnerApplication
             }
             try
             {
-                String topicFolder = Path.Combine(GetHelpBurnerFolder(), post.ID);
+                String topicFolder = Path.Combine(GetHelpBurnerTopicFolder(), post.ID);
                 return Directory.Exists(topicFolder);
             }
             catch

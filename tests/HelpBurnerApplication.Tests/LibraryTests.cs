@@ -70,6 +70,37 @@ namespace HelpBurnerApplication.Tests
         }
 
         [Fact]
+        public void OpeningATopicAgainStoresItsNewOpenDate()
+        {
+            StartWithTopic("Hello world");
+            Run(ProgramSession.Restart("--out-of-browser", "--elevated"), "click LibraryControl/TopicName");
+            var library = ProgramSession.LibraryXml();
+            library.Descendants("Topic").Single().SetAttributeValue("OpenDate", new DateTime(2000, 1, 1).ToString());
+            library.Save(Path.Combine(ProgramSession.Documents, "library.xml"));
+
+            Run(ProgramSession.Restart("--out-of-browser", "--elevated"), "click LibraryControl/TopicName");
+            Assert.Equal(DateTime.Today, DateTime.Parse((string)ProgramSession.LibraryXml().Descendants("Topic").Single().Attribute("OpenDate")).Date);
+        }
+
+        [Fact]
+        public void AnUnreadableLibraryOrAccountsFileIsNotOverwritten()
+        {
+            ProgramSession.NewHome();
+            Directory.CreateDirectory(ProgramSession.Documents);
+            string library = Path.Combine(ProgramSession.Documents, "library.xml"), accounts = Path.Combine(ProgramSession.Documents, "accounts.xml");
+            File.WriteAllText(library, "<Projects><Project Name=\"Proj\">");
+            File.WriteAllText(accounts, "<Accounts><Account ID=\"1\"");
+            var host = ProgramSession.Restart("--out-of-browser", "--elevated");
+            Run(host, "text LibraryControl/NameBox Other", "click LibraryControl/NewProjectButton");
+            ProgramSession.NewTopic(host, "Hello");
+            Run(host, "click EditTopic1Control/SaveTopicButton", "click SaveControl/SaveButton", "click EditTopic1Control/PublishButton", "click AccountsButton", "click AddAccount",
+                "text AccountUrl http://127.0.0.1:1", "text AccountUsername ann", "text AccountPassword secret", "click Accounts/DoneButton");
+            Assert.Equal("<Projects><Project Name=\"Proj\">", File.ReadAllText(library));
+            Assert.Equal("<Accounts><Account ID=\"1\"", File.ReadAllText(accounts));
+            Assert.Empty(host.Errors);
+        }
+
+        [Fact]
         public void SearchFindsATopicFromTwoLettersAndOpensIt()
         {
             var host = StartWithTopic("Hello world");

@@ -6,7 +6,9 @@ using System.Windows.Hosting;
 using System.Xml.Linq;
 using C1.Silverlight.RichTextBox;
 using HelpBurnerApplication.Controls;
+using HelpBurnerApplication.Models;
 using HelpBurnerApplication.UserControls;
+using HelpBurnerApplication.ViewModel;
 using Xunit;
 
 namespace HelpBurnerApplication.Tests
@@ -180,6 +182,28 @@ namespace HelpBurnerApplication.Tests
             host.Execute("select ResultsList 0");
             Assert.Equal("Install", ((WatermarkTextBox)host.Find("TitleTextBox")).Text);
             NoErrors(host);
+        }
+
+        [Fact]
+        public void SavedTopic_IsFoundKeepsItsDraftFlagAndTheDialogDropsAStaleCategory()
+        {
+            var host = StartWithCategory();
+            ProgramSession.NewTopic(host, "Notes");
+            ProgramSession.SaveIntoFirstProject(host);
+            var edit = ((App)host.App).editTopic;
+            Assert.True(Storage.SaveExists(edit));
+
+            host.Execute("click DraftButton");
+            Library.SetTopicProjectCategory(new TopicModel(edit), edit.XProject, null);
+            Library.LibraryChanged();
+            Assert.Equal("Guides", (string)LibraryTopic("Notes").Parent.Attribute("Name"));
+            Assert.NotNull(LibraryTopic("Notes").Attribute("Draft"));
+
+            var dialog = new SaveTopicViewModel();
+            dialog.Populate("Notes", edit.XProject, edit.XCategory);
+            Assert.Equal("Setup", (string)dialog.CategoryXElement.Attribute("Name"));
+            dialog.Populate("Notes", null, null);
+            Assert.Null(dialog.CategoryXElement);
         }
 
         [Fact]

@@ -93,8 +93,9 @@ namespace HelpBurnerApplication.ViewModel
                     _Project = value;
 
                     // The category list is rebuilt on every project change, so categories from the
-                    // previous project never remain.
+                    // previous project never remain, nor does their selection.
                     _Categories.Clear();
+                    CategoryIndex = -1;
 
                     if (value >= 0)
                     {
@@ -154,6 +155,8 @@ namespace HelpBurnerApplication.ViewModel
         {
             TopicName = name;
 
+            // so that the ProjectIndex set below always rebuilds the categories
+            ProjectIndex = -1;
             Projects.Clear();
             List<ProjectListData> projs = new List<ProjectListData>();
             projs = Library.GetAllProjectsData();
