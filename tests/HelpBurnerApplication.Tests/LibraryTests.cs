@@ -73,7 +73,6 @@ namespace HelpBurnerApplication.Tests
         public void OpeningATopicAgainStoresItsNewOpenDate()
         {
             StartWithTopic("Hello world");
-            Run(ProgramSession.Restart("--out-of-browser", "--elevated"), "click LibraryControl/TopicName");
             var library = ProgramSession.LibraryXml();
             library.Descendants("Topic").Single().SetAttributeValue("OpenDate", new DateTime(2000, 1, 1).ToString());
             library.Save(Path.Combine(ProgramSession.Documents, "library.xml"));
