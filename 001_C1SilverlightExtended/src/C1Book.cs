@@ -1196,7 +1196,7 @@ namespace C1.Silverlight.Extended
 
             _dragLastPosition = pt;
 
-            UpdatePageTurn(_dragStartPosition, pt, _forward);
+            UpdatePageTurn(GetEdgePoint(_dragStartPosition), pt, _forward);
         }
 
         #endregion bookZonesManager_DragMove

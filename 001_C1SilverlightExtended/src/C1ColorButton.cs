@@ -30,6 +30,7 @@ namespace C1.Silverlight.Extended
 		{
 			// Standard constructor code
 			DefaultStyleKey = typeof(C1ColorButton);
+			IsEnabledChanged += (s, a) => ChangeVisualStateCommon(true);
 			MouseEnter += new MouseEventHandler(C1Control_MouseEnter);
 			MouseLeave += new MouseEventHandler(C1Control_MouseLeave);
 

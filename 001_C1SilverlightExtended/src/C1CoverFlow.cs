@@ -381,6 +381,8 @@ namespace C1.Silverlight.Extended
             if (_elementScroll != null)
             {
                 UpdateScrollBounds();
+                // A selection made before the template existed is shown by the thumb too.
+                _elementScroll.Value = (double)SelectedIndex;
                 _elementScroll.ValueChanged += (s, e) =>
                 {
                     // Truncates a fractional thumb position to a whole index.

@@ -331,7 +331,7 @@ namespace C1.Silverlight.Extended
             {
                 HtmlPage.Document.Body.AppendChild(_element);
             }
-            else if (!popup)
+            else if (!popup && HtmlPage.Document.Body.Children.Contains(_element))
             {
                 HtmlPage.Document.Body.RemoveChild(_element);
             }
@@ -398,7 +398,8 @@ namespace C1.Silverlight.Extended
 
         private void CleanHtml()
         {
-            HtmlPage.Document.Body.RemoveChild(_element);
+            if (HtmlPage.Document.Body.Children.Contains(_element))
+                HtmlPage.Document.Body.RemoveChild(_element);
             // This removes only this instance's handler from the shared object and leaves the
             // other hosts' handlers in place.
             HtmlPage.Window.Eval(string.Format(CultureInfo.InvariantCulture, @"if(this['C1HtmlHost'] && C1HtmlHost.{0}) delete C1HtmlHost.{0}", this._onloadname));

@@ -143,6 +143,9 @@ namespace C1.Silverlight.Extended
         {
             // The reflection is recomputed on every layout pass of this control.
             this.LayoutUpdated += OnLayoutUpdated;
+            // The image source captures on every rendered frame only while this control is shown.
+            this.Loaded += (s, e) => OnShownChanged(true);
+            this.Unloaded += (s, e) => OnShownChanged(false);
 
             ObservableCollection<System.Windows.Media.Effects.Effect> effects = new ObservableCollection<Effect>();
             this.ReflectionEffects = effects;
@@ -254,6 +257,15 @@ namespace C1.Silverlight.Extended
             if (visual != null)
             {
                 visual.AutoUpdate = this.AutoUpdate;
+            }
+        }
+
+        void OnShownChanged(bool shown)
+        {
+            var visual = C1VisualImageSource.GetSource(_reflectionBrush);
+            if (visual != null)
+            {
+                if (shown) visual.StartRendering(); else visual.StopRendering();
             }
         }
 
@@ -641,7 +653,7 @@ namespace C1.Silverlight.Extended
             _dirty = this.AutoUpdate;
         }
 
-        private void StartRendering()
+        internal void StartRendering()
         {
             // Removing first keeps at most one Rendering subscription, even if StartRendering is
             // called repeatedly.
@@ -649,7 +661,7 @@ namespace C1.Silverlight.Extended
             CompositionTarget.Rendering += new EventHandler(OnRendering);
         }
 
-        private void StopRendering()
+        internal void StopRendering()
         {
             CompositionTarget.Rendering -= new EventHandler(OnRendering);
         }

@@ -117,7 +117,7 @@ namespace C1.Silverlight.Extended
 			{
 				return;
 			}
-			_elementActionButton.Content = MethodAttribute.DisplayName;
+			_elementActionButton.Content = MethodAttribute == null ? null : MethodAttribute.DisplayName;
 		}
 
 		/// <summary>

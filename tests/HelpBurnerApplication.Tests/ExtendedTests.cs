@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Hosting;
 using System.Windows.Media;
+using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using C1.Silverlight.Extended;
 using C1.Silverlight.Extended.PropertyGrid;
@@ -57,6 +58,25 @@ namespace HelpBurnerApplication.Tests
         static PropertyBox Box(DependencyObject grid, string member)
         {
             return Tree(grid).OfType<PropertyBox>().Single(b => b.PropertyAttribute.MemberName == member);
+        }
+
+        // a template whose Disabled state dims its root to half
+        static ControlTemplate DimmedWhenDisabled()
+        {
+            return new ControlTemplate
+            {
+                Factory = () =>
+                {
+                    var root = new Grid();
+                    var dim = new DoubleAnimation { To = 0.5 };
+                    Storyboard.SetTarget(dim, root);
+                    Storyboard.SetTargetProperty(dim, new PropertyPath("Opacity"));
+                    var disabled = new VisualState { Storyboard = new Storyboard { Children = { dim } } };
+                    VisualStateManager.GetVisualStateGroups(root).Add(new VisualStateGroup { States = { disabled } });
+                    root.OwnNameScope = new NameScope { { "Disabled", disabled } };
+                    return root;
+                }
+            };
         }
 
         [Fact]
@@ -159,6 +179,32 @@ namespace HelpBurnerApplication.Tests
         }
 
         [Fact]
+        public void CoverFlow_ScrollBarShowsASelectionMadeBeforeItsTemplate()
+        {
+            C1CoverFlow flow = null;
+            var host = Show(() => flow = new C1CoverFlow { Width = 600, Height = 300, SelectedIndex = 3, ItemsSource = Enumerable.Range(0, 5).Select(i => new Border()).ToList() });
+            Assert.Equal(3, ((ScrollBar)host.Find("Scroll")).Value);
+            Assert.Equal(3, flow.SelectedIndex);
+        }
+
+        [Fact]
+        public void Reflector_CapturesEachFrameOnlyWhileShown()
+        {
+            var rendering = typeof(CompositionTarget).GetField("_rendering", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            Func<bool> capturing = () => rendering.GetValue(null) is Delegate d && d.GetInvocationList().Any(h => h.Target is C1VisualImageSource);
+            var panel = new StackPanel();
+            var reflector = new C1Reflector { Content = new Border { Width = 100, Height = 50 } };
+            var host = Show(() => { panel.Children.Add(reflector); return panel; });
+            Assert.True(capturing());
+            panel.Children.Remove(reflector);
+            host.Pump();
+            Assert.False(capturing());
+            panel.Children.Add(reflector);
+            host.Pump();
+            Assert.True(capturing());
+        }
+
+        [Fact]
         public void ExpanderAndAccordionItem_ExpandAndCollapse()
         {
             foreach (var expander in new C1Expander[] { new C1Expander(), new C1AccordionItem() })
@@ -207,6 +253,17 @@ namespace HelpBurnerApplication.Tests
             html.SourceUri = new Uri("http://localhost/help.html");
             host.Pump();
             Assert.StartsWith("<iframe width=\"100%\" height=\"100%\" src=\"http://localhost/help.html\"", (string)overlay.GetProperty("innerHTML"));
+        }
+
+        [Fact]
+        public void HtmlHost_InAClosedPopupStaysOutOfThePage()
+        {
+            C1HtmlHost html = null;
+            var host = Show(() => new StackPanel { Children = { new Popup { Child = (html = new C1HtmlHost { Width = 200, Height = 100, SourceHtml = "<p>Later</p>" }) } } });
+            host.Pump();
+            Assert.Empty(host.Errors);
+            Assert.DoesNotContain(html.HtmlElement.Parent, HtmlPage.Document.Body.Children);
+            html.Dispose();
         }
 
         [Fact]
@@ -261,6 +318,23 @@ namespace HelpBurnerApplication.Tests
             var host = Show(() => new C1PropertyGrid { SelectedObject = sample });
             host.Click(host.Find("ActionButton"));
             Assert.Equal(1, sample.Rings);
+        }
+
+        [Fact]
+        public void MethodBox_ShowsNoCaptionWithoutAMethod()
+        {
+            var box = new MethodBox();
+            var host = Show(() => box);
+            Assert.Null(((Button)host.Find("ActionButton")).Content);
+        }
+
+        [Fact]
+        public void ColorButton_LooksDisabledOnceDisabled()
+        {
+            C1ColorButton button = null;
+            var host = Show(() => button = new C1ColorButton { Template = DimmedWhenDisabled() });
+            button.IsEnabled = false;
+            Assert.Equal(0.5, ((UIElement)VisualTreeHelper.GetChild(button, 0)).Opacity);
         }
 
         [Fact]

@@ -156,9 +156,8 @@ namespace C1.Silverlight.Extended.PropertyGrid
             // end means every required part was found.
             var errors = string.Empty;
             base.OnApplyTemplate();
-            // Set before the part lookup so later ButtonStyle changes apply to the button even if
-            // this template fails; OnButtonStyleChanged then relies on _elementOpenButton being
-            // set.
+            // Set before the part lookup so later ButtonStyle changes apply to the button; when
+            // this template fails in the designer, OnButtonStyleChanged finds no button to style.
             _isLoaded = true;
             _elementOpenButton = GetTemplateChild<Button>(OpenButtonElementName, true, ref errors);
             if (!string.IsNullOrEmpty(errors))
@@ -249,9 +248,9 @@ namespace C1.Silverlight.Extended.PropertyGrid
         /// </summary>
         private void OnButtonStyleChanged(Style oldValue)
         {
-            // Without the _isLoaded check a style set before the template is applied would
-            // dereference a null button.
-            if (_isLoaded)
+            // Without these checks a style set before the template is applied, or on a template
+            // without the button, would dereference a null button.
+            if (_isLoaded && _elementOpenButton != null)
             {
                 _elementOpenButton.Style = ButtonStyle;
             }

@@ -80,10 +80,10 @@ namespace System.Windows.Browser
             element.Parent = this;
         }
 
-        // Removing an element that is not a child does nothing.
+        // Removing an element that is not a child fails, as the browser's removeChild does.
         public void RemoveChild(HtmlElement element)
         {
-            if (!_children.Remove(element)) return;
+            if (!_children.Remove(element)) throw new InvalidOperationException("Failed to Invoke: removeChild.");
             element.Parent = null;
         }
 
