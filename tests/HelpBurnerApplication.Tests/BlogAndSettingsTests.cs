@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -126,6 +127,26 @@ namespace HelpBurnerApplication.Tests
             Assert.Empty(XDocument.Load(file).Descendants("Account"));
             Assert.Empty(((ListBox)host.Find("AccountList")).Items);
             blog.Stop();
+        }
+
+        // however often the panel was opened, each Done reloads the accounts once
+        [Fact]
+        public void AccountsReloadOncePerDone()
+        {
+            var host = StartWithSavedTopic();
+            host.Execute("click EditTopic1Control/PublishButton");
+            host.Execute("select FormatComboBox 2");
+            host.Execute("click AccountsButton");
+            host.Execute("click AddAccount");
+            host.Execute("click Accounts/DoneButton");
+            int reloads = 0;
+            ((INotifyPropertyChanged)((FrameworkElement)host.Find("AccountComboBox")).DataContext).PropertyChanged += (s, e) => reloads += e.PropertyName == "XAccounts" ? 1 : 0;
+            for (int i = 0; i < 3; i++)
+            {
+                host.Execute("click AccountsButton");
+                host.Execute("click Accounts/DoneButton");
+            }
+            Assert.Equal(3, reloads);
         }
 
         // A stored image size of 1000 is allowed and reads back as 1000.

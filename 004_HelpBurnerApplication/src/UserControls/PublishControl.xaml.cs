@@ -73,11 +73,14 @@ namespace HelpBurnerApplication.UserControls
           SlideInAccounts.Begin();
 
           // This runs together with the slide-out handler attached on Loaded, so releasing Done
-          // both hides the panel and reloads the accounts.
-          Accounts.DoneButton.MouseLeftButtonUp += (s, ee) =>
+          // both hides the panel and reloads the accounts, once: the handler removes itself.
+          MouseButtonEventHandler reload = null;
+          reload = (s, ee) =>
           {
+              Accounts.DoneButton.MouseLeftButtonUp -= reload;
               ((ViewModel.PublishViewModel)DataContext).LoadAccounts();
           };
+          Accounts.DoneButton.MouseLeftButtonUp += reload;
       }
   }
 }
