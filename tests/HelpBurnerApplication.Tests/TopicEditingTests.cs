@@ -108,6 +108,24 @@ namespace HelpBurnerApplication.Tests
             Assert.Empty(host.Errors);
         }
 
+        // a failed import over an annotated image keeps the image and its steps
+        [Fact]
+        public void AnUnreadableImportKeepsTheImageAndItsSteps()
+        {
+            var host = NewTopic();
+            host.Execute("answer open " + ProgramSession.Png());
+            host.Execute("click ElementToolbar/ImageButton");
+            host.Execute("click ImageEditor1/PencilButton");
+            host.Execute("select ImageEditor1/annotationPopupMenu 1");
+            host.Execute("click ImageEditor1/AnnotationCanvas");
+            string bad = System.IO.Path.Combine(ProgramSession.Home, "bad.png");
+            System.IO.File.WriteAllText(bad, "not an image");
+            host.Execute("answer open " + bad);
+            host.Execute("click ImageEditor1/ImageButton");
+            var image = (ImageEditorControl)Editor(host).Elements.Single();
+            Assert.Single(image.GetAnnotationXML().Elements());
+        }
+
         [Fact]
         public void RichTextIsFormattedAndLinked()
         {

@@ -171,8 +171,10 @@ namespace HelpBurnerApplication.UserControls {
                 }
             } catch {
                 // IF IMAGE EXISTS SHOW IMAGE, ELSE SHOW UPLOAD
-                NoImageArea.Visibility = Visibility.Visible;
-                AnnotationOwner.Visibility = Visibility.Collapsed;
+                if ( IsEmpty() ) {
+                    NoImageArea.Visibility = Visibility.Visible;
+                    AnnotationOwner.Visibility = Visibility.Collapsed;
+                }
             }
         }
 
