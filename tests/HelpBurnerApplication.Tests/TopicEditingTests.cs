@@ -2,6 +2,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Media;
 using System.Windows.Hosting;
 using System.Xml.Linq;
 using HelpBurnerApplication.UserControls;
@@ -106,6 +107,20 @@ namespace HelpBurnerApplication.Tests
             Assert.Equal("2", (string)notes[1].Attribute("Count"));
             Assert.Equal("Click here", (string)notes[2].Attribute("Text"));
             Assert.Empty(host.Errors);
+        }
+
+        // a selected sub-title or rich-text entry is shaded
+        [Fact]
+        public void SelectedEntriesAreShaded()
+        {
+            var host = NewTopic();
+            host.Execute("click ElementToolbar/TitleButton");
+            host.Execute("click ElementToolbar/RichtextButton");
+            var elements = Editor(host).Elements;
+            ((SubTitleControl)elements[0]).Selected = true;
+            ((C1RichEditControl)elements[1]).Selected = true;
+            Assert.NotEqual(Colors.Transparent, ((SolidColorBrush)((Control)host.Find("ElementPanel/SubTitleTextBox")).Background).Color);
+            Assert.NotEqual(Colors.Transparent, ((SolidColorBrush)((Control)host.Find("RichEdit2/richTextBox")).Background).Color);
         }
 
         // a failed import over an annotated image keeps the image and its steps

@@ -35,7 +35,7 @@ namespace HelpBurnerApplication.UserControls
         private bool _selected = false;
 
         SolidColorBrush bg = new SolidColorBrush(Colors.Transparent);
-        SolidColorBrush bgSelected = new SolidColorBrush(Colors.Transparent);
+        SolidColorBrush bgSelected = new SolidColorBrush(Color.FromArgb(255, 240, 240, 240));
 
         /// <summary>
         /// Visibility Changed handlers

@@ -11,7 +11,7 @@ namespace HelpBurnerApplication.UserControls
         public BaseElementHelper element;
         private bool _selected;
         private SolidColorBrush bg = new SolidColorBrush(Colors.Transparent);
-        private SolidColorBrush bgSelected = new SolidColorBrush(Colors.Transparent);
+        private SolidColorBrush bgSelected = new SolidColorBrush(Color.FromArgb(255, 240, 240, 240));
         public SubTitleControl()
         {
             InitializeComponent();
