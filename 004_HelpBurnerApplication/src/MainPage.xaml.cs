@@ -275,11 +275,14 @@ namespace HelpBurnerApplication
                 // The overlay and popup are hidden only after the slide-out finishes, so the
                 // animation stays visible over the overlay.
                 SlideOutSettings.Begin();
-                SlideOutSettings.Completed += (ss, eee) =>
+                EventHandler hideSettings = null;
+                hideSettings = (ss, eee) =>
                 {
+                    SlideOutSettings.Completed -= hideSettings;
                     ModalOverlay.Visibility = Visibility.Collapsed;
                     SettingsPopup.IsOpen = false;
                 };
+                SlideOutSettings.Completed += hideSettings;
                 
             };
                 
@@ -447,17 +450,23 @@ namespace HelpBurnerApplication
             EditTopic1Control.SlideOutRelatedTopics.Begin();
             // The popup is closed only once the slide-out finishes, so it does not vanish
             // mid-animation.
-            EditTopic1Control.SlideOutRelatedTopics.Completed += (s, ee) =>
+            EventHandler closeRelated = null;
+            closeRelated = (s, ee) =>
             {
+                EditTopic1Control.SlideOutRelatedTopics.Completed -= closeRelated;
                 EditTopic1Control.RelatedTopicsPopup.IsOpen = false;
             };
+            EditTopic1Control.SlideOutRelatedTopics.Completed += closeRelated;
             
             // hide the tags popup
             EditTopic1Control.SlideOutTags.Begin();
-            EditTopic1Control.SlideOutTags.Completed += (s, ee) =>
+            EventHandler closeTags = null;
+            closeTags = (s, ee) =>
             {
+                EditTopic1Control.SlideOutTags.Completed -= closeTags;
                 EditTopic1Control.TagsPopup.IsOpen = false;               
             };
+            EditTopic1Control.SlideOutTags.Completed += closeTags;
 
         }
 
@@ -466,10 +475,13 @@ namespace HelpBurnerApplication
             SlideOutNotification.Begin();
             // The panel is collapsed only after the slide-out completes, so it is not removed
             // mid-animation.
-            SlideOutNotification.Completed += (s, ee) =>
+            EventHandler hideNotification = null;
+            hideNotification = (s, ee) =>
                 {
+                    SlideOutNotification.Completed -= hideNotification;
                     NotificationPanel.Visibility = Visibility.Collapsed;
                 }; 
+            SlideOutNotification.Completed += hideNotification;
         }
 
         private void DoneButton_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)

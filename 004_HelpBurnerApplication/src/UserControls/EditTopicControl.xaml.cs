@@ -538,10 +538,13 @@ namespace HelpBurnerApplication.UserControls
             // Collapse only after the fade ends. FadeOutMessage waits 1 s (its BeginTime) and then
             // runs for 0.5 s, so "Saving..." stays up about 1.5 s, with FadeInMessage using the
             // first 0.3 s.
-            FadeOutMessage.Completed += (s, ee) =>
+            EventHandler hideMessage = null;
+            hideMessage = (s, ee) =>
             {
+                FadeOutMessage.Completed -= hideMessage;
                 Message.Visibility = Visibility.Collapsed;
             };
+            FadeOutMessage.Completed += hideMessage;
 
             // An auto-save writes isolated storage only. The library entry and XTopic are left
             // untouched.

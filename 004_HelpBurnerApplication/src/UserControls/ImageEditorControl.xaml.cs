@@ -141,8 +141,8 @@ namespace HelpBurnerApplication.UserControls {
                 // OTHERWISE LOAD FILE FROM DISK
                 FileInfo file = new FileInfo(filename);
                 if ( file.Exists ) {
-                    Stream f2 = file.OpenRead();
-                    this.LoadImage(f2, null);
+                    using ( Stream f2 = file.OpenRead() )
+                        this.LoadImage(f2, null);
                 }
             } catch ( Exception ) {
                 MessageBox.Show("You need to install the free HelpBurner Screen Capture plug-in from http://www.capture-plugin.example/install/CaptureSetup.msi");
@@ -166,8 +166,8 @@ namespace HelpBurnerApplication.UserControls {
                 openFile.Multiselect = false;
 
                 if ( openFile.ShowDialog() == true ) {
-                    Stream f = openFile.File.OpenRead();
-                    this.LoadImage(f, null);
+                    using ( Stream f = openFile.File.OpenRead() )
+                        this.LoadImage(f, null);
                 }
             } catch {
                 // IF IMAGE EXISTS SHOW IMAGE, ELSE SHOW UPLOAD
@@ -187,7 +187,8 @@ namespace HelpBurnerApplication.UserControls {
 
             // IF IMAGE IS FOUND
             if ( istream != null ) {
-                this.LoadImage(istream, null);
+                using ( istream )
+                    this.LoadImage(istream, null);
                 return;
             }
 

@@ -44,6 +44,8 @@ namespace HelpBurnerApplication.UserControls
             {
                 if (_targetRichEdit != value)
                 {
+                    if (_targetRichEdit != null)
+                        _targetRichEdit.SelectionChanged -= new EventHandler(TargetRichEdit_SelectionChanged);
                     _targetRichEdit = value;
                     if (_targetRichEdit != null)
                         _targetRichEdit.SelectionChanged += new EventHandler(TargetRichEdit_SelectionChanged);

@@ -67,7 +67,8 @@ namespace HelpBurnerApplication.UserControls
                     System.IO.Stream fs = dialog.File.OpenRead();
 
                     BitmapImage img = new BitmapImage();
-                    img.SetSource(fs);
+                    using (fs)
+                        img.SetSource(fs);
 
                     if (DataContext != null && DataContext is ViewModel.SettingsViewModel)
                         ((ViewModel.SettingsViewModel)DataContext).SetLogoSource(img);

@@ -178,7 +178,7 @@ namespace HelpBurnerApplication.ViewModel
                 string mydocs = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
                 string file = System.IO.Path.Combine(mydocs, "yourlogo.png");
 
-                System.IO.FileStream stream = new System.IO.FileStream(file, System.IO.FileMode.Create);
+                using (System.IO.FileStream stream = new System.IO.FileStream(file, System.IO.FileMode.Create))
                 if (stream != null)
                 {
                     ImageTools.IO.Png.PngEncoder encoder = new ImageTools.IO.Png.PngEncoder();
