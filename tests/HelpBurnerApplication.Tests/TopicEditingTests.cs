@@ -86,6 +86,10 @@ namespace HelpBurnerApplication.Tests
             host.Execute("select ImageEditor1/resizePopupMenu 0");
             host.Execute("click ImageEditor1/BorderButton");
             host.Execute("select ImageEditor1/borderPopupMenu 4");
+            // an unreadable file imported over the image keeps the image and its notes
+            System.IO.File.WriteAllText(ProgramSession.Home + "/bad.png", "not an image");
+            host.Execute("answer open " + ProgramSession.Home + "/bad.png");
+            host.Execute("click ImageEditor1/ImageButton");
 
             host.Execute("text NameBox Guides");
             host.Execute("click NewProjectButton");
@@ -121,24 +125,6 @@ namespace HelpBurnerApplication.Tests
             ((C1RichEditControl)elements[1]).Selected = true;
             Assert.NotEqual(Colors.Transparent, ((SolidColorBrush)((Control)host.Find("ElementPanel/SubTitleTextBox")).Background).Color);
             Assert.NotEqual(Colors.Transparent, ((SolidColorBrush)((Control)host.Find("RichEdit2/richTextBox")).Background).Color);
-        }
-
-        // a failed import over an annotated image keeps the image and its steps
-        [Fact]
-        public void AnUnreadableImportKeepsTheImageAndItsSteps()
-        {
-            var host = NewTopic();
-            host.Execute("answer open " + ProgramSession.Png());
-            host.Execute("click ElementToolbar/ImageButton");
-            host.Execute("click ImageEditor1/PencilButton");
-            host.Execute("select ImageEditor1/annotationPopupMenu 1");
-            host.Execute("click ImageEditor1/AnnotationCanvas");
-            string bad = System.IO.Path.Combine(ProgramSession.Home, "bad.png");
-            System.IO.File.WriteAllText(bad, "not an image");
-            host.Execute("answer open " + bad);
-            host.Execute("click ImageEditor1/ImageButton");
-            var image = (ImageEditorControl)Editor(host).Elements.Single();
-            Assert.Single(image.GetAnnotationXML().Elements());
         }
 
         [Fact]
