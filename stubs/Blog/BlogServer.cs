@@ -44,6 +44,8 @@ namespace Blog
         public List<string> Categories = new List<string> { "Uncategorized", "Help", "News" };
         public List<BlogPost> Posts = new List<BlogPost>();
         public List<MediaFile> Media = new List<MediaFile>();
+        // false answers with no whitespace between elements, as some servers do
+        public bool Indented = true;
 
         HttpListener listener;
         Thread thread;
@@ -134,8 +136,7 @@ namespace Blog
             {
                 result = Fault(-32700, "parse error: " + ex.Message);
             }
-            // Indented, as real servers answer: WordpressAPI's reader relies on the whitespace between array elements.
-            byte[] body = Encoding.UTF8.GetBytes("<?xml version=\"1.0\"?>\n" + new XElement("methodResponse", result));
+            byte[] body = Encoding.UTF8.GetBytes("<?xml version=\"1.0\"?>\n" + new XElement("methodResponse", result).ToString(Indented ? SaveOptions.None : SaveOptions.DisableFormatting));
             response.ContentType = "text/xml";
             response.OutputStream.Write(body, 0, body.Length);
         }

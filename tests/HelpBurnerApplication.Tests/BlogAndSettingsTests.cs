@@ -1,12 +1,21 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Hosting;
 using System.Xml.Linq;
 using Blog;
+using HelpBurnerApplication.Publishing;
+using HelpBurnerApplication.Publishing.Helpers;
+using HelpBurnerApplication.Publishing.Wordpress;
 using Xunit;
 
 namespace HelpBurnerApplication.Tests
@@ -53,6 +62,37 @@ namespace HelpBurnerApplication.Tests
             return host.Find("PublishProgress/DoneButton").Visibility == Visibility.Visible;
         }
 
+        // a server on 127.0.0.1 answering every call with one body; Calls keeps what it was sent
+        class CannedServer
+        {
+            public readonly List<string> Calls = new List<string>();
+            public readonly string Url;
+            readonly HttpListener listener = new HttpListener();
+
+            public CannedServer(string body)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+                probe.Stop();
+                listener.Prefixes.Add(Url);
+                listener.Start();
+                Task.Run(() =>
+                {
+                    while (true)
+                    {
+                        var context = listener.GetContext();
+                        lock (Calls) Calls.Add(new StreamReader(context.Request.InputStream).ReadToEnd());
+                        byte[] bytes = Encoding.UTF8.GetBytes(body);
+                        context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                        context.Response.Close();
+                    }
+                });
+            }
+
+            public void Stop() { listener.Close(); }
+        }
+
         static string LibraryPostId()
         {
             return (string)ProgramSession.LibraryXml().Descendants("Topic").Single().Attribute("BlogPostID");
@@ -94,6 +134,66 @@ namespace HelpBurnerApplication.Tests
             Assert.Contains("could not log in", host.Execute("dump PublishMsg"));
             Assert.Empty(blog.Posts);
             blog.Stop();
+        }
+
+        [Fact]
+        public void BlogCategoriesAreAllReadFromAnAnswerWithoutWhitespace()
+        {
+            var blog = new BlogServer("ann", "secret") { Indented = false };
+            blog.Start(0);
+            var host = PublishDialogWithAccount(blog, "secret");
+            var categories = (ComboBox)host.Find("CategoryComboBox");
+            WaitUntil(host, () => categories.Items.Count > 0);
+            Assert.Equal(blog.Categories, categories.Items.Cast<CategoryInfo>().Select(c => c.categoryName));
+            blog.Stop();
+        }
+
+        // an ampersand the server left unescaped: the parse error's message holds a '<'
+        [Fact]
+        public void CheckingALoginOnAnUnreadableAnswerShowsTheCross()
+        {
+            var server = new CannedServer("<?xml version=\"1.0\"?><methodResponse><params><param><value><string>R&D</string></value></param></params></methodResponse>");
+            var host = StartWithSavedTopic();
+            host.Execute("click EditTopic1Control/PublishButton");
+            host.Execute("click AccountsButton");
+            host.Execute("click AddAccount");
+            host.Execute("text AccountUrl " + server.Url.TrimEnd('/'));
+            host.Execute("text AccountUsername ann");
+            host.Execute("text AccountPassword secret");
+            var tickCross = (TextBlock)host.Find("TickCrossLabel");
+            host.Execute("click CheckLoginButton");
+            WaitUntil(host, () => tickCross.Visibility == Visibility.Visible);
+            Assert.Equal("r", tickCross.Text);
+            server.Stop();
+        }
+
+        [Fact]
+        public void RequestsSendDatesAndDoublesAsTheProtocolWritesThemAndAnUnsupportedValueAsAFault()
+        {
+            var server = new CannedServer("<?xml version=\"1.0\"?><methodResponse><params><param><value><boolean>1</boolean></value></param></params></methodResponse>");
+            var service = new XmlRpcService(server.Url + "xmlrpc.php");
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var sent = new XmlRpcRequest(service, "test.values", new object[] { new DateTime(2026, 1, 2, 3, 4, 5), 1.5 }).Execute();
+                Assert.True(sent.AsyncWaitHandle.WaitOne(10000));
+                Assert.Contains("<dateTime.iso8601>20260102T03:04:05</dateTime.iso8601>", server.Calls[0]);
+                Assert.Contains("<double>1.5</double>", server.Calls[0]);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+
+            Fault fault = null;
+            var request = new XmlRpcRequest(service, "test.values", new object[] { 5L });
+            request.XmlRpcCallCompleteHandler += (response, state) => fault = (Fault)response.TryCast(typeof(Fault));
+            Assert.True(request.Execute().AsyncWaitHandle.WaitOne(10000));
+            Assert.Equal(-1, fault.FaultCode);
+            // a value of another type gives the requested type's default
+            Assert.Equal(0, XmlRpcResponse.TryCast(typeof(int), "x"));
+            server.Stop();
         }
 
         [Fact]

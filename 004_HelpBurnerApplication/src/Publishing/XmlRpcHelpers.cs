@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Reflection;
@@ -237,7 +238,7 @@ namespace HelpBurnerApplication.Publishing
             XmlReaderSettings settings = new XmlReaderSettings() { DtdProcessing = DtdProcessing.Ignore };
             XmlReader xmlReader = XmlReader.Create(new StringReader(xml), settings);
             xmlReader.MoveToContent();
-            while (xmlReader.ReadToFollowing("value"))
+            while (xmlReader.IsStartElement("value") || xmlReader.ReadToFollowing("value"))
             {
                 object value = ParseValue(xmlReader);
                 retVal.Add(value);
@@ -275,7 +276,7 @@ namespace HelpBurnerApplication.Publishing
 
         /// <summary>
         /// Converts the parsed graph (scalars, null, List&lt;object&gt;, Dictionary&lt;string,
-        /// object&gt;) into toType. Null input gives null even for value types. A value type is
+        /// object&gt;) into toType. Null input gives null even for value types. A primitive type is
         /// returned only on an exact runtime-type match; otherwise its default is returned, e.g. 0
         /// when int is requested for a string. The method returns null when no rule applies.
         /// </summary>
@@ -283,7 +284,7 @@ namespace HelpBurnerApplication.Publishing
         {
             if (toCast == null) return null;
 
-            if (toType.IsValueType && !toType.IsAnsiClass)
+            if (toType.IsValueType && toType.IsPrimitive)
             {
                 if (toCast.GetType() == toType)
                     return toCast;
@@ -293,7 +294,7 @@ namespace HelpBurnerApplication.Publishing
             if (toType.IsSubclassOf(typeof(Array)))
             {
                 if ((toCast.GetType() == typeof(Array)
-                    || toCast.GetType().GetGenericTypeDefinition() == typeof(List<>)))
+                    || toCast.GetType().IsGenericType && toCast.GetType().GetGenericTypeDefinition() == typeof(List<>)))
                 {
                     return ParseArray(toType, toCast);
                 }
@@ -304,7 +305,7 @@ namespace HelpBurnerApplication.Publishing
                 if ((toType == toCast.GetType() || GenericParameterMatch(toType, toCast.GetType())))
                     return toCast;
                 else if (toType.IsGenericType && toType.GetGenericTypeDefinition() == typeof(List<>)
-                    && toCast.GetType().GetGenericTypeDefinition() == typeof(List<>))
+                    && toCast.GetType().IsGenericType && toCast.GetType().GetGenericTypeDefinition() == typeof(List<>))
                 {
                     return ParseList(toType, toCast);
                 }
@@ -454,7 +455,7 @@ namespace HelpBurnerApplication.Publishing
 
     /// <summary>
     /// The request is its own IAsyncResult. Execute returns this, and ResponseResponse sets
-    /// IsCompleted and the wait handle in its finally block.
+    /// IsCompleted and the wait handle in its finally block, RequestStreamResponse in its catch.
     /// </summary>
     public class XmlRpcRequest : System.IAsyncResult
     {
@@ -599,8 +600,14 @@ namespace HelpBurnerApplication.Publishing
 
                 // The body is written in full and the stream closed before the response is
                 // requested.
-                requestState.XmlRequest.Serialize(requestStream);
-                requestStream.Close();
+                try
+                {
+                    requestState.XmlRequest.Serialize(requestStream);
+                }
+                finally
+                {
+                    requestStream.Close();
+                }
 
                 requestState.Request.BeginGetResponse(
                     new AsyncCallback(ResponseResponse), requestState);
@@ -614,6 +621,8 @@ namespace HelpBurnerApplication.Publishing
                     requestState.XmlRequest.callComplete(new XmlRpcResponse(
                         FormatError(-1, ex.Message), requestState.XmlRequest),
                             requestState.UserState);
+                this.IsCompleted = true;
+                asyncWaitHandle.Set();
             }
         }
 
@@ -644,6 +653,8 @@ namespace HelpBurnerApplication.Publishing
             catch (Exception ex)
             {
               this.AsyncState = null;
+              if (requestState.Response != null)
+                requestState.Response.Close();
 
               if (requestState.XmlRequest.callComplete != null)
                 requestState.XmlRequest.callComplete(new XmlRpcResponse(FormatError(-1,
@@ -694,7 +705,7 @@ namespace HelpBurnerApplication.Publishing
 
            // The result mirrors a server fault, so ParseResponse turns it into a dictionary with
            // faultCode and faultString.
-           return String.Format(fault, errorCode, message);
+           return String.Format(fault, errorCode, message.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;"));
         }
 
         /// <summary>
@@ -790,11 +801,11 @@ namespace HelpBurnerApplication.Publishing
             }
             else if (t == typeof(double) || t == typeof(float))
             {
-                WriteSimpleVal(writer, "double", o.ToString());
+                WriteSimpleVal(writer, "double", Convert.ToString(o, CultureInfo.InvariantCulture));
             }
             else if (t == typeof(DateTime))
             {
-                WriteSimpleVal(writer, "dateTime.iso8601", ((DateTime)o).ToString("o"));
+                WriteSimpleVal(writer, "dateTime.iso8601", ((DateTime)o).ToString("yyyyMMddTHH:mm:ss", CultureInfo.InvariantCulture));
             }
             else if (t == typeof(Dictionary<string, object>))
             {
@@ -808,7 +819,7 @@ namespace HelpBurnerApplication.Publishing
             {
                 WriteByteArray(writer, o);
             }
-            else if (t.IsClass || t.IsAnsiClass)
+            else if (t.IsClass || Type.GetTypeCode(t) == TypeCode.Object)
             {
                 WriteClass(writer, o);
             }

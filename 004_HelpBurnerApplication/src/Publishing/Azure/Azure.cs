@@ -4,13 +4,15 @@ namespace HelpBurnerApplication.Publishing.Azure {
 	public class Azure {
 		public void UploadImage( System.IO.Stream data, string bucket, string fileName ) {
 			var url = new UriBuilder( "http://uploads.example/ImageUploadHandler.ashx" );
-			url.Query = string.Format( "bucket={0}&filename={1}", bucket, fileName );
+			url.Query = string.Format( "bucket={0}&filename={1}", Uri.EscapeDataString( bucket ), Uri.EscapeDataString( fileName ) );
 			System.Net.WebClient client = new System.Net.WebClient();
-			// The data stream is copied and both streams are closed only after the request stream
-			// opens, so the caller must not close data itself.
+			// The data stream is copied once the request stream opens and is closed when the open
+			// completes, opened or not, so the caller must not close data itself.
 			client.OpenWriteCompleted += ( sender, ee ) => {
-				PushData( data, ee.Result );
-				ee.Result.Close();
+				if( ee.Error == null ) {
+					PushData( data, ee.Result );
+					ee.Result.Close();
+				}
 				data.Close();
 			};
 			client.OpenWriteAsync( url.Uri );
