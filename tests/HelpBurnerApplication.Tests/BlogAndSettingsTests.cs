@@ -148,25 +148,6 @@ namespace HelpBurnerApplication.Tests
             blog.Stop();
         }
 
-        // an ampersand the server left unescaped: the parse error's message holds a '<'
-        [Fact]
-        public void CheckingALoginOnAnUnreadableAnswerShowsTheCross()
-        {
-            var server = new CannedServer("<?xml version=\"1.0\"?><methodResponse><params><param><value><string>R&D</string></value></param></params></methodResponse>");
-            var host = StartWithSavedTopic();
-            host.Execute("click EditTopic1Control/PublishButton");
-            host.Execute("click AccountsButton");
-            host.Execute("click AddAccount");
-            host.Execute("text AccountUrl " + server.Url.TrimEnd('/'));
-            host.Execute("text AccountUsername ann");
-            host.Execute("text AccountPassword secret");
-            var tickCross = (TextBlock)host.Find("TickCrossLabel");
-            host.Execute("click CheckLoginButton");
-            WaitUntil(host, () => tickCross.Visibility == Visibility.Visible);
-            Assert.Equal("r", tickCross.Text);
-            server.Stop();
-        }
-
         [Fact]
         public void RequestsSendDatesAndDoublesAsTheProtocolWritesThemAndAnUnsupportedValueAsAFault()
         {
@@ -201,14 +182,22 @@ namespace HelpBurnerApplication.Tests
         {
             var blog = new BlogServer("ann", "secret");
             blog.Start(0);
+            // an ampersand the server left unescaped: the parse error's message holds a '<'
+            var garbled = new CannedServer("<?xml version=\"1.0\"?><methodResponse><params><param><value><string>R&D</string></value></param></params></methodResponse>");
             var host = StartWithSavedTopic();
             host.Execute("click EditTopic1Control/PublishButton");
             host.Execute("click AccountsButton");
             host.Execute("click AddAccount");
-            host.Execute("text AccountUrl http://127.0.0.1:" + blog.Port);
+            host.Execute("text AccountUrl " + garbled.Url.TrimEnd('/'));
             host.Execute("text AccountUsername ann");
             host.Execute("text AccountPassword wrong");
             var tickCross = (TextBlock)host.Find("TickCrossLabel");
+            host.Execute("click CheckLoginButton");
+            WaitUntil(host, () => tickCross.Visibility == Visibility.Visible);
+            Assert.Equal("r", tickCross.Text);
+            garbled.Stop();
+
+            host.Execute("text AccountUrl http://127.0.0.1:" + blog.Port);
             host.Execute("click CheckLoginButton");
             WaitUntil(host, () => tickCross.Visibility == Visibility.Visible);
             Assert.Equal("r", tickCross.Text);
