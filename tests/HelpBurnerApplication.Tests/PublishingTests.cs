@@ -1,7 +1,14 @@
 using System.Diagnostics;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Linq;
+using System.Windows;
 using System.Windows.Hosting;
+using Blog;
+using C1.Silverlight.Pdf;
+using C1.Silverlight.RichTextBox;
+using C1.Silverlight.RichTextBox.Documents;
+using HelpBurnerApplication.Publishing;
 using Xunit;
 
 namespace HelpBurnerApplication.Tests
@@ -144,6 +151,89 @@ namespace HelpBurnerApplication.Tests
             var text = Poppler("pdftotext", pdf + " -");
             Assert.True(text.IndexOf("Step 40") < text.IndexOf("Step 79"));
             Assert.Contains("kept for you OK", text);
+        }
+
+        [Fact]
+        public void PublishDialogCopesWithNoTemplatesFolderAndNoAccount()
+        {
+            var host = StartWithProject();
+            SaveTopic(host, "Alpha");
+            Directory.Delete(Path.Combine(ProgramSession.Documents, "Templates", "HTML"), true);
+            Run(host, "click PublishButton", "select FormatComboBox 1");
+            Assert.Contains("[collapsed]", host.Execute("dump CoverCheckBox"));
+
+            // the categories of the blog load, then its only account is deleted
+            var blog = new BlogServer("ann", "secret");
+            blog.Start(0);
+            Run(host, "select FormatComboBox 2", "click AccountsButton", "click AddAccount", "text AccountUrl http://127.0.0.1:" + blog.Port,
+                "text AccountUsername ann", "text AccountPassword secret", "click Accounts/DoneButton");
+            for (int i = 0; i < 50 && !host.Execute("dump CategoryComboBox").Contains("Help"); i++) host.Execute("wait 100");
+            Run(host, "click AccountsButton", "click DeleteAccount", "click Accounts/DoneButton");
+            for (int i = 0; i < 50 && !host.Execute("dump CategoryThrobber").Contains("[collapsed]"); i++) host.Execute("wait 100");
+            Assert.Contains("[collapsed]", host.Execute("dump CategoryThrobber"));
+        }
+
+        [Fact]
+        public void ExportsThatCannotBeMadeSaySo()
+        {
+            var host = StartWithProject();
+            SaveTopic(host, "Alpha");
+            var project = ProgramSession.LibraryXml().Descendants("Project").First();
+            var template = Path.Combine(ProgramSession.Documents, "Templates", "HTML", "Basic");
+
+            // a topic export with no topic is not made, and no page is written
+            var export = new ExportManager();
+            export.BuildDataModel(project, null, new PublishSettings { _WhatToPublishIndex = ExportType.ExportTopic });
+            Run(host, "answer folder " + Path.Combine(ProgramSession.Home, "web"));
+            Assert.False(export.Export("HTML", template));
+
+            // a PDF that cannot be written is not reported as saved
+            export = new ExportManager();
+            export.BuildDataModel(project, null, new PublishSettings { _WhatToPublishIndex = ExportType.ExportProject });
+            Run(host, "answer save " + Path.Combine(ProgramSession.Home, "gone", "guide.pdf"));
+            Assert.False(export.Export("PDF", null));
+
+            Assert.Null(new TextTemplateParser().ParseTemplateFile("missing.html"));
+            Assert.Null(new HtmlPreviewExport().exportSuccessfull());
+            Assert.Null(new PDFExport().exportSuccessfull());
+        }
+
+        static C1Paragraph Paragraph(string text, bool bold = false)
+        {
+            var paragraph = new C1Paragraph();
+            if (bold) paragraph.FontWeight = FontWeights.Bold;
+            paragraph.Inlines.Add(new C1Run { Text = text });
+            return paragraph;
+        }
+
+        [Fact]
+        public void PdfExporterKeepsLinksFormattingAndIndentToTheirOwnText()
+        {
+            ProgramSession.Start("--out-of-browser", "--elevated");
+            var doc = new C1Document();
+            doc.Blocks.Add(Paragraph("First", bold: true));
+            doc.Blocks.Add(Paragraph("Second", bold: true));
+            var list = new C1List { MarkerStyle = TextMarkerStyle.None };
+            var item = new C1ListItem();
+            item.Blocks.Add(Paragraph("Item"));
+            list.ListItems.Add(item);
+            doc.Blocks.Add(list);
+            doc.Blocks.Add(Paragraph("After"));
+
+            var pdf = new C1PdfDocument();
+            var exporter = new RichTextPDFExporter(pdf);
+            exporter.Export(doc);
+            exporter.Export(new C1RichTextBox { Html = "<p><a href=\"http://example.com/a\">site</a> and some more words</p>" }.Document);
+            // a cover with a sub-title and no title
+            exporter.subTitle = "Sub";
+            exporter.AddCoverPage();
+            var file = Path.Combine(ProgramSession.Home, "doc.pdf");
+            using (var stream = File.Create(file)) pdf.Save(stream);
+
+            Assert.Equal("SUB", Poppler("pdftotext", "-f 1 -l 1 " + file + " -").Trim());
+            Assert.Contains("<b>Second</b>", Poppler("pdftohtml", "-xml -stdout -i -q " + file));
+            Assert.Matches(@"xMin=""72\.0+"" [^>]*>After<", Poppler("pdftotext", "-bbox " + file + " -"));
+            Assert.Single(Poppler("pdfinfo", "-url " + file).Split('\n'), l => l.Contains("http://example.com/a"));
         }
     }
 }

@@ -160,9 +160,9 @@ namespace HelpBurnerApplication.Publishing
                         exportFolder = Path.Combine(outputFolder, "Clipboard");
                 }
 
-                // In topic mode the folder is named after the single topic; otherwise it is named
-                // after the project.
-                var title = (settings._WhatToPublishIndex != ExportType.ExportTopic) ? projectmodel.Name : projectmodel.Topics[0].Title;
+                // In topic mode the folder is named after the single topic; otherwise, or when a
+                // topic request fell through to the project branch, it is named after the project.
+                var title = (settings._WhatToPublishIndex != ExportType.ExportTopic || projectmodel.Topics.Count == 0) ? projectmodel.Name : projectmodel.Topics[0].Title;
                 exportFolder = Path.Combine(exportFolder, title.MakeWebSafe());
                 // CreateDirectory does not fail when the folder exists, so exports with the same
                 // title write into the same folder.

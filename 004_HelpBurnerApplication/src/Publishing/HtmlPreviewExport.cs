@@ -67,7 +67,7 @@ namespace HelpBurnerApplication.Publishing
 
         public virtual Uri exportSuccessfull()
         {
-            return new Uri("");
+            return null;
         }
 
         /// <summary>

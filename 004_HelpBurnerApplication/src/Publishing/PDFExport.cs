@@ -53,7 +53,7 @@ namespace HelpBurnerApplication.Publishing
         /// <returns>a url to the result of the export</returns>
         public Uri exportSuccessfull()
         {
-            return new Uri("");
+            return null;
         }
 
         /// <summary>
@@ -167,8 +167,8 @@ namespace HelpBurnerApplication.Publishing
 
             try
             {
-                // ShowDialog throws unless called from a user-initiated event; the empty catch
-                // then leaves the file unsaved and still returns retval.
+                // ShowDialog throws unless called from a user-initiated event; that, or a failure
+                // to open or write the file, leaves it unsaved and returns false.
                 SaveFileDialog sfd = new SaveFileDialog()
                 {
                     DefaultExt = "pdf",
@@ -190,7 +190,7 @@ namespace HelpBurnerApplication.Publishing
                     }
                 }
             }
-            catch { }            
+            catch { retval = false; }
 
             return retval;
         }

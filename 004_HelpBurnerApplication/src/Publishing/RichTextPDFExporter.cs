@@ -110,8 +110,9 @@ namespace HelpBurnerApplication.Publishing
 
             Cursor.Y = 200;
             alignment = HorizontalAlignment.Center;
-            // A subTitle with no title is not checked for here.
-            RenderParagraph(title.ToUpper(), new Font("Arial", 34, PdfFontStyle.Bold), new SolidColorBrush().FromString("#FF313131").Color, true);
+            // A subTitle with no title shows the subtitle alone.
+            if (title != null)
+                RenderParagraph(title.ToUpper(), new Font("Arial", 34, PdfFontStyle.Bold), new SolidColorBrush().FromString("#FF313131").Color, true);
             Cursor.Y += 20;
             if (subTitle != null && subTitle.Length > 0)
                 RenderParagraph(subTitle.ToUpper(), new Font("Arial", 16, PdfFontStyle.Bold), new SolidColorBrush().FromString("#FF313131").Color, true);
@@ -267,6 +268,7 @@ namespace HelpBurnerApplication.Publishing
             alignment = HorizontalAlignment.Left;
             background = Colors.Transparent;
             currentLink = null;
+            _currentStyle = new C1Paragraph();
         }
 
         public void AddRelatedTopics(Topic topic, bool publishDrafts)
@@ -477,6 +479,7 @@ namespace HelpBurnerApplication.Publishing
             {
                 RenderContent(i);
             }
+            currentLink = null;
 
         }
 
@@ -515,6 +518,10 @@ namespace HelpBurnerApplication.Publishing
                         int no = list.ListItems.IndexOf(item);
                         tr = new Rect(Cursor.X, Cursor.Y, 50, _currentStyle.LineHeight);
                         _pdf.DrawString((no + 1).ToString() + ".", StandardFont, new SolidColorBrush().FromString("#FF616161").Color, tr);
+                        pageRect.X += 18;
+                        Cursor.X += 18;
+                        break;
+                    default:
                         pageRect.X += 18;
                         Cursor.X += 18;
                         break;

@@ -66,7 +66,7 @@ namespace HelpBurnerApplication.Publishing
         public string ParseTemplateFile(string TemplateFilename)
         {
             string Buffer = _fileToBuffer(TemplateFilename);
-            return ParseTemplateString(Buffer);
+            return Buffer != null ? ParseTemplateString(Buffer) : null;
         }
 
         /// <summary>Reads the template file from the HTML templates folder under My Documents</summary>

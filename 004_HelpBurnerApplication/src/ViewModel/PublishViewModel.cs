@@ -142,7 +142,7 @@ namespace HelpBurnerApplication.ViewModel {
                 // HTML templates are subfolders of Documents\HelpBurner\Templates\HTML, one folder
                 // per template.
                 var root = Path.Combine(standardTemplates, "HelpBurner", "Templates", "HTML");
-                var filteredFolders = Directory.EnumerateDirectories(root, "*").Where(folder => {
+                var filteredFolders = (Directory.Exists(root) ? Directory.EnumerateDirectories(root, "*") : Enumerable.Empty<string>()).Where(folder => {
                     // EnumerateDirectories yields full paths, so Combine returns folder unchanged.
                     var path = Path.Combine(root, folder);
                     if (WhatToPublishIndex == 1) // Project
@@ -291,7 +291,7 @@ namespace HelpBurnerApplication.ViewModel {
                 // A stored last category selects its match, or null if it is gone. Otherwise the
                 // first category is taken, or an empty one. The field is set directly, so the
                 // account is not rewritten.
-                _CategoryItem = SelectedAccount.LastCategory != "" ? _Categories.FirstOrDefault(cat => cat.categoryid == SelectedAccount.LastCategory) : _Categories != null && _Categories.Count > 0 ? _Categories[0] : new CategoryInfo();
+                _CategoryItem = SelectedAccount != null && SelectedAccount.LastCategory != "" ? _Categories.FirstOrDefault(cat => cat.categoryid == SelectedAccount.LastCategory) : _Categories != null && _Categories.Count > 0 ? _Categories[0] : new CategoryInfo();
                 
                 isLoadingCategories = false;
                 RaisePropertyChanged("CategoryThrobberVisible");
