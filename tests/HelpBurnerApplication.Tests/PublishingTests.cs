@@ -178,7 +178,7 @@ namespace HelpBurnerApplication.Tests
         {
             var host = StartWithProject();
             SaveTopic(host, "Alpha");
-            var project = ProgramSession.LibraryXml().Descendants("Project").First();
+            var project = ProgramSession.LibraryXml().Descendants("Project").First(p => (string)p.Attribute("Name") == "Guide");
             var template = Path.Combine(ProgramSession.Documents, "Templates", "HTML", "Basic");
 
             // a topic export with no topic is not made, and no page is written
