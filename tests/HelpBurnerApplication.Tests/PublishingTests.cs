@@ -154,6 +154,21 @@ namespace HelpBurnerApplication.Tests
         }
 
         [Fact]
+        public void PdfCoverWithoutContentsShowsTheProjectWithNoLink()
+        {
+            var host = StartWithProject();
+            SaveTopic(host, "Alpha");
+            SaveTopic(host, "Beta", "click RelatedTopicsButton", "select RelatedTopicsCombo 1");
+            var pdf = Path.Combine(ProgramSession.Home, "guide.pdf");
+            Run(host, "click PublishButton", "select FormatComboBox 0", "select WhatToPublishComboBox 1", "check ContentsCheckBox false",
+                "answer save " + pdf, "click PublishingControl/PublishButton");
+
+            Assert.Equal("GUIDE", Poppler("pdftotext", "-f 1 -l 1 " + pdf + " -").Trim());
+            // the one link is Beta's related topic
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(pdf), "/Subtype ?/Link"));
+        }
+
+        [Fact]
         public void PublishDialogCopesWithNoTemplatesFolderAndNoAccount()
         {
             var host = StartWithProject();
@@ -171,6 +186,7 @@ namespace HelpBurnerApplication.Tests
             Run(host, "click AccountsButton", "click DeleteAccount", "click Accounts/DoneButton");
             for (int i = 0; i < 50 && !host.Execute("dump CategoryThrobber").Contains("[collapsed]"); i++) host.Execute("wait 100");
             Assert.Contains("[collapsed]", host.Execute("dump CategoryThrobber"));
+            blog.Stop();
         }
 
         [Fact]

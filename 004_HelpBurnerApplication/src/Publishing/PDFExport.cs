@@ -151,6 +151,8 @@ namespace HelpBurnerApplication.Publishing
             if (settings._Cover)
             {
                 exporter.subTitle = null;
+                if (settings._WhatToPublishIndex == ExportType.ExportProject)
+                    exporter.title = project.Name;
                 exporter.AddCoverPage();
             }
 

@@ -291,6 +291,7 @@ namespace HelpBurnerApplication.Publishing
                 currentLink.NavigateUri = new Uri("topic:" + rt.Folder);
                 RenderParagraph(rt.Title, new Font("Times", 11, PdfFontStyle.Underline), new SolidColorBrush(Colors.Blue).Color, true);
             }
+            currentLink = null;
         }
 
         public void AddCategory(Category cat)
