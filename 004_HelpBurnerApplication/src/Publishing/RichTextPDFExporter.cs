@@ -394,6 +394,7 @@ namespace HelpBurnerApplication.Publishing
                 _pdf.DrawImage(wbmp, rect);
                 Cursor.Y = rect.Bottom + 6;
                 AddElementSpacing(false);
+                stream.Close();
             }
         }
 
