@@ -110,8 +110,9 @@ namespace HelpBurnerApplication.Publishing
 
             Cursor.Y = 200;
             alignment = HorizontalAlignment.Center;
-            // A subTitle with no title is not checked for here.
-            RenderParagraph(title.ToUpper(), new Font("Arial", 34, PdfFontStyle.Bold), new SolidColorBrush().FromString("#FF313131").Color, true);
+            // A subTitle with no title shows the subtitle alone.
+            if (title != null)
+                RenderParagraph(title.ToUpper(), new Font("Arial", 34, PdfFontStyle.Bold), new SolidColorBrush().FromString("#FF313131").Color, true);
             Cursor.Y += 20;
             if (subTitle != null && subTitle.Length > 0)
                 RenderParagraph(subTitle.ToUpper(), new Font("Arial", 16, PdfFontStyle.Bold), new SolidColorBrush().FromString("#FF313131").Color, true);
@@ -267,6 +268,7 @@ namespace HelpBurnerApplication.Publishing
             alignment = HorizontalAlignment.Left;
             background = Colors.Transparent;
             currentLink = null;
+            _currentStyle = new C1Paragraph();
         }
 
         public void AddRelatedTopics(Topic topic, bool publishDrafts)
@@ -289,6 +291,7 @@ namespace HelpBurnerApplication.Publishing
                 currentLink.NavigateUri = new Uri("topic:" + rt.Folder);
                 RenderParagraph(rt.Title, new Font("Times", 11, PdfFontStyle.Underline), new SolidColorBrush(Colors.Blue).Color, true);
             }
+            currentLink = null;
         }
 
         public void AddCategory(Category cat)
@@ -391,6 +394,7 @@ namespace HelpBurnerApplication.Publishing
                 _pdf.DrawImage(wbmp, rect);
                 Cursor.Y = rect.Bottom + 6;
                 AddElementSpacing(false);
+                stream.Close();
             }
         }
 
@@ -477,6 +481,7 @@ namespace HelpBurnerApplication.Publishing
             {
                 RenderContent(i);
             }
+            currentLink = null;
 
         }
 
@@ -515,6 +520,10 @@ namespace HelpBurnerApplication.Publishing
                         int no = list.ListItems.IndexOf(item);
                         tr = new Rect(Cursor.X, Cursor.Y, 50, _currentStyle.LineHeight);
                         _pdf.DrawString((no + 1).ToString() + ".", StandardFont, new SolidColorBrush().FromString("#FF616161").Color, tr);
+                        pageRect.X += 18;
+                        Cursor.X += 18;
+                        break;
+                    default:
                         pageRect.X += 18;
                         Cursor.X += 18;
                         break;
