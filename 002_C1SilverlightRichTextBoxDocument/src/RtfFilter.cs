@@ -605,8 +605,7 @@ namespace C1.Silverlight.RichTextBox.Documents
                 }
             }
 
-            var par = GetLastParagraph();
-            par.Inlines.Add(container);
+            GetLastParagraph().Inlines.Add(container);
         }
 
         #endregion
@@ -668,18 +667,17 @@ namespace C1.Silverlight.RichTextBox.Documents
         C1Run GetNewRun(bool copyStyle)
         {
             var last = GetLastInline();
-            var run1 = last as C1Run;
+            var lastRun = last as C1Run;
             // An empty trailing run is reused. Several formatting keywords in a row then change
             // one run instead of leaving empty runs behind.
-            if (run1 != null && string.IsNullOrEmpty(run1.Text))
+            if (lastRun != null && string.IsNullOrEmpty(lastRun.Text))
             {
-                return run1;
+                return lastRun;
             }
-            var run2 = new C1Run();
-            var par = GetLastParagraph();
-            par.Inlines.Add(run2);
-            if (copyStyle) CopyStyle(run2, last);
-            return run2;
+            var newRun = new C1Run();
+            GetLastParagraph().Inlines.Add(newRun);
+            if (copyStyle) CopyStyle(newRun, last);
+            return newRun;
         }
 
         Color GetColor(int index)
@@ -737,17 +735,17 @@ namespace C1.Silverlight.RichTextBox.Documents
                 if (_pendingLink != null && _parser.Level < _pendingLinkLevel) // hyperlink ends
                 {
                     par = _pendingLink.Parent as C1Paragraph;
-                    var cc = par.Inlines;  // all inlines after hyperlink should be moved into hyperlink
-                    var i = cc.IndexOf(_pendingLink) + 1;
-                    while (i < cc.Count)
+                    var inlines = par.Inlines;  // all inlines after hyperlink should be moved into hyperlink
+                    var i = inlines.IndexOf(_pendingLink) + 1;
+                    while (i < inlines.Count)
                     {
-                        var tmp = cc[i];
-                        cc.RemoveAt(i);
-                        run = tmp as C1Run;
+                        var inline = inlines[i];
+                        inlines.RemoveAt(i);
+                        run = inline as C1Run;
                         // Runs with no text are dropped instead of being moved into the hyperlink.
                         if (run == null || run.Text.Length > 0) // don't copy those empty runs
                         {
-                            _pendingLink.Inlines.Add(tmp);
+                            _pendingLink.Inlines.Add(inline);
                         }
                     }
                     _pendingLink = null; // resume normal processing
@@ -997,9 +995,9 @@ namespace C1.Silverlight.RichTextBox.Documents
                         sb.AppendFormat("{0}.\\tab ", index + 1);
                         break;
                 }
-                foreach (C1TextElement item2 in item)
+                foreach (C1TextElement child in item)
                 {
-                    RenderContent(item2, sb);
+                    RenderContent(child, sb);
                 }
             }
         }
@@ -1189,23 +1187,23 @@ namespace C1.Silverlight.RichTextBox.Documents
                                        newMargin.Top + padding.Top,
                                        newMargin.Right + padding.Right,
                                        newMargin.Bottom + padding.Bottom);
-            var block2 = block.Parent as C1Block;
-            if (block2 != null)
+            var parentBlock = block.Parent as C1Block;
+            if (parentBlock != null)
             {
-                var block2Margin = GetBlockMargin(block2);
+                var parentMargin = GetBlockMargin(parentBlock);
                 // Only the left side adds up through parent blocks, so nested blocks such as list
                 // items indent further. Top, right and bottom use this block's own values.
-                retval.Left += block2Margin.Left;
+                retval.Left += parentMargin.Left;
             }
             return retval;
         }
 
         int GetFontKey(FontFamily ff)
         {
-            var val = ff.Source;
+            var fontName = ff.Source;
             foreach (var key in _fontTable.Keys)
             {
-                if (_fontTable[key] == val)
+                if (_fontTable[key] == fontName)
                 {
                     return key;
                 }
