@@ -115,9 +115,9 @@ namespace C1.Silverlight.SpellChecker
             string prevWord = null;
             // Upper bound is the requested start + length (start itself was reset to 0 above), so a
             // word beginning at or before this offset is still parsed; words starting past it end the loop.
-            int check = goodStart + length;
+            int checkEnd = goodStart + length;
             // Uses <= so a word starting exactly at the boundary offset is still picked up.
-            while (start <= check)
+            while (start <= checkEnd)
             {
                // get next word
 
@@ -126,7 +126,7 @@ namespace C1.Silverlight.SpellChecker
                   : CharRange.GetNextWord(text, start, Options.Ignore, prevWord);
 
                // quit if no more words
-               if (range == null || range.Start > check)
+               if (range == null || range.Start > checkEnd)
                {
                   break;
                }
@@ -276,8 +276,7 @@ namespace C1.Silverlight.SpellChecker
          if (errors.Count == 0)
          {
             eb.EndSpell();
-            var args = new CheckControlCompletedEventArgs(null, eb, false);
-            OnCheckControlCompleted(args);
+            OnCheckControlCompleted(new CheckControlCompletedEventArgs(null, eb, false));
             return;
          }
 
@@ -330,8 +329,7 @@ namespace C1.Silverlight.SpellChecker
          // Only an explicit Cancel result counts as cancelled; any other close result, including
          // none, is reported as completed.
          bool cancelled = ((C1Window)sender).DialogResult == MessageBoxResult.Cancel;
-         CheckControlCompletedEventArgs ex = new CheckControlCompletedEventArgs(dlg, dlg.Editor, cancelled);
-         OnCheckControlCompleted(ex);
+         OnCheckControlCompleted(new CheckControlCompletedEventArgs(dlg, dlg.Editor, cancelled));
       }
 
       //------------------------------------------------------------------------
@@ -667,7 +665,7 @@ namespace C1.Silverlight.SpellChecker
 
          C1ContextMenu menu = new C1ContextMenu();
 
-         var cliEditor = editor as Control;
+         var editorControl = editor as Control;
 
          // get the list of suggestions
          var suggestions = this.GetSuggestions(word, 10);
@@ -692,9 +690,9 @@ namespace C1.Silverlight.SpellChecker
                   // Focus is returned to the editor after the callback so the user can keep
                   // typing.
                   correctCallback(suggestionCapture);
-                  if (cliEditor != null)
+                  if (editorControl != null)
                   {
-                     cliEditor.Focus();
+                     editorControl.Focus();
                   }
                };
 
@@ -712,9 +710,9 @@ namespace C1.Silverlight.SpellChecker
             menuItem.Click += (s, e) =>
             {
                action();
-               if (cliEditor != null)
+               if (editorControl != null)
                {
-                  cliEditor.Focus();
+                  editorControl.Focus();
                }
             };
             menu.Items.Add(menuItem);
