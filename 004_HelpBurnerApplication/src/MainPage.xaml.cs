@@ -112,7 +112,7 @@ namespace HelpBurnerApplication
                             CreateTopicControl.Clear();
 
                             // move the popup so it's in the right spot
-                            CreateTopicControl.Margin = new Thickness(CreateTopicControl.Margin.Left, (double)PageScrollViewer.VerticalOffset, 0d, 0d);
+                            CreateTopicControl.Margin = new Thickness(CreateTopicControl.Margin.Left, PageScrollViewer.VerticalOffset, 0d, 0d);
                             CreateTopicPopup.IsOpen = true;
                             CreateTopicControl.TitleBox.Focus();
                         });
@@ -145,7 +145,7 @@ namespace HelpBurnerApplication
                                 ModalOverlay.Visibility = Visibility.Visible;
 
                                 // show the publish control
-                                PublishPopup.Margin = new Thickness(PublishPopup.Margin.Left, (double)PageScrollViewer.VerticalOffset + 45d, 0d, 0d);
+                                PublishPopup.Margin = new Thickness(PublishPopup.Margin.Left, PageScrollViewer.VerticalOffset + 45d, 0d, 0d);
                                 PublishPopup.IsOpen = true;
                             }
                         
@@ -153,7 +153,7 @@ namespace HelpBurnerApplication
                 };
 
             // cancel the publish process
-            PublishingControl.Close += (ss, eee) =>
+            PublishingControl.Close += (s, ee) =>
                 {
 
                     // hide the publishing page
@@ -165,7 +165,7 @@ namespace HelpBurnerApplication
 
             // starting the process - once we get here,
             // there are no other edits.
-            PublishingControl.Publish += (ss, eee) =>
+            PublishingControl.Publish += (s, ee) =>
                 {
 
                     // hide the publishing page
@@ -204,7 +204,7 @@ namespace HelpBurnerApplication
                         switch (publishSettings._FormatIndex)
                         {
                             // PDF    
-                            case 0:
+                            case ExportFormat.FormatPDF:
                                 // Case 0 is PDF. PDF and HTML hide the progress right after Export
                                 // returns, but the blog case does not, so the progress panel stays
                                 // up after the blog export call.
@@ -233,7 +233,7 @@ namespace HelpBurnerApplication
                 };
 
             // cancel the new topic
-            CreateTopicControl.Cancel += (ss, eee) =>
+            CreateTopicControl.Cancel += (s, ee) =>
                 {
                     // hide the popup
                     CreateTopicPopup.IsOpen = false;
@@ -243,7 +243,7 @@ namespace HelpBurnerApplication
                 };
 
             // create the new topic
-            CreateTopicControl.Create += (ss, eee) =>
+            CreateTopicControl.Create += (s, ee) =>
             {
                 // Hide the popup
                 CreateTopicPopup.IsOpen = false;
