@@ -360,10 +360,10 @@ namespace HelpBurnerApplication.UserControls {
         }
 
         private void Shape_MouseLeftButtonUp( object sender, MouseButtonEventArgs e ) {
-            UIElement obj = sender as UIElement;
+            UIElement shape = sender as UIElement;
 
             isMouseCaptured = false;
-            obj.ReleaseMouseCapture();
+            shape.ReleaseMouseCapture();
             // -1 marks that no drag is in progress.
             mouseY = -1;
             mouseX = -1;
@@ -395,18 +395,18 @@ namespace HelpBurnerApplication.UserControls {
         }
 
         void Shape_MouseLeftButtonDown( object sender, MouseButtonEventArgs e ) {
-            UIElement obj = sender as UIElement;
-            mouseY = (double)e.GetPosition(null).Y;
-            mouseX = (double)e.GetPosition(null).X;
+            UIElement shape = sender as UIElement;
+            mouseY = e.GetPosition(null).Y;
+            mouseX = e.GetPosition(null).X;
             isMouseCaptured = true;
             // Capturing the mouse keeps move events coming to this element when a fast drag leaves
             // its bounds. The release handler gives the capture back.
-            obj.CaptureMouse();
+            shape.CaptureMouse();
 
             zIndex++;
             // Each press raises the counter and gives the element the new value, so the last
             // annotation touched sits above all others.
-            obj.SetValue(Canvas.ZIndexProperty, zIndex);
+            shape.SetValue(Canvas.ZIndexProperty, zIndex);
             e.Handled = true;
         }
 
