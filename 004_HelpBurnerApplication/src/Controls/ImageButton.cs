@@ -13,23 +13,23 @@ namespace HelpBurnerApplication.Controls
         public ImageButton()
         {
             ApplyWatermark();
-            Loaded += new RoutedEventHandler(WatermarkTextBox_Loaded);
-            MouseEnter += new System.Windows.Input.MouseEventHandler(WatermarkTextBox_MouseEnter);
-            MouseLeave += new System.Windows.Input.MouseEventHandler(WatermarkTextBox_MouseLeave);
+            Loaded += new RoutedEventHandler(ImageButton_Loaded);
+            MouseEnter += new System.Windows.Input.MouseEventHandler(ImageButton_MouseEnter);
+            MouseLeave += new System.Windows.Input.MouseEventHandler(ImageButton_MouseLeave);
         }
 
-        public void WatermarkTextBox_Loaded(Object sender, RoutedEventArgs e)
+        public void ImageButton_Loaded(Object sender, RoutedEventArgs e)
         {
             DrawBackground();
         }
 
-        void WatermarkTextBox_MouseEnter(object sender, MouseEventArgs e)
+        void ImageButton_MouseEnter(object sender, MouseEventArgs e)
         {
             this.Background = new SolidColorBrush(Color.FromArgb(255, 248, 248, 255));
             DrawBackground();
         }
 
-        void WatermarkTextBox_MouseLeave(object sender, MouseEventArgs e)
+        void ImageButton_MouseLeave(object sender, MouseEventArgs e)
         {
             this.Background = new SolidColorBrush(Colors.Transparent);
             DrawBackground();
