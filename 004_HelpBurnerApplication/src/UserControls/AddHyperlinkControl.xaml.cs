@@ -160,8 +160,8 @@ namespace HelpBurnerApplication.UserControls
         {
             if (TopicCombo.SelectedIndex > 0 && TopicCombo.SelectedItem != null)
             {
-                RelatedTopicData rtc = TopicCombo.SelectedItem as RelatedTopicData;
-                if (rtc != null) return rtc.XElem as XElement;
+                RelatedTopicData topic = TopicCombo.SelectedItem as RelatedTopicData;
+                if (topic != null) return topic.XElem;
             }
             return null;
         }
@@ -200,7 +200,7 @@ namespace HelpBurnerApplication.UserControls
 
         void CloseWindow()
         {
-            MainPage parentWindow = ((App)Application.Current).RootVisual as MainPage;
+            MainPage parentWindow = Application.Current.RootVisual as MainPage;
             if (parentWindow != null)
             {
                 parentWindow.AddLinkPopup.IsOpen = false;

@@ -33,14 +33,14 @@ namespace HelpBurnerApplication.UserControls
             // stay null and the subscriptions below throw NullReferenceException.
             if (element is UserControls.SubTitleControl)
             {
-                ButtonPanel = ((UserControls.SubTitleControl)element).EditButtons as StackPanel;
+                ButtonPanel = ((UserControls.SubTitleControl)element).EditButtons;
                 TrashButton = ((UserControls.SubTitleControl)element).TrashButton;
                 MoveUpButton = ((UserControls.SubTitleControl)element).MoveUpButton;
                 MoveDownButton = ((UserControls.SubTitleControl)element).MoveDownButton;
             }
             if (element is UserControls.C1RichEditControl)
             {
-                ButtonPanel = ((UserControls.C1RichEditControl)element).EditButtons as StackPanel;
+                ButtonPanel = ((UserControls.C1RichEditControl)element).EditButtons;
                 TrashButton = ((UserControls.C1RichEditControl)element).TrashButton;
                 MoveUpButton = ((UserControls.C1RichEditControl)element).MoveUpButton;
                 MoveDownButton = ((UserControls.C1RichEditControl)element).MoveDownButton;
@@ -48,7 +48,7 @@ namespace HelpBurnerApplication.UserControls
 
             if (element is UserControls.ImageEditorControl)
             {
-                ButtonPanel = ((UserControls.ImageEditorControl)element).EditButtons as StackPanel;
+                ButtonPanel = ((UserControls.ImageEditorControl)element).EditButtons;
                 TrashButton = ((UserControls.ImageEditorControl)element).TrashButton;
                 MoveUpButton = ((UserControls.ImageEditorControl)element).MoveUpButton;
                 MoveDownButton = ((UserControls.ImageEditorControl)element).MoveDownButton;

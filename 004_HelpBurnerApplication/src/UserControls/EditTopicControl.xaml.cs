@@ -140,17 +140,17 @@ namespace HelpBurnerApplication.UserControls
 
                     if (uc is SubTitleControl)
                     {
-                        lUC.Add(uc as SubTitleControl);
+                        lUC.Add(uc);
                     }
 
                     if (uc is C1RichEditControl)
                     {
-                        lUC.Add(uc as C1RichEditControl);
+                        lUC.Add(uc);
                     }
 
                     if (uc is ImageEditorControl)
                     {
-                        lUC.Add(uc as ImageEditorControl);
+                        lUC.Add(uc);
                     }
                 }
 
