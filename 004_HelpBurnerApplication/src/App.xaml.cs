@@ -34,8 +34,7 @@ namespace HelpBurnerApplication {
 				Uri uri = new Uri( "C1Spell_en-US.dct", UriKind.Relative );
 				StreamResourceInfo sri = Application.GetResourceStream( uri );
 				spell.MainDictionary.Load( sri.Stream );
-				UserDictionary userdict = spell.UserDictionary;
-				userdict.LoadFromIsolatedStorage("Custom.dct");
+				spell.UserDictionary.LoadFromIsolatedStorage("Custom.dct");
 			} catch {}
 
 			if( Application.Current.IsRunningOutOfBrowser ) {
@@ -96,12 +95,12 @@ namespace HelpBurnerApplication {
 			System.IO.Directory.CreateDirectory( shared );
 			try {
 				string file = Path.Combine( shared, "HTML.zip" );
-				var sri1 = Application.GetResourceStream( new Uri( "HTML.zip", UriKind.Relative ) );
+				var sri = Application.GetResourceStream( new Uri( "HTML.zip", UriKind.Relative ) );
 				// The archive is copied and extracted only when it is missing or its size differs
 				// from the bundled resource, so an unchanged archive is not unpacked on every
 				// start. A changed archive of the same size is not detected.
-				if( !File.Exists( file ) || IOExtensions.FileSize( file ) != sri1.Stream.Length ) {
-					Storage.CopyStream( sri1.Stream, new FileStream( file, FileMode.Create ) );
+				if( !File.Exists( file ) || IOExtensions.FileSize( file ) != sri.Stream.Length ) {
+					Storage.CopyStream( sri.Stream, new FileStream( file, FileMode.Create ) );
 					var f = new C1ZipFile();
 					f.Open( file );
 					foreach( C1ZipEntry entry in f.Entries ) {
@@ -132,8 +131,7 @@ namespace HelpBurnerApplication {
 
 		private void Application_Exit( object sender, EventArgs e ) {
 			try {
-				UserDictionary userdict = spell.UserDictionary;
-				userdict.SaveToIsolatedStorage( "Custom.dct" );
+				spell.UserDictionary.SaveToIsolatedStorage( "Custom.dct" );
 				if( Application.Current.IsRunningOutOfBrowser ) {
 					if( IsolatedStorageSettings.ApplicationSettings != null ) {
 						// Window size is saved only out of browser, where MainWindow applies.
