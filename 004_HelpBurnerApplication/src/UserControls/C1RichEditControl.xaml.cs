@@ -520,10 +520,9 @@ namespace HelpBurnerApplication.UserControls
 
         private void richTextBox_ElementMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            var r = GetHyperlink(sender);
             // Overwritten on every click, including with null off a link, so GetHyperlinkAtCursor
             // reports the link under the last click, not the caret after keyboard moves.
-            currentLink = r;
+            currentLink = GetHyperlink(sender);
         }
 
         public C1Hyperlink GetHyperlinkAtCursor()

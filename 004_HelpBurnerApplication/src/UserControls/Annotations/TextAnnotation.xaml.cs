@@ -43,8 +43,8 @@ namespace HelpBurnerApplication.UserControls.Annotations
             if (annotation == null)
                 return;
 
-            this.color = ColorExtensions.FromString(new SolidColorBrush(), annotation.Attribute("Brush").Value);
-            this.textcolor = ColorExtensions.FromString(new SolidColorBrush(), annotation.Attribute("Foreground").Value);
+            this.color = new SolidColorBrush().FromString(annotation.Attribute("Brush").Value);
+            this.textcolor = new SolidColorBrush().FromString(annotation.Attribute("Foreground").Value);
             this.text.Text = annotation.Attribute("Text").Value != null ? annotation.Attribute("Text").Value : "";
 
             double left;
