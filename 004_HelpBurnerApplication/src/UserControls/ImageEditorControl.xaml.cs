@@ -141,8 +141,8 @@ namespace HelpBurnerApplication.UserControls {
                 // OTHERWISE LOAD FILE FROM DISK
                 FileInfo file = new FileInfo(filename);
                 if ( file.Exists ) {
-                    using ( Stream f2 = file.OpenRead() )
-                        this.LoadImage(f2, null);
+                    using ( Stream f = file.OpenRead() )
+                        this.LoadImage(f, null);
                 }
             } catch ( Exception ) {
                 MessageBox.Show("You need to install the free HelpBurner Screen Capture plug-in from http://www.capture-plugin.example/install/CaptureSetup.msi");
