@@ -98,7 +98,7 @@ namespace HelpBurnerApplication.UserControls {
             // The toolbar is collapsed and the property editor closed after each load. The toolbar
             // comes back on the next MouseEnter.
             Toolbar.Visibility = Visibility.Collapsed;
-            PropEditior.IsOpen = false;
+            PropEditor.IsOpen = false;
         }
 
         public void CaptureImage() {
@@ -141,8 +141,8 @@ namespace HelpBurnerApplication.UserControls {
                 // OTHERWISE LOAD FILE FROM DISK
                 FileInfo file = new FileInfo(filename);
                 if ( file.Exists ) {
-                    using ( Stream f2 = file.OpenRead() )
-                        this.LoadImage(f2, null);
+                    using ( Stream f = file.OpenRead() )
+                        this.LoadImage(f, null);
                 }
             } catch ( Exception ) {
                 MessageBox.Show("You need to install the free HelpBurner Screen Capture plug-in from http://www.capture-plugin.example/install/CaptureSetup.msi");
@@ -312,7 +312,7 @@ namespace HelpBurnerApplication.UserControls {
                     step.SetValue(Canvas.LeftProperty, e.GetPosition(image).X);
                     step.SetValue(Canvas.TopProperty, e.GetPosition(image).Y);
                     step.SetValue(Canvas.ZIndexProperty, zIndex);
-                    step.color = AnotToolbar.BackPicker.SelectedColor;
+                    step.color = AnnotationToolbar.BackPicker.SelectedColor;
                     step.count = this.stepCount;
 
                     this.stepCount++;
@@ -338,32 +338,32 @@ namespace HelpBurnerApplication.UserControls {
         private void ActivatePropertyEditor( FrameworkElement annotation ) {
             if ( annotation == null ) return;
 
-            AnotToolbar.SetAnnotation(annotation);
-            PropEditior.IsOpen = true;
+            AnnotationToolbar.SetAnnotation(annotation);
+            PropEditor.IsOpen = true;
             // The property editor opens to the right of a step, and below a paragraph so it does
             // not cover the text.
-            PropEditior.Margin = new Thickness(
+            PropEditor.Margin = new Thickness(
                 (double)annotation.GetValue(Canvas.LeftProperty) + annotation.ActualWidth,
                 (double)annotation.GetValue(Canvas.TopProperty), 0, 0);
 
             // comments are now at the bottom
             if ( annotation is ParagraphAnnotation ) {
-                PropEditior.Margin = new Thickness(
+                PropEditor.Margin = new Thickness(
                     (double)annotation.GetValue(Canvas.LeftProperty),
                     (double)annotation.GetValue(Canvas.TopProperty) + annotation.ActualHeight, 0, 0);
             }
         }
 
         private void annotation_LostFocus( object sender, RoutedEventArgs e ) {
-            AnotToolbar.SetAnnotation(null);
-            PropEditior.IsOpen = false;
+            AnnotationToolbar.SetAnnotation(null);
+            PropEditor.IsOpen = false;
         }
 
         private void Shape_MouseLeftButtonUp( object sender, MouseButtonEventArgs e ) {
-            UIElement obj = sender as UIElement;
+            UIElement shape = sender as UIElement;
 
             isMouseCaptured = false;
-            obj.ReleaseMouseCapture();
+            shape.ReleaseMouseCapture();
             // -1 marks that no drag is in progress.
             mouseY = -1;
             mouseX = -1;
@@ -395,18 +395,18 @@ namespace HelpBurnerApplication.UserControls {
         }
 
         void Shape_MouseLeftButtonDown( object sender, MouseButtonEventArgs e ) {
-            UIElement obj = sender as UIElement;
-            mouseY = (double)e.GetPosition(null).Y;
-            mouseX = (double)e.GetPosition(null).X;
+            UIElement shape = sender as UIElement;
+            mouseY = e.GetPosition(null).Y;
+            mouseX = e.GetPosition(null).X;
             isMouseCaptured = true;
             // Capturing the mouse keeps move events coming to this element when a fast drag leaves
             // its bounds. The release handler gives the capture back.
-            obj.CaptureMouse();
+            shape.CaptureMouse();
 
             zIndex++;
             // Each press raises the counter and gives the element the new value, so the last
             // annotation touched sits above all others.
-            obj.SetValue(Canvas.ZIndexProperty, zIndex);
+            shape.SetValue(Canvas.ZIndexProperty, zIndex);
             e.Handled = true;
         }
 
@@ -422,7 +422,7 @@ namespace HelpBurnerApplication.UserControls {
             resizePopup.IsOpen = false;
             borderPopup.IsOpen = false;
             annotationPopup.IsOpen = false;
-            PropEditior.IsOpen = false;
+            PropEditor.IsOpen = false;
         }
 
         private void Button_Click_1( object sender, RoutedEventArgs e ) {
