@@ -40,7 +40,7 @@ namespace HelpBurnerApplication
                 {
                     using (System.IO.FileStream outFileStream = new System.IO.FileStream(to, System.IO.FileMode.Create))
                     {
-                        using (BinaryReader rineader = new System.IO.BinaryReader(inFileStream))
+                        using (BinaryReader inReader = new System.IO.BinaryReader(inFileStream))
                         {
                             using (BinaryWriter outWriter = new System.IO.BinaryWriter(outFileStream))
                             {
@@ -49,9 +49,9 @@ namespace HelpBurnerApplication
                                 // The whole file is read into one buffer. A length above
                                 // int.MaxValue makes Convert.ToInt32 throw, which is reported as
                                 // false.
-                                buffer = rineader.ReadBytes(Convert.ToInt32(rineader.BaseStream.Length));
+                                buffer = inReader.ReadBytes(Convert.ToInt32(inReader.BaseStream.Length));
                                 outWriter.Write(buffer);
-                                rineader.Close();
+                                inReader.Close();
                                 outWriter.Close();
                                 return true; // success
                             }
@@ -78,15 +78,15 @@ namespace HelpBurnerApplication
             }
             try
             {
-                using (BinaryReader rineader = new System.IO.BinaryReader(from))
+                using (BinaryReader inReader = new System.IO.BinaryReader(from))
                 {
                     using (BinaryWriter outWriter = new System.IO.BinaryWriter(to))
                     {
                         //Copy the contents of the file
                         byte[] buffer = null;
-                        buffer = rineader.ReadBytes(Convert.ToInt32(rineader.BaseStream.Length));
+                        buffer = inReader.ReadBytes(Convert.ToInt32(inReader.BaseStream.Length));
                         outWriter.Write(buffer);
-                        rineader.Close();
+                        inReader.Close();
                         outWriter.Close();
                         return true; // success
                     }
@@ -288,10 +288,10 @@ namespace HelpBurnerApplication
             {
                 n++;
             }
-            DirectoryInfo di = Directory.CreateDirectory(Path.Combine(sFolder, n.ToString()));
+            Directory.CreateDirectory(Path.Combine(sFolder, n.ToString()));
             return n.ToString();
         }
-        public static String CopyoTopic(String ID)
+        public static String CopyTopic(String ID)
         {
             String sSource = Path.Combine(GetHelpBurnerTopicFolder(), ID);
             if (!Directory.Exists(sSource))
@@ -569,25 +569,25 @@ namespace HelpBurnerApplication
                         {
                             try
                             {
-                                ImageEditorControl emc = c as ImageEditorControl;
-                                if (emc != null)
+                                ImageEditorControl imageEditor = c as ImageEditorControl;
+                                if (imageEditor != null)
                                 { 
                                     // The image is loaded, then resized, then bordered, then
                                     // annotated. An unparsable border becomes 0. A missing
                                     // ImageBorder element throws, and the annotations are then not
                                     // applied.
-                                    emc.LoadImageFromIsolatedStorage(e.Element("ImagePath").Value);
-                                    emc.ExportImagePath = ExportImagePath;
+                                    imageEditor.LoadImageFromIsolatedStorage(e.Element("ImagePath").Value);
+                                    imageEditor.ExportImagePath = ExportImagePath;
                                     int Width;
                                     int Height;
-                                    int bo = 0;
+                                    int border = 0;
                                     int.TryParse(e.Element("ImageWidth").Value, out Width);
                                     int.TryParse(e.Element("ImageHeight").Value, out Height);
-                                    emc.ResizeImage(Width, Height);
-                                    int.TryParse(e.Element("ImageBorder").Value, out bo);
-                                    emc.Border = bo;
-                                    emc.SetBorder();
-                                    emc.SetAnnotationXML(e.Element("Annotations"));
+                                    imageEditor.ResizeImage(Width, Height);
+                                    int.TryParse(e.Element("ImageBorder").Value, out border);
+                                    imageEditor.Border = border;
+                                    imageEditor.SetBorder();
+                                    imageEditor.SetAnnotationXML(e.Element("Annotations"));
                                 }
                             }
                             catch

@@ -94,7 +94,7 @@ namespace HelpBurnerApplication.UserControls
         private void TopicButtons_Copy(object sender, EventArgs e)
         {
             XElement topic = (XElement)sender;
-            string id = Storage.CopyoTopic((string)topic.Attribute("ID"));
+            string id = Storage.CopyTopic((string)topic.Attribute("ID"));
             if (id == null)
                 return;
 
