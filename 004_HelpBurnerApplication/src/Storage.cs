@@ -777,7 +777,7 @@ namespace HelpBurnerApplication
                             // control is rendered into the bitmap below. They are not restored
                             // here.
                             c.Toolbar.Visibility = Visibility.Collapsed;
-                            c.PropEditior.IsOpen = false;
+                            c.PropEditor.IsOpen = false;
 
                             c.ExportImagePath = sImageName;
                             // This renders the control's current visual tree with an identity

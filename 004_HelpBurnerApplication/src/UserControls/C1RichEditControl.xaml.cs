@@ -387,9 +387,9 @@ namespace HelpBurnerApplication.UserControls
 
         public void richTextBox_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (PropEditior != null)
+            if (PropEditor != null)
             {
-                this.PropEditior.IsOpen = true;
+                this.PropEditor.IsOpen = true;
             }
 
             // The watermark is text in the box, so it goes before the user types.
@@ -406,7 +406,7 @@ namespace HelpBurnerApplication.UserControls
                 return;
             }
 
-            this.PropEditior.IsOpen = false;
+            this.PropEditor.IsOpen = false;
             this.LayoutBorder.BorderBrush = new SolidColorBrush(Colors.White);
             ApplyWatermark();
         }

@@ -98,7 +98,7 @@ namespace HelpBurnerApplication.UserControls {
             // The toolbar is collapsed and the property editor closed after each load. The toolbar
             // comes back on the next MouseEnter.
             Toolbar.Visibility = Visibility.Collapsed;
-            PropEditior.IsOpen = false;
+            PropEditor.IsOpen = false;
         }
 
         public void CaptureImage() {
@@ -339,16 +339,16 @@ namespace HelpBurnerApplication.UserControls {
             if ( annotation == null ) return;
 
             AnotToolbar.SetAnnotation(annotation);
-            PropEditior.IsOpen = true;
+            PropEditor.IsOpen = true;
             // The property editor opens to the right of a step, and below a paragraph so it does
             // not cover the text.
-            PropEditior.Margin = new Thickness(
+            PropEditor.Margin = new Thickness(
                 (double)annotation.GetValue(Canvas.LeftProperty) + annotation.ActualWidth,
                 (double)annotation.GetValue(Canvas.TopProperty), 0, 0);
 
             // comments are now at the bottom
             if ( annotation is ParagraphAnnotation ) {
-                PropEditior.Margin = new Thickness(
+                PropEditor.Margin = new Thickness(
                     (double)annotation.GetValue(Canvas.LeftProperty),
                     (double)annotation.GetValue(Canvas.TopProperty) + annotation.ActualHeight, 0, 0);
             }
@@ -356,7 +356,7 @@ namespace HelpBurnerApplication.UserControls {
 
         private void annotation_LostFocus( object sender, RoutedEventArgs e ) {
             AnotToolbar.SetAnnotation(null);
-            PropEditior.IsOpen = false;
+            PropEditor.IsOpen = false;
         }
 
         private void Shape_MouseLeftButtonUp( object sender, MouseButtonEventArgs e ) {
@@ -422,7 +422,7 @@ namespace HelpBurnerApplication.UserControls {
             resizePopup.IsOpen = false;
             borderPopup.IsOpen = false;
             annotationPopup.IsOpen = false;
-            PropEditior.IsOpen = false;
+            PropEditor.IsOpen = false;
         }
 
         private void Button_Click_1( object sender, RoutedEventArgs e ) {

@@ -263,7 +263,7 @@ namespace HelpBurnerApplication.ViewModel
                     if (acct != null)
                     {
                         RaisePropertyChanged("SelectedAccount");
-                        RaisePropertyChanged("ModalOvberlayVisibility");
+                        RaisePropertyChanged("ModalOverlayVisibility");
                         RaisePropertyChanged("AccountTypeIndex");
                         RaisePropertyChanged("AccountDescription");
                         RaisePropertyChanged("AccountUrl");
@@ -299,7 +299,7 @@ namespace HelpBurnerApplication.ViewModel
             SelectedAccount = null;
             RaisePropertyChanged("AccountItems");
             RaisePropertyChanged("SelectedAccount");
-            RaisePropertyChanged("ModalOvberlayVisibility");
+            RaisePropertyChanged("ModalOverlayVisibility");
             RaisePropertyChanged("AccountTypeIndex");
             RaisePropertyChanged("AccountDescription");
             RaisePropertyChanged("AccountUrl");
@@ -312,7 +312,7 @@ namespace HelpBurnerApplication.ViewModel
         /// <summary>
         /// The overlay covers the editor whenever no account is selected.
         /// </summary>
-        public Visibility ModalOvberlayVisibility
+        public Visibility ModalOverlayVisibility
         {
             get
             {
