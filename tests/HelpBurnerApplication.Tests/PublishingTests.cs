@@ -210,8 +210,8 @@ namespace HelpBurnerApplication.Tests
             Assert.False(export.Export("PDF", null));
 
             Assert.Null(new TextTemplateParser().ParseTemplateFile("missing.html"));
-            Assert.Null(new HtmlPreviewExport().exportSuccessfull());
-            Assert.Null(new PDFExport().exportSuccessfull());
+            Assert.Null(new HtmlPreviewExport().exportSuccessful());
+            Assert.Null(new PDFExport().exportSuccessful());
         }
 
         static C1Paragraph Paragraph(string text, bool bold = false)

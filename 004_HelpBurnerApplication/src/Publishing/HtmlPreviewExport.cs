@@ -32,7 +32,7 @@ namespace HelpBurnerApplication.Publishing
         /// <summary>
         /// Export type name. Initialize matches it ignoring case, so "html" is accepted too.
         /// </summary>
-        protected string cs = "HTML";
+        protected string sExportType = "HTML";
 
         protected PublishSettings settings;
 
@@ -47,7 +47,7 @@ namespace HelpBurnerApplication.Publishing
 
         public string RegisterExportType()
         {
-            return cs;
+            return sExportType;
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace HelpBurnerApplication.Publishing
         public bool Initialize(string exportType, PublishSettings _settings)
         {
             this.settings = _settings;
-            return string.Compare(exportType, cs, StringComparison.OrdinalIgnoreCase) == 0;
+            return string.Compare(exportType, sExportType, StringComparison.OrdinalIgnoreCase) == 0;
         }
 
         public bool Finalize()
@@ -65,7 +65,7 @@ namespace HelpBurnerApplication.Publishing
             return true;
         }
 
-        public virtual Uri exportSuccessfull()
+        public virtual Uri exportSuccessful()
         {
             return null;
         }

@@ -12,7 +12,7 @@ namespace HelpBurnerApplication.Publishing
         bool Initialize(string exportType, PublishSettings settings);
         bool Finalize();
 
-        Uri exportSuccessfull();
+        Uri exportSuccessful();
         bool StartProject(Project project, Template template);
         bool EndProject();
     }

@@ -13,7 +13,7 @@ namespace HelpBurnerApplication.Publishing
     /// </summary>
     public class PDFExport : IExport
     {
-        public string sExortType = "PDF";
+        public string sExportType = "PDF";
         private PublishSettings settings = null;
         private C1PdfDocument pdf = null;
         private RichTextPDFExporter exporter = null;
@@ -24,7 +24,7 @@ namespace HelpBurnerApplication.Publishing
         /// <returns>type of exporter this plugin support</returns>
         public string RegisterExportType()
         {
-            return sExortType;
+            return sExportType;
         }
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace HelpBurnerApplication.Publishing
             settings = _settings;
             // Settings are kept even when the type does not match; the comparison ignores case, so
             // "pdf" matches.
-            return String.Compare(exportType, sExortType, StringComparison.OrdinalIgnoreCase) == 0;
+            return String.Compare(exportType, sExportType, StringComparison.OrdinalIgnoreCase) == 0;
         }
         /// <summary>
         /// We are done, do any last things before we finally finish.
@@ -51,7 +51,7 @@ namespace HelpBurnerApplication.Publishing
         /// Tell the caller what the url is after the export is done.
         /// </summary>
         /// <returns>a url to the result of the export</returns>
-        public Uri exportSuccessfull()
+        public Uri exportSuccessful()
         {
             return null;
         }

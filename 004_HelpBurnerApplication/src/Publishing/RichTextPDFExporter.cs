@@ -652,12 +652,12 @@ namespace HelpBurnerApplication.Publishing
             }
         }
 
-        private void AddLineFeed(Font font, bool newLine = true, bool CarridgeReturnLineFeed = false)
+        private void AddLineFeed(Font font, bool newLine = true, bool CarriageReturnLineFeed = false)
         {
             Size size = _pdf.MeasureString("A", font, 100);
             // A carriage return line feed advances 1.5 line heights; a plain line feed advances
             // one. When newLine is false, no new page is started even past the bottom.
-            Cursor.Y += CarridgeReturnLineFeed ? (size.Height * 1.5) : size.Height;
+            Cursor.Y += CarriageReturnLineFeed ? (size.Height * 1.5) : size.Height;
             Cursor.X = pageRect.Left;
             if (newLine)
                 CheckForBottomOfPage();

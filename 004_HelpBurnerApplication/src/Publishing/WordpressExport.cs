@@ -34,7 +34,7 @@ namespace HelpBurnerApplication.Publishing
 
         public WordpressExport()
         {
-            cs = "METAWEBLOG";
+            sExportType = "METAWEBLOG";
         }
 
         public void CanLogin(Action cb, Action err)
