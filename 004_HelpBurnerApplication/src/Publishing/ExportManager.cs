@@ -57,14 +57,14 @@ namespace HelpBurnerApplication.Publishing
                 projectmodel = new Project();
                 projectmodel.Name = null;
                 projectmodel.Link = null;
-                Topic ntopic = Storage.LoadFromIsolated(topic.Attribute("ID") != null && topic.Attribute("ID").Value != null ? topic.Attribute("ID").Value : null);
+                Topic loadedTopic = Storage.LoadFromIsolated(topic.Attribute("ID") != null && topic.Attribute("ID").Value != null ? topic.Attribute("ID").Value : null);
 
                 // The empty Project is already assigned, so Export rejects it because it has no
                 // topics or categories.
-                if (ntopic == null)
+                if (loadedTopic == null)
                     return;
 
-                projectmodel.Topics.Add(ntopic);
+                projectmodel.Topics.Add(loadedTopic);
                 return;
             }
             else if (project != null)
@@ -75,7 +75,7 @@ namespace HelpBurnerApplication.Publishing
                 projectmodel.Link = null;
                 // Categories are numbered from 1 in document order before empty ones are dropped,
                 // so the kept numbers can have gaps.
-                int snumber = 1;
+                int categoryNumber = 1;
 
                 // Descendants also matches nested categories. A topic under a nested category is
                 // then gathered for both the inner and the outer category.
@@ -84,33 +84,33 @@ namespace HelpBurnerApplication.Publishing
 
                 foreach (XElement cat in cats)
                 {
-                    Category acat = new Category();
-                    acat.Name = cat.Attribute("Name") != null ? cat.Attribute("Name").Value : string.Empty;
-                    acat.Number = snumber++;
+                    Category category = new Category();
+                    category.Name = cat.Attribute("Name") != null ? cat.Attribute("Name").Value : string.Empty;
+                    category.Number = categoryNumber++;
 
-                    int tnumber = 1;
+                    int topicNumber = 1;
                     var topics = from c in cat.Descendants("Topic")
                                  select c;
 
                     foreach (XElement topicX in topics)
                     {
-                        Topic ntopic = Storage.LoadFromIsolated(topicX.Attribute("ID") != null ? topicX.Attribute("ID").Value : null);
-                        if (ntopic != null)
+                        Topic loadedTopic = Storage.LoadFromIsolated(topicX.Attribute("ID") != null ? topicX.Attribute("ID").Value : null);
+                        if (loadedTopic != null)
                         {
                             // we dont want to export the draft if drafs are not included
-                            if (!ntopic.Draft || (ntopic.Draft && settings._Drafts))
+                            if (!loadedTopic.Draft || (loadedTopic.Draft && settings._Drafts))
                             {
                                 // Topic numbers restart at 1 in each category and count only the
                                 // topics kept.
-                                ntopic.Number = tnumber++;
-                                acat.Topics.Add(ntopic);
+                                loadedTopic.Number = topicNumber++;
+                                category.Topics.Add(loadedTopic);
                             }
                         }
                     }
 
                     // we dont want to add categories that have no topics
-                    if (acat != null && acat.Topics.Count > 0)
-                        projectmodel.Categories.Add(acat);
+                    if (category != null && category.Topics.Count > 0)
+                        projectmodel.Categories.Add(category);
                 }
             }            
         }
@@ -137,13 +137,13 @@ namespace HelpBurnerApplication.Publishing
                     {
                         dynamic app = AutomationFactory.CreateObject("Shell.Application");
 
-                        dynamic due = app.BrowseForFolder(0, "Select the folder to save the export", 17, outputFolder);
+                        dynamic folder = app.BrowseForFolder(0, "Select the folder to save the export", 17, outputFolder);
                         try
                         {
                             // If reading the chosen path fails, for example when no folder was
                             // picked, the export stops with false. Failures earlier fall back to
                             // the default folder.
-                            exportFolder = Path.Combine(outputFolder, due.Self.Path);
+                            exportFolder = Path.Combine(outputFolder, folder.Self.Path);
                         }
                         catch
                         {
@@ -166,7 +166,7 @@ namespace HelpBurnerApplication.Publishing
                 exportFolder = Path.Combine(exportFolder, title.MakeWebSafe());
                 // CreateDirectory does not fail when the folder exists, so exports with the same
                 // title write into the same folder.
-                var location = Directory.CreateDirectory(exportFolder);
+                Directory.CreateDirectory(exportFolder);
 
                 settings.OutputFolder = exportFolder;
             }
