@@ -563,10 +563,10 @@ namespace HelpBurnerApplication
         }
 
         // This function updates the topic in the library with the ID of it's counterpart on the blog
-        public static void UpdateTopicBlogPostID(XElement topic, string blogID, string newBlogID)
+        public static void UpdateTopicBlogPostID(XElement topic, string blogID, string newBlogPostID)
         {
             // Do nothing if there's no library, or if topic is null
-            if (library == null || topic == null || blogID == null || newBlogID == null)
+            if (library == null || topic == null || blogID == null || newBlogPostID == null)
                 return;
 
             // If the BlogID and postID exist already delete them
@@ -578,7 +578,7 @@ namespace HelpBurnerApplication
                 topic.Attribute("BlogPostID").Remove();
 
             XAttribute newBlogIDAttribute = new XAttribute("BlogID", blogID);
-            XAttribute newBlogPostAttribute = new XAttribute("BlogPostID", newBlogID);
+            XAttribute newBlogPostAttribute = new XAttribute("BlogPostID", newBlogPostID);
 
             // Add the new blog IDs
             topic.Add(newBlogIDAttribute);

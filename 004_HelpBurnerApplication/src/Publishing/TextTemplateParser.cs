@@ -73,8 +73,8 @@ namespace HelpBurnerApplication.Publishing
         /// <param name="Filename">The name of the template file</param>
         private string _fileToBuffer(string Filename)
         {
-            string roaming = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-            string path = System.IO.Path.Combine(roaming, "HelpBurner", "Templates", "HTML");
+            string documents = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+            string path = System.IO.Path.Combine(documents, "HelpBurner", "Templates", "HTML");
             string file = System.IO.Path.Combine(path, Filename);
 
             if (!File.Exists(file))
