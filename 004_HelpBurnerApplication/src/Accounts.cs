@@ -77,11 +77,11 @@ namespace HelpBurnerApplication
 
                 account.Password = xaccount.Attribute("Password").Value;
                 byte[] bytearr = Convert.FromBase64String(account.Password);
-                account.Password = Encoding.Unicode.GetString(bytearr, 0, System.Linq.Enumerable.ToArray<byte>(bytearr).Length);
+                account.Password = Encoding.Unicode.GetString(bytearr, 0, bytearr.Length);
 
-                int AccessType;
-                int.TryParse(xaccount.Attribute("Type").Value, out AccessType);
-                account.AType = (AccountType)AccessType;
+                int accountType;
+                int.TryParse(xaccount.Attribute("Type").Value, out accountType);
+                account.AType = (AccountType)accountType;
             }
             catch
             {
@@ -134,10 +134,10 @@ namespace HelpBurnerApplication
                 return null;
 
             IEnumerable<XElement> xaccounts = accounts.Descendants("Account").Select(a => a);
-            if (Enumerable.Count<XElement>(xaccounts) <= 0)
+            if (xaccounts.Count() <= 0)
                 return null;
 
-            return Enumerable.ToList<XElement>(xaccounts);
+            return xaccounts.ToList();
         }
 
         public static XElement GetAccount(string id)
@@ -146,10 +146,10 @@ namespace HelpBurnerApplication
                 return null;
 
             IEnumerable<XElement> xaccounts = accounts.Descendants("Account").Where(a => a.Attribute("ID") != null && a.Attribute("ID").Value == id);
-            if (Enumerable.Count<XElement>(xaccounts) <= 0)
+            if (xaccounts.Count() <= 0)
                 return null;
 
-            return Enumerable.First<XElement>(xaccounts);
+            return xaccounts.First();
         }
 
         //Yeah, its kinda redundant, but its easier on the brain this way

@@ -65,8 +65,8 @@ namespace HelpBurnerApplication
                     if (tabs.IndexOf(tabElement) != ActiveTab)
                     {
                         tabElement.tab.Triangle.Visibility = Visibility.Collapsed;
-                        tabElement.tab.TabBorder.Background = new SolidColorBrush(Color.FromArgb((byte)255, (byte)224, (byte)224, (byte)224));
-                        tabElement.tab.PostTitle.Foreground = new SolidColorBrush(Color.FromArgb((byte)255, (byte)56, (byte)56, (byte)56));
+                        tabElement.tab.TabBorder.Background = new SolidColorBrush(Color.FromArgb(255, 224, 224, 224));
+                        tabElement.tab.PostTitle.Foreground = new SolidColorBrush(Color.FromArgb(255, 56, 56, 56));
                     }
                 }
             }
@@ -84,8 +84,8 @@ namespace HelpBurnerApplication
                         ActiveTab = tabs.IndexOf(tabElement);
 
                         tabElement.tab.Triangle.Visibility = Visibility.Visible;
-                        tabElement.tab.TabBorder.Background = new SolidColorBrush(Color.FromArgb((byte)255, (byte)0, (byte)156, (byte)255));
-                        tabElement.tab.PostTitle.Foreground = new SolidColorBrush(Color.FromArgb((byte)255, (byte)240, (byte)240, (byte)240));
+                        tabElement.tab.TabBorder.Background = new SolidColorBrush(Color.FromArgb(255, 0, 156, 255));
+                        tabElement.tab.PostTitle.Foreground = new SolidColorBrush(Color.FromArgb(255, 240, 240, 240));
 
                         HideNonActiveTabs();
                         // Only the first entry for an editor is activated.

@@ -62,7 +62,7 @@ namespace HelpBurnerApplication
                     {
                         ImageEditorControl imageEditor = item as ImageEditorControl;
                         imageEditor.NoImageArea.Visibility = imageEditor.IsEmpty() ? Visibility.Visible : Visibility.Collapsed;
-                        imageEditor.AnnotationOwner.Visibility = imageEditor.IsEmpty() ? Visibility.Collapsed : Visibility.Visible;;
+                        imageEditor.AnnotationOwner.Visibility = imageEditor.IsEmpty() ? Visibility.Collapsed : Visibility.Visible;
                     }
                     item.Visibility = Visibility.Visible;
                     // UndoEvent fires only after the element is visible again.

@@ -556,7 +556,7 @@ namespace HelpBurnerApplication.Publishing
 
         public IAsyncResult Execute()
         {
-            return Execute((object)null);
+            return Execute(null);
         }
 
         /// <summary>

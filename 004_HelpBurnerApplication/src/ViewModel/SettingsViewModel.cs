@@ -51,10 +51,10 @@ namespace HelpBurnerApplication.ViewModel
 
             // Image size falls back to 320 when the key is missing or its value is null.
             try { _ImageSize = IsolatedStorageSettings.ApplicationSettings[IMAGESIZE] != null ? IsolatedStorageSettings.ApplicationSettings[IMAGESIZE] as int? : 320; }
-            catch { _ImageSize = 320; ; }
+            catch { _ImageSize = 320; }
 
             try { _LogoSource = IsolatedStorageSettings.ApplicationSettings[LOGOSOURCE] != null ? IsolatedStorageSettings.ApplicationSettings[LOGOSOURCE] as string : string.Empty; }
-            catch { _LogoSource = ""; ; }
+            catch { _LogoSource = ""; }
 
             // the fields were set directly, so an open view is told that every setting changed
             RaisePropertyChanged(string.Empty);
