@@ -155,7 +155,7 @@ namespace HelpBurnerApplication.Publishing
                 // swallowed so publishing still succeeds.
                 try
                 {
-                    MyHyperlink MyLink = new MyHyperlink("file://"+path);
+                    new MyHyperlink("file://"+path);
                 }
                 catch
                 {
