@@ -553,8 +553,8 @@ namespace C1.Silverlight.Extended {
                 // boxed value is never null, so such a property is left alone. A property that
                 // cannot be read counts as having no value and is always written.
                 if (force || !hasValue) {
-                    bool reseted = false;
-                    // Any failure to convert or assign is swallowed. reseted then stays false, and
+                    bool isReset = false;
+                    // Any failure to convert or assign is swallowed. isReset then stays false, and
                     // the editor is left attached as it was.
                     try {
                         Type propertyType = PropertyAttribute.PropertyInfo.PropertyType.GetNonNullableType();
@@ -567,7 +567,7 @@ namespace C1.Silverlight.Extended {
                             defaultValue,
                             null);
 
-                        reseted = true;
+                        isReset = true;
                     }
                     catch {
                     }
@@ -576,7 +576,7 @@ namespace C1.Silverlight.Extended {
                     // it, unless the selected object implements INotifyPropertyChanged and can
                     // announce the change itself. Reattaching without a refresh keeps the current
                     // editor. A refresh would create a new editor and run this method again.
-                    if (reseted && !(PropertyAttribute.SelectedObject is INotifyPropertyChanged)) {
+                    if (isReset && !(PropertyAttribute.SelectedObject is INotifyPropertyChanged)) {
                         DetachEditor();
                         AttachEditor(false);
                     }
@@ -724,7 +724,7 @@ namespace C1.Silverlight.Extended {
                 // The first editor whose Supports accepts the attribute wins, so list order is the
                 // priority. The list entry only supplies Create; the new instance goes into the
                 // tree.
-                ITypeEditorControl ed = AvailableEditors.FirstOrDefault(ed1 => { return ed1.Supports(PropertyAttribute); });
+                ITypeEditorControl ed = AvailableEditors.FirstOrDefault(editor => { return editor.Supports(PropertyAttribute); });
                 // With no matching editor, a StringEditor is used. Next, a null value is filled
                 // from the default; this must follow the assignment because the reset detaches and
                 // reattaches CurrentEditor. Last, the editor is enabled only when the attribute is
@@ -778,20 +778,20 @@ namespace C1.Silverlight.Extended {
         /// <summary>
         /// Handles changes to the <see cref="PropertyAttribute"/> property.
         /// </summary>
-        /// <param name="value">
-        /// The new value.
+        /// <param name="oldValue">
+        /// The old value.
         /// </param>
-        private void OnPropertyAttributeChanged(PropertyAttribute value) {
+        private void OnPropertyAttributeChanged(PropertyAttribute oldValue) {
             this.Refresh();
         }
 
         /// <summary>
         /// Handles changes to <see cref="LabelWidth"/> property.
         /// </summary>
-        /// <param name="value">
-        /// The new value.
+        /// <param name="oldValue">
+        /// The old value.
         /// </param>
-        private void OnLabelWidthChanged(double value) {
+        private void OnLabelWidthChanged(double oldValue) {
             AdjustLabelWidth(LabelWidth); 
         }
 
@@ -816,10 +816,10 @@ namespace C1.Silverlight.Extended {
         /// <summary>
         /// Handles changes to <see cref="EditorWidth"/> property.
         /// </summary>
-        /// <param name="value">
-        /// The new value.
+        /// <param name="oldValue">
+        /// The old value.
         /// </param>
-        private void OnEditorWidthChanged(double value) {
+        private void OnEditorWidthChanged(double oldValue) {
             // A width of zero or less is ignored. Column 1 is set to Auto so that it follows the
             // editor border's explicit width.
             if (_elementEditorBorder != null && EditorWidth > 0) {
@@ -850,10 +850,10 @@ namespace C1.Silverlight.Extended {
         /// <summary>
         /// Handles changes to <see cref="CurrentLabelWidth"/> property.
         /// </summary>
-        /// <param name="value">
-        /// The new value.
+        /// <param name="oldValue">
+        /// The old value.
         /// </param>
-        private void OnCurrentLabelWidthChanged(double value) {
+        private void OnCurrentLabelWidthChanged(double oldValue) {
             // The shared width applies only while LabelWidth is unset. With LabelWidth 0 and
             // CurrentLabelWidth 120, the label becomes 120 wide; with LabelWidth 80,
             // CurrentLabelWidth is ignored.
