@@ -229,11 +229,11 @@ namespace C1.Silverlight.Extended
 			// never happen in the same pass.
 			if (Text != filteredText)
 			{
-				int sel = SelectionStart;
+				int selectionStart = SelectionStart;
 				Text = filteredText;
 				// Keeps the caret after the sharp sign and within the limit. For example, with the
 				// prefix shown and alpha on, a caret at 12 becomes 9 and a caret at 0 becomes 1.
-				SelectionStart = Math.Max(ShowSharpPrefix ? 1 : 0, Math.Min(maxLen, sel));
+				SelectionStart = Math.Max(ShowSharpPrefix ? 1 : 0, Math.Min(maxLen, selectionStart));
 			}
 			else if (Text.Length == maxLen)
 			{

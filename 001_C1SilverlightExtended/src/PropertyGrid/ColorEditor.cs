@@ -86,8 +86,8 @@ namespace C1.Silverlight.Extended.PropertyGrid
             {
                 try
                 {
-                    Color l = WebColor.ToColor(_selectedProperty.DefaultValue.ToString());
-                    _selectedProperty.PropertyInfo.SetValue(_selectedProperty.SelectedObject,l, null);
+                    Color color = WebColor.ToColor(_selectedProperty.DefaultValue.ToString());
+                    _selectedProperty.PropertyInfo.SetValue(_selectedProperty.SelectedObject,color, null);
 
                     OnValueChanged();
                 }
