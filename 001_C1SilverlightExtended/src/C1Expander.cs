@@ -104,18 +104,18 @@ protected void ChangeVisualStateDirection(bool useTransitions)
         [SuppressMessage("Microsoft.Performance", "CA1804:RemoveUnusedLocals", MessageId = "newValue")]
         private static void OnIsExpandedPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            C1Expander I = d as C1Expander;
+            C1Expander expander = d as C1Expander;
             bool oldValue = (bool)e.OldValue;
-            I.OnIsExpandedChanged(oldValue);
+            expander.OnIsExpandedChanged(oldValue);
             // _throwIsExpandedChanged lets IsExpanded change without raising the event while still
             // updating the button and visual state.
-            if (I.IsExpandedChanged != null && I._throwIsExpandedChanged)
+            if (expander.IsExpandedChanged != null && expander._throwIsExpandedChanged)
             {
-                I.IsExpandedChanged(I, new PropertyChangedEventArgs<bool>() { OldValue = (bool)e.OldValue, NewValue=(bool)e.NewValue });
+                expander.IsExpandedChanged(expander, new PropertyChangedEventArgs<bool>() { OldValue = (bool)e.OldValue, NewValue=(bool)e.NewValue });
             }
             // The visual state is changed after the event, so handlers run before the expand or
             // collapse transition starts.
-            I.ChangeVisualStateExpansion(true);
+            expander.ChangeVisualStateExpansion(true);
         }
 
         /// <summary>
@@ -151,8 +151,8 @@ protected void ChangeVisualStateDirection(bool useTransitions)
         [SuppressMessage("Microsoft.Performance", "CA1804:RemoveUnusedLocals", MessageId = "newValue")]
         private static void OnExpandDirectionPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            C1Expander I = d as C1Expander;
-            I.ChangeVisualStateDirection(true);
+            C1Expander expander = d as C1Expander;
+            expander.ChangeVisualStateDirection(true);
         }
         #endregion
         #region public events

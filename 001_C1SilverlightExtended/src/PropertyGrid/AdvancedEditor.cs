@@ -65,9 +65,9 @@ namespace C1.Silverlight.Extended.PropertyGrid
             // The cast uses "as", so a callback from any other DependencyObject would fail with a
             // null reference; the property is registered only on AdvancedEditor, so d is always
             // one.
-            AdvancedEditor I = d as AdvancedEditor;
+            AdvancedEditor editor = d as AdvancedEditor;
             object oldValue = (object)e.OldValue;
-            I.OnEditorChanged(oldValue);
+            editor.OnEditorChanged(oldValue);
         }
 
         /// <summary>
@@ -88,9 +88,9 @@ namespace C1.Silverlight.Extended.PropertyGrid
         [SuppressMessage("Microsoft.Performance", "CA1804:RemoveUnusedLocals", MessageId = "newValue")]
         private static void OnWindowStylePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            AdvancedEditor I = d as AdvancedEditor;
+            AdvancedEditor editor = d as AdvancedEditor;
             Style oldValue = (Style)e.OldValue;
-            I.OnWindowStyleChanged(oldValue);
+            editor.OnWindowStyleChanged(oldValue);
         }
         /// <summary>
         /// Gets or sets style of a button which opens window with editor.
@@ -110,9 +110,9 @@ namespace C1.Silverlight.Extended.PropertyGrid
         [SuppressMessage("Microsoft.Performance", "CA1804:RemoveUnusedLocals", MessageId = "newValue")]
         private static void OnButtonStylePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            AdvancedEditor I = d as AdvancedEditor;
+            AdvancedEditor editor = d as AdvancedEditor;
             Style oldValue = (Style)e.OldValue;
-            I.OnButtonStyleChanged(oldValue);
+            editor.OnButtonStyleChanged(oldValue);
         }
         #endregion
         #region public events
@@ -288,7 +288,7 @@ namespace C1.Silverlight.Extended.PropertyGrid
                 // The editor window is a fixed modal dialog, so only its close button is offered.
                 _elementWindow.ShowMaximizeButton = false;
                 _elementWindow.ShowMinimizeButton = false;
-                _elementWindow.Closing += new CancelEventHandler(_elementContentWindow_Closing);
+                _elementWindow.Closing += new CancelEventHandler(_elementWindow_Closing);
                 _elementWindow.SizeChanged += new SizeChangedEventHandler(Window_SizeChanged);
             }
         }
@@ -323,7 +323,7 @@ namespace C1.Silverlight.Extended.PropertyGrid
         /// <summary>
         /// Method is executed when window is closing.
         /// </summary>
-        private void _elementContentWindow_Closing(object sender, CancelEventArgs e)
+        private void _elementWindow_Closing(object sender, CancelEventArgs e)
         {
             // Cancelling the close and hiding instead keeps the window and its editor alive for
             // reuse by the next click.
