@@ -90,7 +90,7 @@ namespace C1.Silverlight.Extended
             get
             {
                 try
-                { return (ITypeEditorControl)Editor.New<ITypeEditorControl>(); }
+                { return Editor.New<ITypeEditorControl>(); }
                 catch { }
 
                 return null;

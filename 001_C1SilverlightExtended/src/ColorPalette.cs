@@ -188,7 +188,7 @@ namespace C1.Silverlight.Extended
             {
                 cp._entries.Add(new ColorPaletteEntry(entry.Color, entry.ColorName, entry.Description));
             }
-            return cp; ;
+            return cp;
         }
 
         /// <summary>

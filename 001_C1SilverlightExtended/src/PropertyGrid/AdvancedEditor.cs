@@ -66,7 +66,7 @@ namespace C1.Silverlight.Extended.PropertyGrid
             // null reference; the property is registered only on AdvancedEditor, so d is always
             // one.
             AdvancedEditor editor = d as AdvancedEditor;
-            object oldValue = (object)e.OldValue;
+            object oldValue = e.OldValue;
             editor.OnEditorChanged(oldValue);
         }
 
