@@ -88,12 +88,12 @@ namespace C1.Silverlight.Extended.PropertyGrid
 
     internal class ColorPaletteConverter : IValueConverter
     {
-        private System.Type _enumType;
+        private System.Type _propertyType;
         private ColorPaletteEditor _colorPaletteEditor;
 
         public ColorPaletteConverter(ColorPaletteEditor colorPaletteEditor)
         {
-            _enumType = colorPaletteEditor._selectedProperty.PropertyInfo.PropertyType.GetNonNullableType();
+            _propertyType = colorPaletteEditor._selectedProperty.PropertyInfo.PropertyType.GetNonNullableType();
             _colorPaletteEditor = colorPaletteEditor;
         }
 
