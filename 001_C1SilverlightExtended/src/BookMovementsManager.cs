@@ -22,7 +22,7 @@ namespace C1.Silverlight.Extended
         /// </summary>
         bool _turnMovementStarted = false;
 
-        Point _turnMovementLastPostion;
+        Point _turnMovementLastPosition;
 
         public BookMovementsManager(C1Book book)
         {
@@ -70,7 +70,7 @@ namespace C1.Silverlight.Extended
             if (!_turnMovementStarted)
             {
                 _lastMovement = movement;
-                _turnMovementLastPostion = _lastMovement.Origin;
+                _turnMovementLastPosition = _lastMovement.Origin;
                 _turnMovementStarted = true;
                 // One step lasts a thirteenth of TurnInterval; for 650 ms that is 50 ms per step.
                 _turnMovement.Duration = new Duration(TimeSpan.FromMilliseconds(Book.TurnInterval / 13));
@@ -86,8 +86,8 @@ namespace C1.Silverlight.Extended
             Point nextPosition = new Point(0, 0);
             // Example: moving from X 300 toward -300, the steps land at 100, about -33, about
             // -122, each closing a third of the remaining gap.
-            nextPosition.X = _turnMovementLastPostion.X + (_lastMovement.Target.X - _turnMovementLastPostion.X) / 3;
-            nextPosition.Y = _turnMovementLastPostion.Y + (_lastMovement.Target.Y - _turnMovementLastPostion.Y) / 3;
+            nextPosition.X = _turnMovementLastPosition.X + (_lastMovement.Target.X - _turnMovementLastPosition.X) / 3;
+            nextPosition.Y = _turnMovementLastPosition.Y + (_lastMovement.Target.Y - _turnMovementLastPosition.Y) / 3;
 
             // Within 5 units on both axes the turn ends. The fold is never moved onto the exact
             // target.
@@ -114,7 +114,7 @@ namespace C1.Silverlight.Extended
             else
             {
                 Book.UpdatePageTurn(_lastMovement.ReferencePoint, nextPosition, _lastMovement.Forward);
-                _turnMovementLastPostion = nextPosition;
+                _turnMovementLastPosition = nextPosition;
                 // Beginning the storyboard again is what produces the next step through Completed.
                 _turnMovement.Begin();
             }
@@ -144,12 +144,12 @@ namespace C1.Silverlight.Extended
         /// <summary>
         /// Without the last argument, IsShowingFoldTurn is false.
         /// </summary>
-        public PageTurnParams(Point referencePoint, Point origin, Point target, bool forward, bool refreshAtStart, bool refreshAtTheEnd, bool cancelPendindTurn, bool isCancelable)
-            : this(referencePoint, origin, target, forward, refreshAtStart, refreshAtTheEnd, cancelPendindTurn, isCancelable, false)
+        public PageTurnParams(Point referencePoint, Point origin, Point target, bool forward, bool refreshAtStart, bool refreshAtTheEnd, bool cancelPendingTurn, bool isCancelable)
+            : this(referencePoint, origin, target, forward, refreshAtStart, refreshAtTheEnd, cancelPendingTurn, isCancelable, false)
         {
         }
 
-        public PageTurnParams(Point referencePoint, Point origin, Point target, bool forward, bool refreshAtStart, bool refreshAtTheEnd, bool cancelPendindTurn, bool isCancelable, bool isShowingFoldTurn)
+        public PageTurnParams(Point referencePoint, Point origin, Point target, bool forward, bool refreshAtStart, bool refreshAtTheEnd, bool cancelPendingTurn, bool isCancelable, bool isShowingFoldTurn)
         {
             ReferencePoint = referencePoint;
             Origin = origin;
@@ -157,7 +157,7 @@ namespace C1.Silverlight.Extended
             Forward = forward;
             RefreshWhenDone = refreshAtTheEnd;
             RefreshAtStart = refreshAtStart;
-            CancelPendingTurn = cancelPendindTurn;
+            CancelPendingTurn = cancelPendingTurn;
             IsCancelable = isCancelable;
             IsShowingFoldTurn = isShowingFoldTurn;
         }
