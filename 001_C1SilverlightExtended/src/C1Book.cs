@@ -1501,12 +1501,12 @@ namespace C1.Silverlight.Extended
             Z = (z) / Math.Sin(b);
             // Same page offset as in CanTurnPage; a backward turn starts two pages earlier so the
             // sheet being lifted is the one to the left of the spine.
-            int loc_currentPage = CurrentPage - (IsFirstPageOnTheRight ? 1 : 0)
+            int firstPageIndex = CurrentPage - (IsFirstPageOnTheRight ? 1 : 0)
                 + (forward ? 0 : -2);
-            BookPage leftPageUnder = GetPage(loc_currentPage);
-            BookPage rightPageOver = GetPage(loc_currentPage + 1);
-            BookPage leftPageOver = GetPage(loc_currentPage + 2);
-            BookPage rightPageUnder = GetPage(loc_currentPage + 3);
+            BookPage leftPageUnder = GetPage(firstPageIndex);
+            BookPage rightPageOver = GetPage(firstPageIndex + 1);
+            BookPage leftPageOver = GetPage(firstPageIndex + 2);
+            BookPage rightPageUnder = GetPage(firstPageIndex + 3);
 
             // Make correct visible
             if (rightPageOver != null)
