@@ -16,16 +16,16 @@ namespace C1.Silverlight.Extended
             // Angles are taken in degrees and converted to radians here, so 90 becomes about
             // 1.5708.
             ang = ang * Math.PI / 180;
-            double a = (double)Math.Cos(ang);
-            double b = (double)Math.Sin(ang);
+            double a = Math.Cos(ang);
+            double b = Math.Sin(ang);
             return new Matrix3D(1, 0, 0, 0, 0, a, -b, 0, 0, b, a, 0, 0, 0, 0, 1);
         }
 
         public static Matrix3D RotationY(double ang)
         {
             ang = ang * Math.PI / 180;
-            double a = (double)Math.Cos(ang);
-            double b = (double)Math.Sin(ang);
+            double a = Math.Cos(ang);
+            double b = Math.Sin(ang);
             // The signs of the sine terms are mirrored relative to the X and Z rotations.
             return new Matrix3D(a, 0, b, 0, 0, 1, 0, 0, -b, 0, a, 0, 0, 0, 0, 1);
         }
@@ -33,8 +33,8 @@ namespace C1.Silverlight.Extended
         public static Matrix3D RotationZ(double ang)
         {
             ang = ang * Math.PI / 180;
-            double a = (double)Math.Cos(ang);
-            double b = (double)Math.Sin(ang);
+            double a = Math.Cos(ang);
+            double b = Math.Sin(ang);
             return new Matrix3D(a, -b, 0, 0, b, a, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1);
         }
 
@@ -53,11 +53,10 @@ namespace C1.Silverlight.Extended
         public static Matrix3D PerspectiveFovRH(double fieldOfViewY, double aspectRatio, double zNearPlane, double zFarPlane)
         {
             // Unlike the rotations, fieldOfViewY is used as radians with no conversion.
-            double val_1 = 1.0f / (double)System.Math.Tan(fieldOfViewY / (double)2);
-            double val_2 = val_1 / aspectRatio;
-            double val_3 = zNearPlane - zFarPlane;
-            Matrix3D ret =  new Matrix3D(val_2, 0, 0, 0, 0, val_1, 0, 0, 0, 0, zFarPlane / val_3, -1, 0, 0, zNearPlane * zFarPlane / val_3, 0);
-            return ret;
+            double yScale = 1.0 / System.Math.Tan(fieldOfViewY / 2);
+            double xScale = yScale / aspectRatio;
+            double depthRange = zNearPlane - zFarPlane;
+            return new Matrix3D(xScale, 0, 0, 0, 0, yScale, 0, 0, 0, 0, zFarPlane / depthRange, -1, 0, 0, zNearPlane * zFarPlane / depthRange, 0);
         }
 
         public static Matrix3D ProjectionMatrix(PlaneProjection proj, Size size)
