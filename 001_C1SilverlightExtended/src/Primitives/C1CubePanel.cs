@@ -269,8 +269,7 @@ namespace C1.Silverlight.Extended.Primitives
             Projection projection;
             projection = new Projection();
 
-            var size_ = size;
-            projection.size = size_;
+            projection.size = size;
 
             var startq = EulerToQuaternion(RotationX * (Math.PI / 180), RotationY * (Math.PI / 180), RotationZ * (Math.PI / 180));
 
