@@ -382,7 +382,7 @@ namespace C1.Silverlight.Extended
             {
                 UpdateScrollBounds();
                 // A selection made before the template existed is shown by the thumb too.
-                _elementScroll.Value = (double)SelectedIndex;
+                _elementScroll.Value = SelectedIndex;
                 _elementScroll.ValueChanged += (s, e) =>
                 {
                     // Truncates a fractional thumb position to a whole index.
@@ -399,7 +399,7 @@ namespace C1.Silverlight.Extended
             // difference keeps the two from feeding each other.
             if (_elementScroll != null && SelectedIndex != _elementScroll.Value)
             {
-                _elementScroll.Value = (double)SelectedIndex;
+                _elementScroll.Value = SelectedIndex;
             }
             StartAnimation();
         }        
@@ -537,8 +537,8 @@ namespace C1.Silverlight.Extended
             {
                 // Scroll positions run from 0 to Count - 1, one per item. With no items the
                 // maximum becomes -1. One page step moves by the number of visible items.
-                _elementScroll.Maximum = (double)(Items.Count - 1);
-                _elementScroll.LargeChange = (double)ItemsVisible;
+                _elementScroll.Maximum = Items.Count - 1;
+                _elementScroll.LargeChange = ItemsVisible;
             }
         }
 
@@ -597,10 +597,10 @@ namespace C1.Silverlight.Extended
         /// window, neighbours are spaced `space` apart. The selected cover gets `selectedSpace` on
         /// each side, and each edge of the window adds an extra `coverSpace` gap. Example with
         /// height 200 and the defaults (space 50, selectedSpace 180, coverSpace 200), SelectedIndex
-        /// 10 and ItemsVisible 17: i=1 gives 50, i=2 gives 250, i=9 gives 600, i=10 gives 780 and
-        /// i=11 gives 960.
+        /// 10 and ItemsVisible 17: index=1 gives 50, index=2 gives 250, index=9 gives 600, index=10
+        /// gives 780 and index=11 gives 960.
         /// </summary>
-        private double CalcCoverX(int i)
+        private double CalcCoverX(int index)
         {
             var space = View.Height * Math.Abs(ItemDistance);
             var coverSpace = View.Height;
@@ -612,7 +612,6 @@ namespace C1.Silverlight.Extended
             // Clamped at 0 so items near the start of the list are not given negative spacing.
             var firstVisible = Math.Max(0, SelectedIndex - itemsBefore);
             var afterLastVisible = SelectedIndex + itemsAfter + 1;
-            var index = i;
             var result = space * Math.Min(index, Math.Max(firstVisible - 1, 0));
             if (index >= firstVisible)
             {
@@ -669,12 +668,12 @@ namespace C1.Silverlight.Extended
                 // Squeezes the mask gradient to the band's fraction of the panel width and
                 // recentres it. A band of half the panel gives a scale of 0.5 and an offset of
                 // 0.25.
-                var scl = width / _elementCovers.ActualWidth;
+                var maskScale = width / _elementCovers.ActualWidth;
                 brush.RelativeTransform = new TransformGroup()
                 {
                     Children = { 
-                        new ScaleTransform() { ScaleX = scl },
-                        new TranslateTransform() { X = (1 - scl) / 2 }
+                        new ScaleTransform() { ScaleX = maskScale },
+                        new TranslateTransform() { X = (1 - maskScale) / 2 }
                     }
                 };
             }
@@ -809,17 +808,17 @@ namespace C1.Silverlight.Extended
         /// Speeds are per-frame Lerp fractions between 0 and 1.
         /// </summary>
         public static readonly DependencyProperty SelectedIndexProperty = DependencyProperty.Register("SelectedIndex", typeof(System.Int32), typeof(C1CoverFlow), new PropertyMetadata(new PropertyChangedCallback(OnSelectedIndexPropertyChanged)));
-        public static readonly DependencyProperty EyeDistanceProperty = DependencyProperty.Register("EyeDistance", typeof(System.Double), typeof(C1CoverFlow), new PropertyMetadata((System.Double)1.5, new PropertyChangedCallback(OnEyeDistancePropertyChanged)));
-        public static readonly DependencyProperty ItemsVisibleProperty = DependencyProperty.Register("ItemsVisible", typeof(System.Int32), typeof(C1CoverFlow), new PropertyMetadata((System.Int32)17, new PropertyChangedCallback(OnItemsVisiblePropertyChanged)));
-        public static readonly DependencyProperty ItemDistanceProperty = DependencyProperty.Register("ItemDistance", typeof(System.Double), typeof(C1CoverFlow), new PropertyMetadata((System.Double)0.25, new PropertyChangedCallback(OnItemDistancePropertyChanged)));
-        public static readonly DependencyProperty SelectedItemDistanceProperty = DependencyProperty.Register("SelectedItemDistance", typeof(System.Double), typeof(C1CoverFlow), new PropertyMetadata((System.Double)0.9, new PropertyChangedCallback(OnSelectedItemDistancePropertyChanged)));
-        public static readonly DependencyProperty ItemAngleProperty = DependencyProperty.Register("ItemAngle", typeof(System.Double), typeof(C1CoverFlow), new PropertyMetadata((System.Double)60.0, new PropertyChangedCallback(OnItemAnglePropertyChanged)));
-        public static readonly DependencyProperty SelectedItemOffsetProperty = DependencyProperty.Register("SelectedItemOffset", typeof(System.Double), typeof(C1CoverFlow), new PropertyMetadata((System.Double)0.6, new PropertyChangedCallback(OnSelectedItemOffsetPropertyChanged)));
-        public static readonly DependencyProperty ItemAngleSpeedProperty = DependencyProperty.Register("ItemAngleSpeed", typeof(System.Double), typeof(C1CoverFlow), new PropertyMetadata((System.Double)0.5));
-        public static readonly DependencyProperty ItemSpeedProperty = DependencyProperty.Register("ItemSpeed", typeof(System.Double), typeof(C1CoverFlow), new PropertyMetadata((System.Double)0.4));
-        public static readonly DependencyProperty EyeSpeedProperty = DependencyProperty.Register("EyeSpeed", typeof(System.Double), typeof(C1CoverFlow), new PropertyMetadata((System.Double)0.25));
+        public static readonly DependencyProperty EyeDistanceProperty = DependencyProperty.Register("EyeDistance", typeof(System.Double), typeof(C1CoverFlow), new PropertyMetadata(1.5, new PropertyChangedCallback(OnEyeDistancePropertyChanged)));
+        public static readonly DependencyProperty ItemsVisibleProperty = DependencyProperty.Register("ItemsVisible", typeof(System.Int32), typeof(C1CoverFlow), new PropertyMetadata(17, new PropertyChangedCallback(OnItemsVisiblePropertyChanged)));
+        public static readonly DependencyProperty ItemDistanceProperty = DependencyProperty.Register("ItemDistance", typeof(System.Double), typeof(C1CoverFlow), new PropertyMetadata(0.25, new PropertyChangedCallback(OnItemDistancePropertyChanged)));
+        public static readonly DependencyProperty SelectedItemDistanceProperty = DependencyProperty.Register("SelectedItemDistance", typeof(System.Double), typeof(C1CoverFlow), new PropertyMetadata(0.9, new PropertyChangedCallback(OnSelectedItemDistancePropertyChanged)));
+        public static readonly DependencyProperty ItemAngleProperty = DependencyProperty.Register("ItemAngle", typeof(System.Double), typeof(C1CoverFlow), new PropertyMetadata(60.0, new PropertyChangedCallback(OnItemAnglePropertyChanged)));
+        public static readonly DependencyProperty SelectedItemOffsetProperty = DependencyProperty.Register("SelectedItemOffset", typeof(System.Double), typeof(C1CoverFlow), new PropertyMetadata(0.6, new PropertyChangedCallback(OnSelectedItemOffsetPropertyChanged)));
+        public static readonly DependencyProperty ItemAngleSpeedProperty = DependencyProperty.Register("ItemAngleSpeed", typeof(System.Double), typeof(C1CoverFlow), new PropertyMetadata(0.5));
+        public static readonly DependencyProperty ItemSpeedProperty = DependencyProperty.Register("ItemSpeed", typeof(System.Double), typeof(C1CoverFlow), new PropertyMetadata(0.4));
+        public static readonly DependencyProperty EyeSpeedProperty = DependencyProperty.Register("EyeSpeed", typeof(System.Double), typeof(C1CoverFlow), new PropertyMetadata(0.25));
         public static readonly DependencyProperty ItemContainerStyleProperty = DependencyProperty.Register("ItemContainerStyle", typeof(System.Windows.Style), typeof(C1CoverFlow), new PropertyMetadata(new PropertyChangedCallback(OnItemContainerStylePropertyChanged)));
-        public static readonly DependencyProperty EyeHeightProperty = DependencyProperty.Register("EyeHeight", typeof(System.Double), typeof(C1CoverFlow), new PropertyMetadata((System.Double)0.25, new PropertyChangedCallback(OnEyeHeightPropertyChanged)));
+        public static readonly DependencyProperty EyeHeightProperty = DependencyProperty.Register("EyeHeight", typeof(System.Double), typeof(C1CoverFlow), new PropertyMetadata(0.25, new PropertyChangedCallback(OnEyeHeightPropertyChanged)));
         public static readonly DependencyProperty IsMouseOverProperty = DependencyProperty.Register("IsMouseOver", typeof(bool), typeof(C1CoverFlow), new PropertyMetadata(new PropertyChangedCallback(OnIsMouseOverPropertyChanged)));
     }
 }
