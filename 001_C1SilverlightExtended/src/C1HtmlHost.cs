@@ -116,10 +116,10 @@ namespace C1.Silverlight.Extended
             if (HtmlPage.IsEnabled)
             {
                 // With no argument, params gives an empty array, and the check defaults to on.
-                var winless = checkWindowless.Length > 0 ? checkWindowless[0] : true;
+                var mustBeWindowless = checkWindowless.Length > 0 ? checkWindowless[0] : true;
                 // Passing false to the internal constructor skips the windowless check, so the
                 // overlay is built even when the plugin is windowed.
-                _isWindowless = Application.Current.Host.Settings.Windowless || !winless;
+                _isWindowless = Application.Current.Host.Settings.Windowless || !mustBeWindowless;
                 if (_isWindowless)
                 {
                     _element = HtmlPage.Document.CreateElement("div");
@@ -281,7 +281,7 @@ namespace C1.Silverlight.Extended
                 return;
             }
             Point p = DomUtil.SilverlightLocation;
-            var pArr = new Point(0, 0);
+            var rootOffset = new Point(0, 0);
 
             // if this element has no width/height, or not all parents are visible, don't show it:
             bool measure = this.ActualWidth != 0 || this.ActualHeight != 0;
@@ -303,7 +303,7 @@ namespace C1.Silverlight.Extended
                     {
                         // The offset is taken relative to RootVisual and then added to the
                         // plugin's page location below.
-                        pArr = this.C1TransformToVisual(Application.Current.RootVisual).Transform(new Point(0, 0));
+                        rootOffset = this.C1TransformToVisual(Application.Current.RootVisual).Transform(new Point(0, 0));
                     }
                     catch (ArgumentException)
                     {
@@ -314,12 +314,12 @@ namespace C1.Silverlight.Extended
                     }
                 }
             }
-            var clip = this.GetAccumulatedClip(pArr);
+            var clip = this.GetAccumulatedClip(rootOffset);
             // CSS rect takes top, right, bottom, left. Top and left are rounded up while right and
             // bottom are truncated, so a clip of 0.4..99.6 gives rect(1px 99px ... 1px).
             _element.SetStyleAttribute("clip", string.Format(CultureInfo.InvariantCulture, "rect({0}px {1}px {2}px {3}px)", (int)Math.Ceiling(clip.Top), (int)clip.Right, (int)clip.Bottom, (int)Math.Ceiling(clip.Left)));
-            _element.SetStyleAttribute("left", (int)(p.X + pArr.X) + "px");
-            _element.SetStyleAttribute("top", (int)(p.Y + pArr.Y) + "px");
+            _element.SetStyleAttribute("left", (int)(p.X + rootOffset.X) + "px");
+            _element.SetStyleAttribute("top", (int)(p.Y + rootOffset.Y) + "px");
             // The outer div is sized to the clip's right and bottom edges, so content outside the
             // clipped area is not shown.
             _element.SetStyleAttribute("width", (int)Math.Ceiling(clip.Right) + "px");
