@@ -165,10 +165,10 @@ namespace C1.Silverlight.Extended
             DependencyPropertyChangedEventArgs e)
         {
             // The callback is registered only on this type, so d is always a C1CoverFlowItem here.
-            C1CoverFlowItem reflection = d as C1CoverFlowItem;
+            C1CoverFlowItem item = d as C1CoverFlowItem;
             bool oldValue = (bool)e.OldValue;
 
-            reflection.OnAutoUpdateReflectionChanged(oldValue);
+            item.OnAutoUpdateReflectionChanged(oldValue);
         }
 
         private void OnAutoUpdateReflectionChanged(bool old)
