@@ -128,7 +128,7 @@ namespace C1.Silverlight.Extended
         /// Item passed to ShowItem before its container existed. Only the latest request is kept.
         /// ShowFace clears it, so an explicit face request wins over a pending item.
         /// </summary>
-        private object _delayShowFace = null;
+        private object _delayShowItem = null;
         #endregion
 
         #region Properties.Internal
@@ -486,7 +486,7 @@ namespace C1.Silverlight.Extended
             var rotation = _faceRotation[face];
             // Drops any pending ShowItem request, so it cannot later override this face when its
             // container is prepared.
-            _delayShowFace = null;
+            _delayShowItem = null;
             RotateTo(rotation[0], rotation[1], rotation[2], ShowFaceDelay);
         }
 
@@ -580,7 +580,7 @@ namespace C1.Silverlight.Extended
                 return;
             }
 
-            _delayShowFace = item;
+            _delayShowItem = item;
         }
 
         private void OnRotationXChanged(double oldValue)
@@ -625,7 +625,7 @@ namespace C1.Silverlight.Extended
             _itemElements[item] = element;
             // Reference comparison. A ShowItem call that came before this item's container existed
             // is honoured as soon as the container is prepared.
-            if (_delayShowFace == item)
+            if (_delayShowItem == item)
             {
                 ShowFace(GetFace(element));
             }
